@@ -1,0 +1,4 @@
+namespace Melrotro.Platform;
+
+/// Battery and plug state.
+public sealed record PowerState(int? Percent, bool Charging, bool Low);

@@ -1,0 +1,13 @@
+using Avalonia.Controls;
+
+namespace Melrotro.App.Settings.PageViews;
+
+public sealed partial class NotificationsPageView : UserControl
+{
+    // Methods
+    public NotificationsPageView()
+    {
+        // Loads the compiled XAML; without this call the page renders empty.
+        this.InitializeComponent(true);
+    }
+}

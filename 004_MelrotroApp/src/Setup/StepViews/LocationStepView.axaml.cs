@@ -1,0 +1,12 @@
+using Avalonia.Controls;
+
+namespace Melrotro.App.Setup.StepViews;
+
+public sealed partial class LocationStepView : UserControl
+{
+    public LocationStepView()
+    {
+        // Loads the XAML whose ToggleSwitch binds UseLocation on the inherited DataContext.
+        InitializeComponent();
+    }
+}
