@@ -153,9 +153,9 @@ public static class NotchGeometry
     /// </summary>
     public static double OpenScale(double scale, IReadOnlyList<HomeWidget>? home)
     {
-        // Matches only a list holding exactly one State widget; null, empty and longer lists keep
+        // Matches only a list holding exactly one Media widget; null, empty and longer lists keep
         // the given scale.
-        if (home is not [HomeWidget.State])
+        if (home is not [HomeWidget.Media])
         {
             return scale;
         }

@@ -118,7 +118,7 @@ public static class NotchLayout
         // Passing null widgets outside Home keeps the panel size independent of widget content on
         // the other tabs.
         var size = NotchGeometry.TabbedWindowSize(input.Notch.Size, appearance.Scale,
-            appearance.Edge, inside, input.Tab == IslandTab.Agents, showPace: appearance.ShowPace);
+            appearance.Edge, inside, input.Tab == IslandTab.Agents, pace: appearance.ShowPace);
         return NotchGeometry.PlacedFrame(input.Screen, input.Notch, size,
             appearance.Edge, appearance.Offset);
     }

@@ -89,12 +89,12 @@ public static class NotchOutline
         {
             // Arcs state only the endpoint and radius; the start is the previous command's point,
             // so the preceding LineTo must end where the arc begins.
-            path.Add(new PathCommand.ArcTo(new PointD(width - r, height), r, clockwise: true));
+            path.Add(new PathCommand.ArcTo(new PointD(width - r, height), r, Clockwise: true));
         }
         path.Add(new PathCommand.LineTo(new PointD(r, height)));
         if (r > 0)   // bottom-left
         {
-            path.Add(new PathCommand.ArcTo(new PointD(0, height - r), r, clockwise: true));
+            path.Add(new PathCommand.ArcTo(new PointD(0, height - r), r, Clockwise: true));
         }
         // With s = 0 this returns to the start point, and Close adds no visible segment.
         path.Add(new PathCommand.LineTo(new PointD(0, s)));
@@ -136,13 +136,13 @@ public static class NotchOutline
         // Starts after the top-left corner so the last arc can end back on the start point.
         commands[0] = new PathCommand.MoveTo(new PointD(x0 + r, y0));
         commands[1] = new PathCommand.LineTo(new PointD(x1 - r, y0));
-        commands[2] = new PathCommand.ArcTo(new PointD(x1, y0 + r), r, clockwise: true);
+        commands[2] = new PathCommand.ArcTo(new PointD(x1, y0 + r), r, Clockwise: true);
         commands[3] = new PathCommand.LineTo(new PointD(x1, y1 - r));
-        commands[4] = new PathCommand.ArcTo(new PointD(x1 - r, y1), r, clockwise: true);
+        commands[4] = new PathCommand.ArcTo(new PointD(x1 - r, y1), r, Clockwise: true);
         commands[5] = new PathCommand.LineTo(new PointD(x0 + r, y1));
-        commands[6] = new PathCommand.ArcTo(new PointD(x0, y1 - r), r, clockwise: true);
+        commands[6] = new PathCommand.ArcTo(new PointD(x0, y1 - r), r, Clockwise: true);
         commands[7] = new PathCommand.LineTo(new PointD(x0, y0 + r));
-        commands[8] = new PathCommand.ArcTo(new PointD(x0 + r, y0), r, clockwise: true);
+        commands[8] = new PathCommand.ArcTo(new PointD(x0 + r, y0), r, Clockwise: true);
         commands[9] = new PathCommand.Close();
         return rounded;
     }

@@ -4,7 +4,7 @@ namespace Melrotro.Core.Geometry;
 /// An axis-aligned rectangle in double-precision space, expressed as origin, width and
 /// height. Pure math — no UI dependencies.
 /// </summary>
-public readonly record struct RectD(double X, double Y, double Width, double Height)
+public record struct RectD(double X, double Y, double Width, double Height)
 {
     /// <summary>Convenience initializer from an origin and size.</summary>
     public RectD(PointD origin, SizeD size) : this(origin.X, origin.Y, size.Width, size.Height)

@@ -11,7 +11,7 @@ public sealed class InboxCenter
     public const int Capacity = 40;
     /// Window in which an identical notification isn't repeated.
     const double RepeatWindow = 20;
-    readonly System.TimeProvider clock;
+    readonly System.TimeProvider clock = System.TimeProvider.System;
     readonly System.Threading.Lock gate = new();
     readonly System.Collections.Generic.Dictionary<string, System.DateTimeOffset> seen = new();
     System.Collections.Generic.List<InboxItem> items = [];

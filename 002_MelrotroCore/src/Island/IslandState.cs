@@ -5,9 +5,6 @@ namespace Melrotro.Core.Island;
 /// </summary>
 public enum IslandTab { Home, Mirror, Inbox, Shelf, Timer, Notes, Todos, Agents, Calendar, Shortcuts }
 
-/// Built-in widgets for the Island's Home tab. Order is the default display order.
-public enum HomeWidget { Media, Calendar, Shortcuts, Mirror, Notes, Todos, Timer }
-
 /// <summary>
 /// Focus is the work period and BreakTime the pause that follows.
 /// </summary>

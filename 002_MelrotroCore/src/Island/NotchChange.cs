@@ -10,7 +10,7 @@ public sealed class NotchState
     public static readonly TimeSpan HoverClearDelay = TimeSpan.FromMilliseconds(180);
     public static readonly TimeSpan PinSuppression = TimeSpan.FromMilliseconds(250);
 
-    private readonly TimeProvider time;
+    private readonly TimeProvider time = TimeProvider.System;
     /// <summary>
     /// Guards only the swap of timer slots; state fields are not locked, which is why callers must
     /// stay on one thread.
@@ -26,7 +26,7 @@ public sealed class NotchState
     public bool IsPinned { get; private set; }
     public bool ShowContent { get; private set; }
     public string? HoveredId { get; private set; }
-    public IslandTab Tab { get; private set; } = IslandTab.Music;
+    public IslandTab Tab { get; private set; } = IslandTab.Home;
     public bool Peeking { get; private set; }
     public int Nudges { get; private set; }
     public IntroStep? Intro { get; private set; }

@@ -97,9 +97,9 @@ public sealed class NotchTracker(NotchState state, TimeProvider? time = null)
     private void BeginPeek(AppearanceSettings appearance)
     {
         State.SetPeeking(true);
-        // Only the peek-then-click trigger opens on dwell, and a pending dwell timer is not
+        // Only the hover trigger opens on dwell, and a pending dwell timer is not
         // restarted on each move.
-        if (appearance.OpenTrigger != NotchOpenTrigger.PeekThenClick || peekWork is not null) return;
+        if (appearance.OpenTrigger != NotchOpenTrigger.Hover || peekWork is not null) return;
         peekWork = time.CreateTimer(_ =>
         {
             peekWork?.Dispose();

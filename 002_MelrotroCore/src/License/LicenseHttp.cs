@@ -9,8 +9,9 @@ namespace Melrotro.Core.License;
 /// <summary>Canonical public endpoints. All consumers must use these.</summary>
 public static class MelrotroLinks
 {
-    /// <summary>Production API origin.</summary>
-    public static Uri ApiBase { get; } = new("https://melrotro.example/");
+    /// <summary>Production API origin; MELROTRO_API points it at another server.</summary>
+    public static Uri ApiBase { get; } = new(Environment.GetEnvironmentVariable("MELROTRO_API") is { Length: > 0 } api
+        ? api : "https://melrotro.example/");
     /// <summary>Public unauthenticated update feed.</summary>
     public static Uri Updates { get; } = new(ApiBase, "api/updates");
     /// <summary>Windows release downloads.</summary>
@@ -77,7 +78,7 @@ public sealed class LicenseHttpClient : ILicenseTransport
         return status switch
         {
             403 => new LicenseValidation.Denied(payload?.Reason == "device_limit_reached"
-                ? LicenseDenial.DeviceLimitReached : LicenseDenial.Expired),
+                ? LicenseDenial.DeviceLimit : LicenseDenial.Canceled),
             404 => new LicenseValidation.Denied(LicenseDenial.NotFound),
             _ => new LicenseValidation.Denied(LicenseDenial.Invalid),
         };

@@ -147,7 +147,7 @@ public sealed partial class ClaudeProvider(
 
     private UsageReading Failed(ReadingStatus status, DateTimeOffset now)
     {
-        return UsageReading.Failed(Id, ConnectionCatalog.Title(Id), ProviderSymbol.Claude, status, lastSuccess:now);
+        return UsageReading.Failed(Id, ConnectionCatalog.Title(Id), ProviderSymbol.Claude, status, now: now);
     }
 
     /// <summary>The CLI binary's path, or null when none is found.</summary>
@@ -260,7 +260,7 @@ public sealed partial class ClaudeProvider(
                 session ? "Current session" : WeekLabel(week),
                 percent / 100,
                 reset,
-                session ? WindowKind.Rolling : WindowKind.Calendar,
+                session ? WindowKind.Standard : WindowKind.Weekly,
                 session ? null : 7 * 24 * 3600));
         }
 
@@ -308,9 +308,16 @@ public sealed partial class ClaudeProvider(
                 DateTimeStyles.AllowWhiteSpaces,
                 out var parsed))
         {
-            // An unreadable reset leaves the window without a time rather than dropping its
-            // percentage.
-            return null;
+            // A session reset may carry only its clock ("2pm", "7:36am"): the next such time in the
+            // screen's zone. Anything else unreadable leaves the window without a time rather than
+            // dropping its percentage.
+            if (!DateTime.TryParseExact(body, ["h:mm tt", "h tt"], CultureInfo.InvariantCulture,
+                    DateTimeStyles.AllowWhiteSpaces, out var clock))
+                return null;
+            var local = TimeZoneInfo.ConvertTime(now, zone).DateTime;
+            var next = local.Date.Add(clock.TimeOfDay);
+            if (next <= local) next = next.AddDays(1);
+            return new DateTimeOffset(next, zone.GetUtcOffset(next));
         }
 
         // The year search runs in the screen's zone, so "Dec 31" read just after midnight on Jan 1

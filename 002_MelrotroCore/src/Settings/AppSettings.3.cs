@@ -38,12 +38,3 @@ public enum SettingsPage
     Accounts, Deepseek, Ollama, LmStudio, Endpoints, Appearance, Notifications, LiveActivities,
     IslandTabs, HomeWidgets, KeysDisplays, General, License
 }
-
-/// Interface language. System follows macOS; the rest are fixed.
-public enum AppLanguage
-{
-    /// <summary>
-    /// System comes first, so it is the default value of the enum.
-    /// </summary>
-    System, Portuguese, English, German, French, Spanish, Dutch
-}

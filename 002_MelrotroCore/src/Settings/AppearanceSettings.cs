@@ -39,18 +39,18 @@ public sealed record AppearanceSettings
     public RenewalStyle Renewal { get; init; } = RenewalStyle.Date;
     public bool ShowPace { get; init; }
     public bool ShowSpark { get; init; } = true;
-    public WeeklyRingStyle WeeklyRing { get; init; } = WeeklyRingStyle.Stacked;
+    public WeeklyRingStyle WeeklyRing { get; init; } = WeeklyRingStyle.Outside;
     public bool ClaudeDailyRing { get; init; }
     public NotchVisibility Visibility { get; init; } = NotchVisibility.Hover;
     public NotchOpenTrigger OpenTrigger { get; init; } = NotchOpenTrigger.Click;
     public bool Haptics { get; init; } = true;
-    public NotchStyle NotchStyle { get; init; } = NotchStyle.Usage;
+    public NotchStyle NotchStyle { get; init; } = NotchStyle.Classic;
     public bool FoldForFullscreen { get; init; } = true;
     public NotchEdge Edge { get; init; } = NotchEdge.Top;
     public EdgeOffsets Offsets { get; init; } = new();
     public NotchSurface Surface { get; init; } = NotchSurface.Solid;
     public NotchSizeMode SizeMode { get; init; } = NotchSizeMode.Preset;
-    public NotchPreset Preset { get; init; } = NotchPreset.Regular;
+    public NotchPreset Preset { get; init; } = NotchPreset.Medium;
     public double CustomScale { get; init; } = 1.0;
     public double WatchLimit { get; init; } = 0.5;
     public double CriticalLimit { get; init; } = 0.7;

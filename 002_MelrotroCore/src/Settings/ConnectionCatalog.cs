@@ -31,7 +31,7 @@ public static class ConnectionCatalog
     /// and Codex start connected.
     /// </summary>
     public static IReadOnlyList<AccountPreference> DefaultPreferences() =>
-        BaseIds.Select(id => new AccountPreference(id, StartsConnected(id), Placeholder: false, Nickname: "")).ToList();
+        BaseIds.Select(id => new AccountPreference(id, StartsConnected(id), Muted: false, Nickname: "")).ToList();
 
     /// <summary>
     /// Covers the base id and every discovered profile under it, so "claude-work" starts connected
@@ -268,7 +268,7 @@ public static class ConnectionCatalog
         // Listed ids with no saved row are added after the saved rows, in listed order, with the
         // same defaults as DefaultPreferences.
         result.AddRange(listed.Where(id => !seen.Contains(id))
-            .Select(id => new AccountPreference(id, StartsConnected(id), Placeholder: false, Nickname: "")));
+            .Select(id => new AccountPreference(id, StartsConnected(id), Muted: false, Nickname: "")));
         return result;
     }
 
@@ -389,7 +389,7 @@ public static class ConnectionCatalog
     // name and sign-in copy, not a fictional quota.
     public static UsageReading Placeholder(string id, string nickname, AppLanguage language, DateTimeOffset? now = null) =>
         new(id, nickname.Length == 0 ? Title(id) : nickname, Symbol(id),
-            System.Array.Empty<UsageWindow>(), ReadingStatus.LowConfidence, now ?? DateTimeOffset.Now,
+            System.Array.Empty<UsageWindow>(), ReadingStatus.NeedsAuth, now ?? DateTimeOffset.Now,
             null, null, null, Explanation(id, language), ReadingKind.Quota);
 
     // True for `prefix` followed by a suffix, or for `prefix` alone with an empty suffix.

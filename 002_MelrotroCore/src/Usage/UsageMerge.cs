@@ -6,7 +6,7 @@ public static class UsageMerge
     /// A connected or needs-auth answer replaces what stood. Anything else keeps a
     /// previous ring, marked stale, and only has its timing advanced.
     public static UsageReading Apply(UsageReading fresh, UsageReading? previous) =>
-        fresh.Status is ReadingStatus.Connected or ReadingStatus.NeedsAuth ? fresh
+        fresh.Status is ReadingStatus.Live or ReadingStatus.NeedsAuth ? fresh
         : previous is null || !previous.ShowsRing ? fresh
         : previous with
         {

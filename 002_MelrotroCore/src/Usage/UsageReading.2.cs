@@ -13,8 +13,3 @@ public enum ProviderSymbol
 public enum ReadingKind { Quota, Model, Pricing }
 
 public enum ReadingStatus { Live, Stale, NeedsAuth, Error }
-
-/// <summary>
-/// Weekly is the window the limits ring can trace as a separate quota.
-/// </summary>
-public enum WindowKind { Standard, Weekly, Extra }

@@ -14,7 +14,7 @@ public sealed record UsageReading(
     ReadingStatus Status,
     [property: JsonConverter(typeof(Melrotro.Core.Support.UnixSecondsConverter))]
     DateTimeOffset FetchedAt,
-    [property: JsonIgnore(Condition = JsonIgnoreCondition.WhenWritingNull)] double? RetryAfter,
+    [property: JsonIgnore(Condition = JsonIgnoreCondition.WhenWritingNull)] double? RetryAfter = null,
     [property: JsonIgnore(Condition = JsonIgnoreCondition.WhenWritingNull)] string? Plan = null,
     [property: JsonIgnore(Condition = JsonIgnoreCondition.WhenWritingNull)] string? Account = null,
     [property: JsonIgnore(Condition = JsonIgnoreCondition.WhenWritingNull)] string? Detail = null,
@@ -23,7 +23,7 @@ public sealed record UsageReading(
     /// A connected or stale reading shows a ring; a quota reading also needs at
     /// least one window to draw.
     [JsonIgnore]
-    public bool ShowsRing => Status is ReadingStatus.Connected or ReadingStatus.Stale
+    public bool ShowsRing => Status is ReadingStatus.Live or ReadingStatus.Stale
         && (Kind != ReadingKind.Quota || Windows.Count > 0);
 
     /// A reading with no windows, for a provider that could not be read.

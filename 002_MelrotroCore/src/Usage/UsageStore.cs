@@ -222,15 +222,15 @@ public sealed class UsageStore(
                 {
                     if (fresh.RetryAfter is { } seconds)
                         blockedUntil[provider.Id] = now.Adding(Math.Max(MinimumBackoff, seconds));
-                    else if (fresh.Status is ReadingStatus.Connected)
+                    else if (fresh.Status is ReadingStatus.Live)
                         blockedUntil.Remove(provider.Id);
 
                     merged = UsageMerge.Apply(fresh, lastGood.GetValueOrDefault(provider.Id));
 
                     // Only a connected reading with a ring is kept to fall back on; one
                     // that needs auth, or is connected without a ring, clears it.
-                    if (merged.Status is ReadingStatus.Connected && merged.ShowsRing) lastGood[provider.Id] = merged;
-                    else if (merged.Status is ReadingStatus.NeedsAuth or ReadingStatus.Connected) lastGood.Remove(provider.Id);
+                    if (merged.Status is ReadingStatus.Live && merged.ShowsRing) lastGood[provider.Id] = merged;
+                    else if (merged.Status is ReadingStatus.NeedsAuth or ReadingStatus.Live) lastGood.Remove(provider.Id);
                 }
 
                 results.Add(merged);
