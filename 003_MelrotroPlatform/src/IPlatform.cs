@@ -1,14 +1,10 @@
 using Melrotro.Core;
 using Melrotro.Core.Activity;
-using Melrotro.Core.Capture;
 using Melrotro.Core.Clipboard;
-using Melrotro.Core.FileShelf;
 using Melrotro.Core.Island;
 using Melrotro.Core.Providers;
-using Melrotro.Core.Providers.Integrations;
 using Melrotro.Core.Settings;
 using Melrotro.Core.Support;
-using Melrotro.Core.Version;
 using System;
 using System.Collections.Generic;
 using System.Net.Http;

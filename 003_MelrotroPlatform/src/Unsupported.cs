@@ -7,12 +7,9 @@ using System.Collections.Generic;
 using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
-using Melrotro.Core.Capture;
 using Melrotro.Core.Clipboard;
-using Melrotro.Core.FileShelf;
 using Melrotro.Core.Island;
 using Melrotro.Core.Providers;
-using Melrotro.Core.Providers.Integrations;
 using Melrotro.Core.Support;
 
 namespace Melrotro.Platform;
