@@ -153,7 +153,7 @@ public sealed class ActivityHub : IDisposable
         var just = completion.Observe(sessions);
         // Only the first running session counts; with several running, BusyProviderId names just
         // that one.
-        var running = sessions.FirstOrDefault(session => session.Phase == AgentPhase.Running);
+        var running = sessions.FirstOrDefault(session => session.Phase == AgentPhase.Busy);
         BusyProviderId = running?.ProviderId;
         usage.SetAgentBusy(running is not null);
 
@@ -169,11 +169,11 @@ public sealed class ActivityHub : IDisposable
 
         // The finished session goes to the inbox; a failed one carries its detail.
         var language = settings.Snapshot.Appearance.Language;
-        var failed = just.Phase == AgentPhase.Failed;
+        var failed = just.Phase == AgentPhase.Waiting;
         inbox.Receive(
             "Cursor",
             ActivityCopy.Title(just, language),
-            failed ? ActivityCopy.Detail(just, language) : ActivityCopy.Phase(AgentPhase.Finished, language),
+            failed ? ActivityCopy.Detail(just, language) : ActivityCopy.Phase(AgentPhase.Success, language),
             null);
     }
 
@@ -312,7 +312,7 @@ public sealed class ActivityHub : IDisposable
 
     private void OnClipboardCaptured(object? sender, ClipboardEntry? entry)
     {
-        if (!Island.Activities.Screenshots || entry is not { Kind: ClipboardKind.Image, FilePath: { } path }
+        if (!Island.Activities.Screenshots || entry is not { Kind: ClipboardKind.FileRef, FilePath: { } path }
             || !ShelfStore.IsScreenClip(path))
         {
             return;
