@@ -3,15 +3,12 @@ using Avalonia.Controls;
 using Avalonia.Input;
 using Avalonia.Media;
 using Avalonia.Media.Imaging;
-using Melrotro.App.Theming;
-using Melrotro.Core.Competition;
 using Melrotro.Core.Geometry;
 using Melrotro.Core.Island;
 using Melrotro.Core.Localization;
 using Melrotro.Core.Motion;
 using Melrotro.Core.Settings;
 using Melrotro.Core.Shelf;
-using Melrotro.Core.Theming;
 
 namespace Melrotro.App.Notch;
 

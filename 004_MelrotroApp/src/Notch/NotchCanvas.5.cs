@@ -10,15 +10,11 @@ using Avalonia.Media;
 using Avalonia.Media.Imaging;
 using Avalonia.Threading;
 using Melrotro.Core.Activity;
-using Melrotro.Core.Appearance;
-using Melrotro.Core.Branding;
-using Melrotro.Core.Display;
 using Melrotro.Core.Geometry;
 using Melrotro.Core.Island;
 using Melrotro.Core.Localization;
 using Melrotro.Core.Motion;
 using Melrotro.Core.Settings;
-using Melrotro.Core.Soul;
 using Melrotro.Core.Usage;
 
 namespace Melrotro.App.Notch;

@@ -9,7 +9,6 @@ using Melrotro.Core.Motion;
 using Melrotro.Core.Settings;
 using Avalonia.Controls.Shapes;
 using Melrotro.Core.Localization;
-using Melrotro.Core.Shortcuts;
 
 namespace Melrotro.App.Notch;
 

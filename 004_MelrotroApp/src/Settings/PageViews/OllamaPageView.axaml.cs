@@ -11,7 +11,7 @@ namespace Melrotro.App.Settings.PageViews;
 /// </summary>
 
 
-public sealed class OllamaPageView : UserControl
+public sealed partial class OllamaPageView : UserControl
 
 {
     /// <summary>
@@ -19,16 +19,4 @@ public sealed class OllamaPageView : UserControl
     /// </summary>
     public OllamaPageView() { this.InitializeComponent(); }
 
-    /// <summary>
-    /// Passing false skips loading the markup, so the page has none of its controls or compiled
-    /// bindings.
-    /// </summary>
-    [global::System.CodeDom.Compiler.GeneratedCode("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "12.1.6.0")]
-    [global::System.Diagnostics.CodeAnalysis.ExcludeFromCodeCoverage]
-    public void InitializeComponent(bool loadXaml = true)
-    {
-        if (loadXaml) {
-            global::Avalonia.Markup.Xaml.AvaloniaXamlLoader.Load(this);
-        }
-    }
 }

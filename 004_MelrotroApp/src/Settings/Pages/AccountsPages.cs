@@ -1,7 +1,6 @@
 using System.Collections.ObjectModel;
 using Melrotro.Core;
 using Melrotro.Core.Settings;
-using Melrotro.Core.Texts;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Melrotro.Platform;

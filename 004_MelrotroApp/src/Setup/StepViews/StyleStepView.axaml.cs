@@ -1,7 +1,5 @@
 using Avalonia.Controls;
-using Melrotro.App.Assets;
 using Melrotro.App.Controls;
-using Melrotro.App.Setup.ViewModels;
 
 namespace Melrotro.App.Setup.StepViews;
 
