@@ -175,8 +175,8 @@ internal sealed class WindowsMedia : IMediaSource, IDisposable
                 DateTimeOffset.Now,
                 current.SourceAppUserModelId,
                 FriendlyName(current.SourceAppUserModelId),
-                info.Controls.IsNextEnabled,
-                info.Controls.IsPreviousEnabled));
+                info.IsShuffleActive == true,
+                info.AutoRepeatMode is not (null or global::Windows.Media.MediaPlaybackAutoRepeatMode.None)));
         }
         catch (Exception e) when (e is COMException or InvalidOperationException or ArgumentException)
         {
@@ -219,7 +219,7 @@ internal sealed class WindowsMedia : IMediaSource, IDisposable
     // same timeline, not an event.
     private static bool SameReading(NowPlaying previous, NowPlaying next)
     {
-        // Any differing field is a real event (track, artwork, app, controls) — propagate at once.
+        // Any differing field is a real event (track, artwork, app, shuffle, repeat) — propagate at once.
         if (next with { Position = previous.Position, AnchoredAt = previous.AnchoredAt } != previous) return false;
         // Example: 10 s position anchored, read again 2 s later reporting 12.4 s gives a 0.4 s gap
         // and is swallowed; a jump to 30 s is a seek and propagates.

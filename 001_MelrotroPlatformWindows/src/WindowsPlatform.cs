@@ -1,0 +1,37 @@
+using System.Runtime.Versioning;
+using Melrotro.Core.Clipboard;
+
+namespace Melrotro.Platform.Windows;
+
+/// <summary>
+/// The desktop platform with the Windows adapters in place of the Unsupported ones. Media reads
+/// nothing until <see cref="InitializeAsync"/> has attached it to the system's sessions.
+/// </summary>
+[SupportedOSPlatform("windows10.0.19041.0")]
+public sealed class WindowsPlatform : DesktopPlatform, IDisposable
+{
+    private readonly WindowsMedia media = new();
+    private readonly WindowsMicrophone microphone = new();
+    private readonly WindowsClipboard clipboard = new();
+
+    public WindowsPlatform(IKnownFolders? folders = null) : base(folders) =>
+        Secrets = new WindowsSecrets(Folders.Data);
+
+    public override string Name => "Windows";
+    public override IMediaSource Media => media;
+    public override IMicMonitor Microphone => microphone;
+    public override ISecretStore Secrets { get; }
+    public override IFileThumbnails Thumbnails { get; } = new WindowsThumbnails();
+    public override IToast Toast { get; } = new WindowsToast();
+    public override IClipboardSource Clipboard => clipboard;
+
+    public Task InitializeAsync() => media.InitializeAsync();
+
+    public void Dispose()
+    {
+        clipboard.Dispose();
+        microphone.Dispose();
+        media.Dispose();
+        Http.Dispose();
+    }
+}
