@@ -127,15 +127,15 @@ internal static class IslandIcons
     /// <summary>The mark a tab resolves to, and whether it is drawn filled.</summary>
     public static (SymbolMark Mark, bool Filled) Tab(IslandTab tab) => tab switch
     {
-        IslandTab.Dashboard => (LampDesk, true),
-        IslandTab.Camera => (Viewfinder, false),
-        IslandTab.Notifications => (Bell, true),
-        IslandTab.FileTray => (Tray, true),
+        IslandTab.Home => (LampDesk, true),
+        IslandTab.Mirror => (Viewfinder, false),
+        IslandTab.Inbox => (Bell, true),
+        IslandTab.Shelf => (Tray, true),
         IslandTab.Timer => (Timer, false),
-        IslandTab.Notepad => (NoteText, false),
-        IslandTab.Checklist => (Checklist, false),
+        IslandTab.Notes => (NoteText, false),
+        IslandTab.Todos => (Checklist, false),
         IslandTab.Calendar => (Calendar, false),
-        IslandTab.Pomodoro => (Bolt, true),
+        IslandTab.Shortcuts => (Bolt, true),
         _ => (Sparkles, true),
     };
 

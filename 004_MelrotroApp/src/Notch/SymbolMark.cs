@@ -124,7 +124,7 @@ internal sealed partial class SymbolMark
                     source.PixelSize, new Vector(96, 96),
                     PixelFormats.Bgra8888, AlphaFormat.Premul);
                 using var frame = buffer.Lock();
-                source.CopyPixels(frame);
+                source.CopyPixels(frame, AlphaFormat.Premul);
                 // Rows can be padded past width times 4 bytes, so rows are indexed by RowBytes
                 // rather than by the width.
                 var stride = frame.RowBytes;

@@ -1,3 +1,4 @@
+using Avalonia;
 using System;
 using System.IO;
 using System.Linq;

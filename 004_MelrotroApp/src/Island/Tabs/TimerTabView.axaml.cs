@@ -20,7 +20,7 @@ internal sealed partial class TimerTabView : UserControl
     {
         InitializeComponent();
         FocusBtn.Click += (_, _) => SetMode(TimerMode.Focus);
-        BreakBtn.Click += (_, _) => SetMode(TimerMode.Break);
+        BreakBtn.Click += (_, _) => SetMode(TimerMode.BreakTime);
         StartBtn.Click += (_, _) => clock?.Begin();
         // Ruler snaps to multiples of 5 between 5 and 60, so the value cast to int is whole
         // minutes; before Bind the change is dropped because clock is null.
