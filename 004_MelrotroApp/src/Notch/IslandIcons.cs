@@ -142,7 +142,7 @@ internal static class IslandIcons
     /// <summary>One mark at its scaled size, centred on the box handed in.</summary>
     public static void Draw(
         DrawingContext context, SymbolMark mark, double size, IBrush brush, Rect box,
-        bool filled, double stroke = StrokeWeight)
+        bool filled = false, double stroke = StrokeWeight)
     {
         // At size 16 the span is 16 × 1.25 × 1.2 = 24, centred in the box; a box smaller than the
         // span gives a negative offset and the mark overhangs it.

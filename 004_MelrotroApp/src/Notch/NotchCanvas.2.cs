@@ -158,7 +158,7 @@ internal sealed partial class NotchCanvas : Control
         var t = DateTime.UtcNow.Ticks / (double)TimeSpan.TicksPerSecond;
         switch (phase)
         {
-            case AgentPhase.Running:
+            case AgentPhase.Busy:
                 // Open C arc turning at 1.1 s per revolution.
                 Spinning = true;
                 // Taking time modulo 1.1 gives a full turn every 1.1 s. For example, t = 12.65
@@ -177,7 +177,7 @@ internal sealed partial class NotchCanvas : Control
                 using (context.PushOpacity(alpha))
                     context.DrawEllipse(NotchPalette.Focus, null, centre, radius, radius);
                 break;
-            case AgentPhase.Done:
+            case AgentPhase.Success:
                 context.DrawEllipse(NotchPalette.Calm, null, centre, radius, radius);
                 break;
             default:

@@ -20,7 +20,7 @@ internal sealed partial class NotchCanvas : Control
 {
     public NotchCanvas()
     {
-        TextOptions.SetTextRenderingMode(this, TextRenderingMode.Antialias);
+        RenderOptions.SetTextRenderingMode(this, TextRenderingMode.Antialias);
     }
 
     public NotchHost? Host { get; set; }
@@ -138,7 +138,7 @@ internal sealed partial class NotchCanvas : Control
         // A stage under one pixel in either size draws nothing at all, not even the outline.
         if (stage.Width < 1 || stage.Height < 1) return;
 
-        var outline = NotchOutline.Path(stage, appearance.Edge, host.BottomRadius, host.Shoulder, appearance.NotchStyle == NotchStyle.Island);
+        var outline = NotchOutline.Path(stage, appearance.Edge, host.BottomRadius, host.Shoulder, appearance.NotchStyle == NotchStyle.Floating);
         context.DrawGeometry(NotchPalette.Surface(appearance.Surface), null, Geometry(outline));
 
         // Hit lists are rebuilt by this pass, so a point tests against what was last drawn; the
@@ -467,7 +467,7 @@ internal sealed partial class NotchCanvas : Control
         switch (gesture)
         {
             case TimerGesture.FocusMode: clock.Mode = TimerMode.Focus; break;
-            case TimerGesture.BreakMode: clock.Mode = TimerMode.Break; break;
+            case TimerGesture.BreakMode: clock.Mode = TimerMode.BreakTime; break;
             case TimerGesture.Start:
                 clock.Begin();
                 // Starting a run minimises the island unless it is set to show on hover.
@@ -567,7 +567,7 @@ internal sealed partial class NotchCanvas : Control
     private static System.Globalization.CultureInfo CalendarCulture(AppLanguage language) =>
         System.Globalization.CultureInfo.GetCultureInfo(language.Resolved() switch
         {
-            AppLanguage.PortugueseBrazil => "pt-BR",
+            AppLanguage.Portuguese => "pt-BR",
             AppLanguage.German => "de-DE",
             AppLanguage.French => "fr-FR",
             AppLanguage.Spanish => "es-ES",

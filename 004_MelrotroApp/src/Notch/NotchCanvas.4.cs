@@ -726,7 +726,7 @@ internal sealed partial class NotchCanvas : Control
                             tab.Title(language),
                             13 * fit,
                             NotchPalette.InkBrush,
-                            emphasized: true)
+                            bold: true)
                         : null;
 
                     double width2 = mark + (caption is null
@@ -853,7 +853,7 @@ internal sealed partial class NotchCanvas : Control
             // Near full ink at rest, brightening fully under the pointer.
             using (context.PushOpacity(0.82 + (0.18 * hot)))
             {
-                IslandIcons.Draw(context, mark, size, NotchPalette.InkBrush, box, filled, width: 2.3);
+                IslandIcons.Draw(context, mark, size, NotchPalette.InkBrush, box, filled, stroke: 2.3);
             }
         }
 
@@ -915,7 +915,7 @@ internal sealed partial class NotchCanvas : Control
                 Brushes.Black,
                 body,
                 true,
-                width: 2.05);
+                stroke: 2.05);
         }
     }
 

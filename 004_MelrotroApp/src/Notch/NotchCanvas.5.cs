@@ -104,7 +104,7 @@ internal sealed partial class NotchCanvas : Control
         var appearance = host.Settings.Appearance;
         var baseW = host.NotchSize.Width;
         var vertical = appearance.Edge.IsVertical();
-        var flush = appearance.NotchStyle == NotchStyle.Logical;
+        var flush = appearance.NotchStyle == NotchStyle.Classic;
         // The vertical wings bloom by crossfade -- the same fade the non-mac layouts use, so the switch doesn't snap.
         var bloom = Math.Clamp((vertical ? 1.0 : Math.Clamp((stage.Width - baseW) / Math.Max(live.CapsuleExtra, 1), 0, 1)) - WelcomeStep, 0, 1) / (1 - WelcomeStep);
         if (bloom <= 0.01) return;
@@ -289,8 +289,8 @@ internal sealed partial class NotchCanvas : Control
             case LiveKind.Limit(var _, var percent, var tone):
                 (text, brush, isSymbol) = (percent, tone switch
                 {
-                    LimitTone.Low => Severe,
-                    LimitTone.Remaining => Ample,
+                    LimitTone.Critical => Severe,
+                    LimitTone.Renewed => Ample,
                     _ => Attention
                 }, false);
                 break;

@@ -18,10 +18,10 @@ internal sealed partial class NotchCanvas : Control
 	{
 		switch (widget)
 		{
-			case HomeWidget.NowPlaying when host.NowPlaying is { } now:
+			case HomeWidget.Media when host.NowPlaying is { } now:
 				DrawCompactPlayer(context, column, now, scale);
 				break;
-			case HomeWidget.NowPlaying:
+			case HomeWidget.Media:
 				DrawNothingPlaying(context, column, scale, language);
 				break;
 			case HomeWidget.Todos:
@@ -33,7 +33,7 @@ internal sealed partial class NotchCanvas : Control
 			case HomeWidget.Mirror:
 				DrawHomeMirror(context, host, column, scale, language);
 				break;
-			case HomeWidget.QuickNote:
+			case HomeWidget.Notes:
 				DrawHomeNotes(context, host, column, scale);
 				break;
 			case HomeWidget.Timer:

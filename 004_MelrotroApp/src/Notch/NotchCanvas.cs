@@ -155,8 +155,8 @@ internal sealed partial class NotchCanvas : Control
     static List<UsageReading> AgentAccounts(IReadOnlyList<UsageReading> readings)
     {
         var accounts = new List<UsageReading>();
-        accounts.AddRange(readings.Where(r => r.Kind == ReadingKind.Subscription));
-        accounts.AddRange(readings.Where(r => r.Kind != ReadingKind.Subscription));
+        accounts.AddRange(readings.Where(r => r.Kind == ReadingKind.Quota));
+        accounts.AddRange(readings.Where(r => r.Kind != ReadingKind.Quota));
         return accounts;
     }
 
@@ -289,7 +289,7 @@ internal sealed partial class NotchCanvas : Control
         // the animated value, not the target.
         var scroll = Motion.Value("agent:strip", agentsOffset, NotchMotion.Tab);
         var pinned = host.Settings.Island.PinnedProviderId;
-        var live = host.AgentSessions.Where(session => session.Phase != AgentPhase.Ended).ToList();
+        var live = host.AgentSessions.Where(session => session.Phase != AgentPhase.Idle).ToList();
 
         using (context.PushClip(area))
         {
@@ -337,7 +337,7 @@ internal sealed partial class NotchCanvas : Control
             y = DrawCardContent(context, reading, hasTrend, inner, y, options, s, language, now);
             // The trend block is shown for non-subscription cards and for subscriptions that draw
             // meters, never below a sign-in prompt.
-            if (hasTrend && (reading.ShowsRing || reading.Kind != ReadingKind.Subscription))
+            if (hasTrend && (reading.ShowsRing || reading.Kind != ReadingKind.Quota))
                 DrawTrendBlock(context, reading.Id, trend!, inner, y + 8 * s, s, language, now);
         }
     }
@@ -385,7 +385,7 @@ internal sealed partial class NotchCanvas : Control
     /// </summary>
     static string? PlanBadge(UsageReading reading)
     {
-        if (reading.Kind != ReadingKind.Subscription)
+        if (reading.Kind != ReadingKind.Quota)
             return null;
         var plan = reading.Plan?.Trim();
         if (string.IsNullOrEmpty(plan))
@@ -432,14 +432,14 @@ internal sealed partial class NotchCanvas : Control
         }
 
         var x = row.X + 12 * s;
-        var action = Clipped(ActivityCopy.Action(lead, language), 11 * s, lead.Phase == AgentPhase.Working ? NotchPalette.Focus : NotchPalette.Dim, FontWeight.Medium, Math.Max(1, right - x));
+        var action = Clipped(ActivityCopy.Action(lead, language), 11 * s, lead.Phase == AgentPhase.Busy ? NotchPalette.Focus : NotchPalette.Dim, FontWeight.Medium, Math.Max(1, right - x));
         context.DrawText(action, new Point(x, row.Center.Y - action.Height / 2));
         return row.Bottom;
     }
 
     double DrawCardContent(DrawingContext context, UsageReading reading, bool hasTrend, Rect inner, double y, RingOptions options, double s, AppLanguage language, DateTimeOffset now)
     {
-        if (reading.Kind == ReadingKind.Subscription && reading.ShowsRing)
+        if (reading.Kind == ReadingKind.Quota && reading.ShowsRing)
         {
             // When a trend block follows, only two window rows are drawn, to leave room for it;
             // otherwise up to three.
@@ -453,11 +453,11 @@ internal sealed partial class NotchCanvas : Control
             return y;
         }
 
-        if (reading.Kind == ReadingKind.Subscription)
+        if (reading.Kind == ReadingKind.Quota)
         {
             // A signed-out account gets its provider's sign-in prompt; any other subscription
             // without meters gets a generic read-failure message.
-            var message = Text(reading.Status == ReadingStatus.SignedOut
+            var message = Text(reading.Status == ReadingStatus.NeedsAuth
                     ? ConnectionCatalog.SignInPrompt(reading.Id, language)
                     : Copy.Text("Não foi possível ler o uso. Confira a conexão da conta.", "Couldn't read usage. Check the account connection.", language),
                 12 * s, NotchPalette.Dim, false, FontWeight.Medium);

@@ -7,6 +7,7 @@ using Avalonia.Input.Platform;
 using Avalonia.Interactivity;
 using Avalonia.Media;
 using Avalonia.Platform;
+using Avalonia.Platform.Storage;
 using Avalonia.Threading;
 using Melrotro.App.Island;
 using Melrotro.App.Settings;
@@ -380,7 +381,7 @@ internal sealed partial class NotchHost : IDisposable
         var step = 0;
         State.SetDemoRunning(true);
         State.SelectTab(tabs[0], tabs);
-        State.Open(pinned: true);
+        State.PinOpen();
         demoTimer?.Stop();
         demoTimer = new DispatcherTimer(DemoDwell, DispatcherPriority.Normal, (_, _) =>
         {
@@ -389,9 +390,9 @@ internal sealed partial class NotchHost : IDisposable
             // Each tab is shown for DemoDwell. After the last one, the welcome is shown and the
             // timer interval is stretched to hold it.
             if (++step < tabs.Count) { State.SelectTab(tabs[step], tabs); return; }
-            // The demo ends only once the intro has reached Collapsing. Until then each tick shows
-            // the welcome again.
-            if (State.Intro != Melrotro.Core.Island.IntroStep.Collapsing)
+            // The demo ends once the welcome has been held for one tick; until then the tick shows
+            // it.
+            if (State.Intro != Melrotro.Core.Island.IntroStep.Welcome)
             {
                 State.ShowWelcome();
                 if (demoTimer is not null) demoTimer.Interval = DemoWelcomeHold;
@@ -439,8 +440,8 @@ internal sealed partial class NotchHost : IDisposable
         Peeking: State.Peeking,
         Tab: State.Tab,
         Intro: State.Intro,
-        LiveExtra: ClosedLive?.CapsuleExtra ?? 0,
-        LiveDepth: ClosedLive?.CapsuleDepth ?? 0);
+        CapsuleExtra: ClosedLive?.CapsuleExtra ?? 0,
+        CapsuleDepth: ClosedLive?.CapsuleDepth ?? 0);
 
     LiveKind? ClosedLive => State.IsOpen ? null : ActiveLive;
 
@@ -454,7 +455,8 @@ internal sealed partial class NotchHost : IDisposable
         screenPixels = screenObj.Bounds;
         screen = new RectD(0, 0, screenPixels.Width / scaling, screenPixels.Height / scaling);
         var notchWidth = NotchGeometry.ResolvedNotchWidth(
-            appearance.NotchWidth, NotchGeometry.FallbackNotch.Width);
+            appearance.NotchWidth, NotchGeometry.FallbackNotch.Width,
+            services.Platform.Screens.All.FirstOrDefault(s => s.IsPrimary)?.NotchWidth);
         notch = NotchGeometry.NotchRect(screen, notchWidth, appearance.ResolvedNotchHeight);
         // The window must span the widest possible state, otherwise the spring animates past the
         // resize and pops. Position by the full frame's own origin, not by replaying its size.
@@ -593,7 +595,7 @@ internal sealed partial class NotchHost : IDisposable
         if (tick % 40 == 0) overlay.BringToFront();
         if (State.IsOpen && NowPlaying is { Playing: true } && tick % 10 == 0)
             canvas.InvalidateVisual();
-        if (State.IsOpen && State.Tab is IslandTab.Widgets or IslandTab.Timer
+        if (State.IsOpen && State.Tab is IslandTab.Home or IslandTab.Timer
             && Clock.HasRunning && (Clock.Tick() || tick % 10 == 0))
             canvas.InvalidateVisual();
 
@@ -687,7 +689,7 @@ internal sealed partial class NotchHost : IDisposable
         // larger than 8 DIPs, so a half-drawn panel never shows a live text box.
         if (spec is not { } s || s.Bounds.Width <= 8 || s.Bounds.Height <= 8
             || ContentOpacity <= 0.35 || !State.IsOpen
-            || State.Tab is not (IslandTab.Widgets or IslandTab.Tasks))
+            || State.Tab is not (IslandTab.Home or IslandTab.Todos))
         {
             if (taskField.IsVisible)
             {
@@ -705,7 +707,7 @@ internal sealed partial class NotchHost : IDisposable
         taskField.FontSize = s.FontSize;
         taskField.Padding = new Avalonia.Thickness(s.LeadPadding, 0, 0, 0);
         taskField.CornerRadius = new Avalonia.CornerRadius(s.Corner);
-        if (taskField.PlaceholderText != s.Placeholder) taskField.PlaceholderText = s.Placeholder;
+        if (taskField.Watermark != s.Placeholder) taskField.Watermark = s.Placeholder;
     }
 
     void PlaceNoteEditor()
@@ -714,7 +716,7 @@ internal sealed partial class NotchHost : IDisposable
         var spec = canvas.NoteEditor;
         if (spec is not { } s || s.Bounds.Width <= 8 || s.Bounds.Height <= 8
             || ContentOpacity <= 0.35 || !State.IsOpen
-            || State.Tab is not (IslandTab.Widgets or IslandTab.Notes))
+            || State.Tab is not (IslandTab.Home or IslandTab.Notes))
         {
             if (noteField.IsVisible)
             {
@@ -892,7 +894,7 @@ internal sealed partial class NotchHost : IDisposable
             return;
         }
         e.DragEffects = DragDropEffects.Copy;
-        State.DropHover(true, fromShelf: true);
+        State.DropHover(true, shelf: true);
     }
 
     void OnShelfDragOver(object? sender, DragEventArgs e) =>
@@ -900,11 +902,11 @@ internal sealed partial class NotchHost : IDisposable
             ? DragDropEffects.Copy : DragDropEffects.None;
 
     void OnShelfDragLeave(object? sender, RoutedEventArgs e) =>
-        State.DropHover(false, fromShelf: false);
+        State.DropHover(false, shelf: false);
 
     async void OnShelfDrop(object? sender, DragEventArgs e)
     {
-        State.DropHover(false, fromShelf: false);
+        State.DropHover(false, shelf: false);
         if (!e.DataTransfer.Contains(DataFormat.File)) return;
         e.Handled = true;
         // Files are imported one at a time and in drop order, skipping items that have no local
@@ -924,7 +926,7 @@ internal sealed partial class NotchHost : IDisposable
             .OrderByDescending(entry => entry.At).FirstOrDefault();
         switch (latest?.Kind)
         {
-            case ClipboardKind.File:
+            case ClipboardKind.FileRef:
                 if (latest.FilePath is { Length: > 0 } path)
                 {
                     if (ShelfStore.IsScreenClip(path))
