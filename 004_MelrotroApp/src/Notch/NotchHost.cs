@@ -10,6 +10,7 @@ using Avalonia.Platform;
 using Avalonia.Platform.Storage;
 using Avalonia.Threading;
 using Melrotro.App.Island;
+using Melrotro.App.Services.Sound;
 using Melrotro.App.Settings;
 using Melrotro.Core.Activity;
 using Melrotro.Core.Clipboard;
@@ -962,6 +963,34 @@ internal sealed partial class NotchHost : IDisposable
             { UseShellExecute = false });
         }
         catch (Exception ex) when (ex is IOException or Win32Exception or InvalidOperationException) { }
+    }
+
+    /// <summary>
+    /// A state change fades the body with the state's content flag, on the change's spring (or at
+    /// once), relays the frame when asked, and republishes what the closed pill shows.
+    /// </summary>
+    void OnStateChanged(NotchChange change)
+    {
+        var shown = State.IsOpen && State.ShowContent ? 1 : 0;
+        if (change.Motion is { } spring) content.AnimateTo(shown, spring);
+        else content.Snap(shown);
+        if (change.Layout) Relayout(animated: change.Motion is not null);
+        // Leaving the island saves the note being typed.
+        if (wasOpen && !State.IsOpen) SaveNote();
+        wasOpen = State.IsOpen;
+        PublishLive();
+        PlaceComposer();
+        RefreshIsland();
+        StartAnimating();
+    }
+
+    /// <summary>The live kinds the host itself owns: music playing, a running timer, the pinned provider.</summary>
+    void PublishLive()
+    {
+        var lives = services.LiveKinds;
+        lives.Publish("music", Settings.Island.Activities.NowPlaying && NowPlaying is { Playing: true } ? new LiveKind.Music() : null);
+        lives.Publish("timer", Clock.HasRunning ? new LiveKind.Timer() : null);
+        lives.Publish("pinned", Settings.Island.PinnedProviderId is not null ? new LiveKind.Pinned() : null);
     }
 
     void RefreshIsland()
