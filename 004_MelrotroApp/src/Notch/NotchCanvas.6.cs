@@ -99,6 +99,10 @@ internal sealed partial class NotchCanvas : Control
                 Host?.MoveShelfItem(from, to);
             }
         }
+        else if (commit && shelfPress is { } press)
+        {
+            NotchHost.OpenShelfItem(press.File.FullPath);
+        }
         shelfPress = null;
         return true;
     }
