@@ -751,7 +751,6 @@ internal sealed partial class NotchHost : IDisposable
         noteField.LineHeight = s.FontSize * 1.5;
         noteField.FontWeight = s.Bold ? Avalonia.Media.FontWeight.Bold : Avalonia.Media.FontWeight.Normal;
         noteField.FontStyle = s.Italic ? Avalonia.Media.FontStyle.Italic : Avalonia.Media.FontStyle.Normal;
-        noteField.TextDecorations = s.Underline ? Avalonia.Media.TextDecorations.Underline : null;
         noteField.Opacity = s.Opacity;
         noteScale.ScaleX = s.Scale;
         noteScale.ScaleY = s.Scale;
