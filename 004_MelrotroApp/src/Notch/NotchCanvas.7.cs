@@ -13,8 +13,8 @@ namespace Melrotro.App.Notch;
 internal sealed partial class NotchCanvas : Control
 {
     #region Glyphs
-    private static readonly FontFamily UiFace = new("avares://Melrotro/Assets/Fonts#Inter");
-    private static readonly FontFamily RoundedFace = new("avares://Melrotro/Assets/Fonts#Nunito");
+    private static readonly FontFamily UiFace = new("avares://Melrotro/Assets/Fonts#Inter, $Default");
+    private static readonly FontFamily RoundedFace = new("avares://Melrotro/Assets/Fonts#Nunito, $Default");
     private static readonly Typeface RoundedBold = new(RoundedFace, weight: FontWeight.Bold);
     private static readonly Typeface RoundedSemi = new(RoundedFace, weight: FontWeight.SemiBold);
     private static readonly Typeface UiSemi = new(UiFace, weight: FontWeight.SemiBold);
