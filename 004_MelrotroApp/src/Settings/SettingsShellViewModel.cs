@@ -4,6 +4,7 @@ using System.Linq;
 using Avalonia;
 using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Media;
+using Avalonia.Threading;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Melrotro.App.Controls;
@@ -33,10 +34,10 @@ public sealed partial class SettingsShellViewModel : ObservableBase
         Add(SettingsPage.Appearance, Copy.Text("Aparência", "Appearance", language), VectorMark.MacWindow, filled: false, "#4085FF", "#1A61F2", new AppearancePageViewModel(services));
         Add(SettingsPage.LiveActivities, Copy.Text("Atividades", "Live Activities", language), VectorMark.Sparkles, filled: true, "#B873FF", "#7338E6", new LiveActivitiesPageViewModel(services));
         Add(SettingsPage.IslandTabs, Copy.Text("Abas", "Island Tabs", language), VectorMark.Grid2x2Fill, filled: true, "#FF9E47", "#E6611F", new IslandTabsPageViewModel(services));
-        Add(SettingsPage.Widgets, Copy.Text("Widgets", "Widgets", language), VectorMark.Rectangle3Group, filled: true, "#F273B3", "#BF408C", new WidgetsPageViewModel(services));
+        Add(SettingsPage.HomeWidgets, Copy.Text("Widgets", "Widgets", language), VectorMark.Rectangle3Group, filled: true, "#F273B3", "#BF408C", new WidgetsPageViewModel(services));
         Add(SettingsPage.KeysDisplays, Copy.Text("Teclas e telas", "Keys & Displays", language), VectorMark.Display, filled: false, "#59D173", "#1F9447", new KeysDisplaysPageViewModel(services));
         Add(SettingsPage.Accounts, Copy.Text("Contas", "Accounts", language), VectorMark.PersonCircle, filled: false, "#4FA6FF", "#0A6BFF", new AccountsPageViewModel(services));
-        Add(SettingsPage.DeepSeek, "DeepSeek", null, filled: false, "#4FA6FF", "#2563EB", new DeepSeekPageViewModel(services), indent: true, providerSymbol: "Deepseek");
+        Add(SettingsPage.Deepseek, "DeepSeek", null, filled: false, "#4FA6FF", "#2563EB", new DeepSeekPageViewModel(services), indent: true, providerSymbol: "Deepseek");
         Add(SettingsPage.Ollama, "Ollama", null, filled: false, "#8E8E93", "#5A5A5F", new OllamaPageViewModel(services), indent: true, providerSymbol: "Ollama");
         Add(SettingsPage.LmStudio, "LM Studio", null, filled: false, "#8785FF", "#5856D6", new LmStudioPageViewModel(services), indent: true, providerSymbol: "LmStudio");
         Add(SettingsPage.Endpoints, Copy.Text("Custom Endpoints", "Custom Endpoints", language), VectorMark.Network, filled: false, "#8785FF", "#5856D6", new EndpointsPageViewModel(services), indent: true);
@@ -57,7 +58,7 @@ public sealed partial class SettingsShellViewModel : ObservableBase
         CountConnected();
         // The count is recomputed on every settings change, since accounts can be enabled or
         // removed from other pages.
-        services.Settings.Changed += (_, _) => CountConnected();
+        services.Settings.Changed += (_, _) => Dispatcher.UIThread.Post(CountConnected);
     }
 
     public NotchServices Services { get; }
@@ -94,7 +95,7 @@ public sealed partial class SettingsShellViewModel : ObservableBase
     }
 
     /// <summary>Provider pages listed under Contas.</summary>
-    private static readonly SettingsPage[] ProviderPages = [SettingsPage.DeepSeek, SettingsPage.Ollama, SettingsPage.LmStudio];
+    private static readonly SettingsPage[] ProviderPages = [SettingsPage.Deepseek, SettingsPage.Ollama, SettingsPage.LmStudio];
 
     /// <summary>
     /// The gradient runs top to bottom, with the first colour at the top edge and the second at the

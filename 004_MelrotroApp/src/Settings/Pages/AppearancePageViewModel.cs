@@ -3,6 +3,7 @@ using Avalonia.Media;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Melrotro.App.Controls;
+using Melrotro.Core.Geometry;
 using Melrotro.Core.Settings;
 using Melrotro.Platform;
 
@@ -20,7 +21,7 @@ public sealed partial class AppearancePageViewModel : SettingsPageViewModel
         var appearance = Snapshot.Appearance;
 
         Surfaces = new SegmentOptions<NotchSurface>(
-            [NotchSurface.Liquid, NotchSurface.DarkGlass, NotchSurface.SolidBlack],
+            [NotchSurface.Liquid, NotchSurface.DarkGlass, NotchSurface.Solid],
             appearance.Surface, SurfaceTitle,
             value => Appearance(a => a with { Surface = value }));
 
@@ -35,7 +36,7 @@ public sealed partial class AppearancePageViewModel : SettingsPageViewModel
             value => Appearance(a => a with { WeeklyRing = value }));
 
         Visibilities = new SegmentOptions<NotchVisibility>(
-            [NotchVisibility.Always, NotchVisibility.OnHover, NotchVisibility.Hidden],
+            [NotchVisibility.Always, NotchVisibility.Hover, NotchVisibility.Hidden],
             appearance.Visibility, VisibilityTitle,
             value => Appearance(a => a with { Visibility = value }));
 
@@ -45,9 +46,9 @@ public sealed partial class AppearancePageViewModel : SettingsPageViewModel
             value => Appearance(a => a with { OpenTrigger = value }));
 
         SizeModes = new SegmentOptions<NotchSizeMode>(
-            [NotchSizeMode.Auto, NotchSizeMode.Custom],
+            [NotchSizeMode.Preset, NotchSizeMode.Custom],
             appearance.SizeMode,
-            mode => mode == NotchSizeMode.Auto ? Text("Predefinido", "Preset") : Text("Personalizado", "Custom"),
+            mode => mode == NotchSizeMode.Preset ? Text("Predefinido", "Preset") : Text("Personalizado", "Custom"),
             value => Appearance(a => a with { SizeMode = value }));
 
         Presets = new SegmentOptions<NotchPreset>(
@@ -56,7 +57,7 @@ public sealed partial class AppearancePageViewModel : SettingsPageViewModel
             value => Appearance(a => a with { Preset = value }));
 
         IconPolicies = new SegmentOptions<AppIconPolicy>(
-            [AppIconPolicy.Taskbar, AppIconPolicy.Tray, AppIconPolicy.Hidden],
+            [AppIconPolicy.Dock, AppIconPolicy.MenuBar, AppIconPolicy.None],
             appearance.IconPolicy, IconPolicyTitle,
             value => Appearance(a => a with { IconPolicy = value }));
 
@@ -359,8 +360,7 @@ public sealed partial class AppearancePageViewModel : SettingsPageViewModel
 
     [ObservableProperty] private int accentIndex;
     /// <summary>
-    /// Only the stored index changes here. The swatches' IsSelected flags were fixed when the page
-    /// was built and are not updated by this method.
+    /// Only the stored index changes here; the swatches' IsSelected flags follow in Load.
     /// </summary>
     partial void OnAccentIndexChanged(int value) => Appearance(a => a with { AccentIndex = value });
 
@@ -386,6 +386,37 @@ public sealed partial class AppearancePageViewModel : SettingsPageViewModel
     }
 
     [ObservableProperty] private string renewalNote = "";
+
+    /// <summary>Shows the stored appearance; runs suppressed, so nothing is written back.</summary>
+    protected override void Load()
+    {
+        var a = Snapshot.Appearance;
+        Style = a.NotchStyle;
+        HasCustomWidth = a.NotchWidth is not null;
+        NotchWidth = a.NotchWidth ?? NotchGeometry.FallbackNotch.Width;
+        NotchHeight = a.NotchHeight;
+        Edge = a.Edge;
+        ShowPace = a.ShowPace;
+        ShowSpark = a.ShowSpark;
+        ClaudeDailyRing = a.ClaudeDailyRing;
+        Haptics = a.Haptics;
+        FoldForFullscreen = a.FoldForFullscreen;
+        CustomScale = a.CustomScale;
+        IsCustomSize = a.SizeMode == NotchSizeMode.Custom;
+        WatchLimit = a.WatchLimit;
+        CriticalLimit = a.CriticalLimit;
+        AccentIndex = a.AccentIndex;
+        foreach (var swatch in Accents) swatch.IsSelected = swatch.Index == a.AccentIndex;
+        SelectedLanguage = LanguageChoices.FirstOrDefault(choice => choice.Value == a.Language);
+        Surfaces.Show(a.Surface);
+        Renewals.Show(a.Renewal);
+        WeeklyRings.Show(a.WeeklyRing);
+        Visibilities.Show(a.Visibility);
+        Triggers.Show(a.OpenTrigger);
+        SizeModes.Show(a.SizeMode);
+        Presets.Show(a.Preset);
+        IconPolicies.Show(a.IconPolicy);
+    }
 
     /// <summary>
     /// Palette colours are opaque RGB. Each swatch gets its own brush built from the palette bytes.
@@ -424,7 +455,7 @@ public sealed partial class AppearancePageViewModel : SettingsPageViewModel
     private string VisibilityTitle(NotchVisibility visibility) => visibility switch
     {
         NotchVisibility.Always => Text("Sempre exibir", "Always show"),
-        NotchVisibility.OnHover => Text("Exibir ao passar o cursor", "Show on hover"),
+        NotchVisibility.Hover => Text("Exibir ao passar o cursor", "Show on hover"),
         _ => Text("Ocultar", "Hide"),
     };
 
@@ -444,8 +475,8 @@ public sealed partial class AppearancePageViewModel : SettingsPageViewModel
 
     private string IconPolicyTitle(AppIconPolicy policy) => policy switch
     {
-        AppIconPolicy.Taskbar => Text("Barra de tarefas", "Taskbar"),
-        AppIconPolicy.Tray => Text("Bandeja", "Tray"),
+        AppIconPolicy.Dock => Text("Barra de tarefas", "Taskbar"),
+        AppIconPolicy.MenuBar => Text("Bandeja", "Tray"),
         _ => Text("Nenhum", "None"),
     };
 

@@ -22,19 +22,28 @@ public sealed partial class NotificationsPageViewModel : SettingsPageViewModel
     /// Static, so every page instance offers the same sound list that the pickers bind to.
     /// </summary>
     public static IReadOnlyList<string> Sounds => SystemSounds.Names;
+
+    public NotificationsPageViewModel(NotchServices services) : base(services)
+    {
+        // Peeks must exist before Reload, because Load shows the stored length on it.
+        Peeks = new SegmentOptions<SessionPeek>([SessionPeek.Three, SessionPeek.Five, SessionPeek.Ten],
+            Snapshot.Notifications.PeekSeconds, PeekTitle, OnPeekChosen);
+        Reload();
+    }
+
     public SegmentOptions<SessionPeek> Peeks { get; }
 
     [ObservableProperty] private bool peekOnSessionEnd;
     [ObservableProperty] private bool playSessionSound;
-    [ObservableProperty] private string doneSound;
-    [ObservableProperty] private string waitingSound;
+    [ObservableProperty] private string doneSound = "";
+    [ObservableProperty] private string waitingSound = "";
 
     [ObservableProperty] private bool sessionLimit;
     [ObservableProperty] private bool weeklyLimit;
 
     [ObservableProperty] private bool resetFromNotch;
     [ObservableProperty] private bool playResetSound;
-    [ObservableProperty] private string resetSound;
+    [ObservableProperty] private string resetSound = "";
 
     public string EndSection => Text("Quando uma sessão termina", "When a session ends");
     public string LimitSection => Text("Quando um limite é atingido", "When a limit is reached");

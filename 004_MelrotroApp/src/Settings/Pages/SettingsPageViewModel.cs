@@ -1,4 +1,5 @@
 using System;
+using Avalonia.Threading;
 using Melrotro.App.Controls;
 using Melrotro.App.ViewModels;
 using Melrotro.Core.Island;
@@ -25,8 +26,9 @@ public abstract class SettingsPageViewModel : ObservableBase
     {
         Services = services;
         // Every store change reloads this page, including changes this page just made itself; the
-        // suppress flag keeps that reload from writing again.
-        services.Settings.Changed += (_, _) => Reload();
+        // suppress flag keeps that reload from writing again. Changed may fire off the UI thread,
+        // and Load rebuilds bound collections, so the reload is posted to it.
+        services.Settings.Changed += (_, _) => Dispatcher.UIThread.Post(Reload);
     }
 
     public abstract string HeaderTitle { get; }

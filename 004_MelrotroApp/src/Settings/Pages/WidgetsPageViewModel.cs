@@ -198,7 +198,7 @@ public sealed partial class WidgetsPageViewModel : SettingsPageViewModel
         HomeWidget.Calendar => Text("Calendário", "Calendar"),
         HomeWidget.Shortcuts => Text("Atalhos", "Shortcuts"),
         HomeWidget.Mirror => Text("Espelho", "Mirror"),
-        HomeWidget.PlainNote => Text("Notas", "Notes"),
+        HomeWidget.Notes => Text("Notas", "Notes"),
         HomeWidget.Todos => Text("Tarefas", "Todos"),
         _ => Text("Timer", "Timer"),
     };
@@ -209,7 +209,7 @@ public sealed partial class WidgetsPageViewModel : SettingsPageViewModel
         HomeWidget.Calendar => VectorMark.Calendar,
         HomeWidget.Shortcuts => VectorMark.Sparkles,
         HomeWidget.Mirror => VectorMark.Viewfinder,
-        HomeWidget.PlainNote => VectorMark.NoteText,
+        HomeWidget.Notes => VectorMark.NoteText,
         HomeWidget.Todos => VectorMark.Checklist,
         _ => VectorMark.Timer,
     };

@@ -18,7 +18,7 @@ public sealed partial class StyleStepViewModel : ObservableBase
     /// <summary>
     /// Slider positions map to this order, so index 0 is the lightest glass and index 2 is solid.
     /// </summary>
-    private static readonly NotchSurface[] SurfaceOrder = [NotchSurface.Glass, NotchSurface.GlassDark, NotchSurface.Solid];
+    private static readonly NotchSurface[] SurfaceOrder = [NotchSurface.Liquid, NotchSurface.DarkGlass, NotchSurface.Solid];
 
     private static readonly NotchPreset[] PresetOrder = [NotchPreset.Small, NotchPreset.Medium, NotchPreset.Large];
 
@@ -60,8 +60,8 @@ public sealed partial class StyleStepViewModel : ObservableBase
     /// <summary>The chosen look, named, under the slider.</summary>
     public string SurfaceName => Surface switch
     {
-        NotchSurface.Glass => "Vidro líquido",
-        NotchSurface.GlassDark => "Vidro escuro",
+        NotchSurface.Liquid => "Vidro líquido",
+        NotchSurface.DarkGlass => "Vidro escuro",
         _ => "Sólido",
     };
 

@@ -16,7 +16,7 @@ public sealed partial class TrayStepViewModel : ObservableBase
     /// <summary>
     /// Index positions match PolicyNames, so both arrays must change together.
     /// </summary>
-    private static readonly AppIconPolicy[] Order = [AppIconPolicy.Tray, AppIconPolicy.Taskbar, AppIconPolicy.None];
+    private static readonly AppIconPolicy[] Order = [AppIconPolicy.MenuBar, AppIconPolicy.Dock, AppIconPolicy.None];
 
     private readonly NotchServices services;
 
