@@ -105,6 +105,8 @@ internal sealed partial class NotchCanvas : Control
         seenKeys.Clear();
         seenKeys.UnionWith(liveKeys);
         if (!string.IsNullOrEmpty(hovered) && !liveKeys.Contains(hovered)) hovered = null;
+        // Springs aimed this frame keep the host's frames coming until they settle.
+        if (Motion.Advance(0)) Host?.Nudge();
     }
 
     /// A rise from <paramref name="from"/> to full size, and its opacity, for 0-1 progress.
