@@ -63,6 +63,36 @@ public sealed class AppTests : IDisposable
     }
 
     [AvaloniaFact]
+    public void A_click_on_the_pill_opens_the_island_and_a_tab_click_switches()
+    {
+        var window = Start();
+        var host = window.Canvas.Host!;
+        Settle(window);
+        window.MouseDown(new Point(window.Width / 2, 6), MouseButton.Left);
+        window.MouseUp(new Point(window.Width / 2, 6), MouseButton.Left);
+        Settle(window);
+        Assert.True(host.State.IsOpen);
+        var tab = Enumerable.Range(0, 400).SelectMany(x => Enumerable.Range(0, 20).Select(y => new Point(x * 5, y * 3)))
+            .First(point => window.Canvas.HitsTab(point, out var hit) && hit != host.State.Tab);
+        window.Canvas.HitsTab(tab, out var target);
+        window.MouseDown(tab, MouseButton.Left);
+        window.MouseUp(tab, MouseButton.Left);
+        Assert.Equal(target, host.State.Tab);
+    }
+
+    [AvaloniaFact]
+    public void The_tray_menu_offers_its_entries_and_opens_settings_and_setup()
+    {
+        var window = Start();
+        var items = TrayIcon.GetIcons(Application.Current!)![0].Menu!.Items.OfType<NativeMenuItem>().Where(item => item is not NativeMenuItemSeparator).ToList();
+        Assert.Equal(["Abrir Melrotro", "Configurações", "Atualizar", "Mostrar setup", "Encerrar"], items.Select(item => item.Header));
+        // Building either window on the UI thread throws here if it breaks.
+        ((INativeMenuItemExporterEventsImplBridge)items[1]).RaiseClicked();
+        ((INativeMenuItemExporterEventsImplBridge)items[3]).RaiseClicked();
+        Settle(window, 3);
+    }
+
+    [AvaloniaFact]
     public void A_todo_typed_into_the_task_field_lands_in_todos_json()
     {
         var window = Start();
