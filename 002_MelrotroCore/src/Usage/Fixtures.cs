@@ -23,12 +23,12 @@ public static class Fixtures
             Provider("claude", "Claude", ProviderSymbol.Claude, new[]
             {
                 new UsageWindow("session", "Current session", 0.73, fiveHourResets, WindowKind.Standard),
-                new UsageWindow("weekly_all", "All models", 0.07, weeklyResets, WindowKind.Standard),
+                new UsageWindow("weekly_all", "All models", 0.07, weeklyResets, WindowKind.Weekly),
             }),
             Provider("codex", "Codex", ProviderSymbol.Codex, new[]
             {
                 new UsageWindow("primary", "Current session", 0.21, codexResets, WindowKind.Standard),
-                new UsageWindow("secondary", "Weekly limit", 0.12, weeklyResets, WindowKind.Standard),
+                new UsageWindow("secondary", "Weekly limit", 0.12, weeklyResets, WindowKind.Weekly),
             }),
             Provider("cursor", "Cursor", ProviderSymbol.Cursor, new[]
             {
