@@ -149,6 +149,9 @@ internal sealed partial class NotchCanvas : Control
         shelfHits.Clear();
         timerHits.Clear();
         timerRuler = null;
+        homeStrip = null;
+        scrubberTrack = null;
+        inboxList = null;
         Spinning = false;
         agentsHaveSessions = false;
         agentsStrip = null;
