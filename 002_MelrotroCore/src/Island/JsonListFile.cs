@@ -32,3 +32,43 @@ internal static class JsonListFile
         catch (Exception e) when (e is IOException or UnauthorizedAccessException) { }
     }
 }
+
+/// A store of one list kept whole in a JSON file: each change edits a copy, swaps it in, saves it
+/// and announces it; a change that changes nothing does neither.
+public abstract class JsonListStore<T>
+{
+    readonly string? path;
+    protected readonly System.Threading.Lock gate = new();
+    // Swapped rather than changed in place, so a list handed out never changes under its reader.
+    protected List<T> items;
+
+    /// A null path keeps the list in memory only.
+    protected JsonListStore(string? path)
+    {
+        this.path = path;
+        items = JsonListFile.Load<T>(path);
+    }
+
+    protected void Replace(Predicate<T> match, Func<T, T> edit) => Change(list =>
+    {
+        var at = list.FindIndex(match);
+        if (at >= 0) list[at] = edit(list[at]);
+    });
+
+    protected void Change(Action<List<T>> edit)
+    {
+        lock (gate)
+        {
+            var fresh = new List<T>(items);
+            edit(fresh);
+            // An unknown id or an unchanged item writes and announces nothing.
+            if (fresh.SequenceEqual(items)) return;
+            items = fresh;
+            JsonListFile.Save(path, fresh);
+        }
+        // Fired outside the lock, so handlers may call back in.
+        Changed?.Invoke(this, EventArgs.Empty);
+    }
+
+    public event EventHandler? Changed;
+}

@@ -5,20 +5,8 @@ public sealed record NoteItem(Guid Id, string Body, DateTimeOffset Edited,
     bool Large = false, bool Bold = false, bool Italic = false, bool Underline = false);
 
 /// The notes, saved whole to notes.json on every change.
-public sealed class NotesStore
+public sealed class NotesStore(string? path) : JsonListStore<NoteItem>(path)
 {
-    readonly string? path;
-    readonly System.Threading.Lock gate = new();
-    // Swapped rather than changed in place, so a list handed out never changes under its reader.
-    List<NoteItem> items;
-
-    /// A null path keeps the notes in memory only.
-    public NotesStore(string? path)
-    {
-        this.path = path;
-        items = JsonListFile.Load<NoteItem>(path);
-    }
-
     /// Most recently edited first.
     public IReadOnlyList<NoteItem> Ordered()
     {
@@ -52,26 +40,5 @@ public sealed class NotesStore
 
     public void Delete(Guid id) => Change(list => list.RemoveAll(note => note.Id == id));
 
-    void Replace(Guid id, Func<NoteItem, NoteItem> edit) => Change(list =>
-    {
-        var at = list.FindIndex(note => note.Id == id);
-        if (at >= 0) list[at] = edit(list[at]);
-    });
-
-    void Change(Action<List<NoteItem>> edit)
-    {
-        lock (gate)
-        {
-            var fresh = new List<NoteItem>(items);
-            edit(fresh);
-            // An unknown id or an unchanged note writes and announces nothing.
-            if (fresh.SequenceEqual(items)) return;
-            items = fresh;
-            JsonListFile.Save(path, fresh);
-        }
-        // Fired outside the lock, so handlers may call back in.
-        Changed?.Invoke(this, EventArgs.Empty);
-    }
-
-    public event EventHandler? Changed;
+    void Replace(Guid id, Func<NoteItem, NoteItem> edit) => Replace(note => note.Id == id, edit);
 }

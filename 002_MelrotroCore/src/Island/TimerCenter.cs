@@ -33,12 +33,7 @@ public sealed class TimerCenter
     public TimerCenter(string? path)
     {
         this.path = path;
-        try
-        {
-            if (path is not null && File.Exists(path))
-                sessions = JsonSerializer.Deserialize<List<TimerSession>>(File.ReadAllBytes(path), NotchJson.Options) ?? [];
-        }
-        catch (Exception e) when (e is IOException or JsonException or UnauthorizedAccessException) { }
+        sessions = JsonListFile.Load<TimerSession>(path);
     }
 
     /// Length of the next session, 1 to 90 (the ruler's span).
@@ -95,23 +90,10 @@ public sealed class TimerCenter
         {
             if (edit(sessions) is not { } next) return false;
             sessions = next;
-            Save(next);
+            JsonListFile.Save(path, next);
         }
         Changed?.Invoke(this, EventArgs.Empty);
         return true;
-    }
-
-    void Save(List<TimerSession> list)
-    {
-        if (path is null) return;
-        try
-        {
-            Directory.CreateDirectory(Path.GetDirectoryName(path)!);
-            var temp = path + ".tmp";
-            File.WriteAllBytes(temp, JsonSerializer.SerializeToUtf8Bytes(list, NotchJson.Options));
-            File.Move(temp, path, overwrite: true);
-        }
-        catch (Exception e) when (e is IOException or UnauthorizedAccessException) { }
     }
 
     public event EventHandler? Changed;

@@ -4,20 +4,8 @@ namespace Melrotro.Core.Island;
 public sealed record TodoItem(Guid Id, string Title, bool Done = false, bool Priority = false);
 
 /// The tasks, newest first, saved whole to todos.json on every change.
-public sealed class TodoStore
+public sealed class TodoStore(string? path) : JsonListStore<TodoItem>(path)
 {
-    readonly string? path;
-    readonly System.Threading.Lock gate = new();
-    // Swapped rather than changed in place, so a list handed out never changes under its reader.
-    List<TodoItem> items;
-
-    /// A null path keeps the tasks in memory only.
-    public TodoStore(string? path)
-    {
-        this.path = path;
-        items = JsonListFile.Load<TodoItem>(path);
-    }
-
     /// Open tasks before done ones, starred first, at most <paramref name="limit"/>.
     public IReadOnlyList<TodoItem> Visible(bool showDone, int limit)
     {
@@ -40,26 +28,5 @@ public sealed class TodoStore
 
     public void TogglePriority(Guid id) => Replace(id, item => item with { Priority = !item.Priority });
 
-    void Replace(Guid id, Func<TodoItem, TodoItem> edit) => Change(list =>
-    {
-        var at = list.FindIndex(item => item.Id == id);
-        if (at >= 0) list[at] = edit(list[at]);
-    });
-
-    void Change(Action<List<TodoItem>> edit)
-    {
-        lock (gate)
-        {
-            var fresh = new List<TodoItem>(items);
-            edit(fresh);
-            // An unknown id changes nothing, so nothing is written or announced.
-            if (fresh.SequenceEqual(items)) return;
-            items = fresh;
-            JsonListFile.Save(path, fresh);
-        }
-        // Fired outside the lock, so handlers may call back in.
-        Changed?.Invoke(this, EventArgs.Empty);
-    }
-
-    public event EventHandler? Changed;
+    void Replace(Guid id, Func<TodoItem, TodoItem> edit) => Replace(item => item.Id == id, edit);
 }
