@@ -3,6 +3,7 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Melrotro.App.Services.Sound;
 using Melrotro.Core.Settings;
+using Melrotro.Core.Support;
 using Melrotro.Platform;
 
 namespace Melrotro.App.Settings.Pages;
@@ -75,6 +76,21 @@ public sealed partial class NotificationsPageViewModel : SettingsPageViewModel
     // ── Per-provider alerts ─────────────────────────────────────────────────
     public string AlertsNote => Text("Uma notificação do sistema no momento em que o limite principal cruza 80%, e de novo em 100% — uma vez por cruzamento, e de novo só depois que a janela vira. Cale um pelo sino ao lado da linha em Contas.", "A system notification the moment a provider's headline limit crosses 80%, and again at 100% — once per crossing, and again only after the window rolls over. Mute one from the bell beside its row in Accounts.");
 
+    // ── Notification access ─────────────────────────────────────────────────
+    public string AccessTitle => Text("Permitir acesso às notificações", "Allow notification access");
+    [ObservableProperty] private string accessLine = "";
+
+    /// <summary>Asks the platform for access to the system's notifications and says what it answered.</summary>
+    [RelayCommand]
+    private async Task GrantAccessAsync() => AccessLine = AccessText(await Services.Platform.Notifications.RequestAccessAsync());
+
+    private string AccessText(Access access) => access switch
+    {
+        Access.Granted => Text("Acesso às notificações concedido.", "Notification access granted."),
+        Access.Unsupported => Text("Este sistema não deixa o Melrotro ler as notificações.", "This system does not let Melrotro read notifications."),
+        _ => Text("Sem acesso às notificações.", "No access to notifications."),
+    };
+
     // ── Sound previews ──────────────────────────────────────────────────────
     [RelayCommand] private void PlayDone() => SoundPreview.Play(DoneSound);
     [RelayCommand] private void PlayWaiting() => SoundPreview.Play(WaitingSound);
@@ -98,6 +114,7 @@ public sealed partial class NotificationsPageViewModel : SettingsPageViewModel
         // Peeks.Show sets the segment without going through a bound property, so the stored peek
         // length reaches the screen without passing through the change handlers above.
         Peeks.Show(n.PeekSeconds);
+        AccessLine = AccessText(Services.Platform.Notifications.Access);
     }
 
     /// <summary>
