@@ -59,6 +59,11 @@ public partial class App : Application
         var registry = new WindowRegistry(services);
         tray = new TrayIconHost(registry, services);
         var window = new NotchWindow();
+        // The icon policy's taskbar choice (Dock) is the notch window's button; the tray icon follows MenuBar.
+        var store = services.Settings;
+        void ShowInTaskbar() => window.ShowInTaskbar = store.Snapshot.Appearance.IconPolicy == AppIconPolicy.Dock;
+        ShowInTaskbar();
+        store.Changed += (_, _) => Avalonia.Threading.Dispatcher.UIThread.Post(ShowInTaskbar);
         host = new NotchHost(window, window.Canvas, window.Island, services,
             openSettings: () => registry.ShowSettings(),
             openAccounts: () => registry.ShowSettings(SettingsPage.Accounts));

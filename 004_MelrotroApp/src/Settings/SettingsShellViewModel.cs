@@ -95,7 +95,7 @@ public sealed partial class SettingsShellViewModel : ObservableBase
     }
 
     /// <summary>Provider pages listed under Contas.</summary>
-    private static readonly SettingsPage[] ProviderPages = [SettingsPage.Deepseek, SettingsPage.Ollama, SettingsPage.LmStudio];
+    private static readonly SettingsPage[] ProviderPages = [SettingsPage.Deepseek, SettingsPage.Ollama, SettingsPage.LmStudio, SettingsPage.Endpoints];
 
     /// <summary>
     /// The gradient runs top to bottom, with the first colour at the top edge and the second at the
@@ -141,7 +141,6 @@ public sealed partial class SettingsShellViewModel : ObservableBase
         var searching = needle.Length > 0;
         Rows.Clear();
         // Indented entries are skipped here because providers are inserted under Accounts below.
-        // Endpoints is also indented but is not in ProviderPages, so it never appears as a row.
         foreach (var entry in order.Where(e => !e.Indent))
         {
             if (Matches(entry)) Rows.Add(entry);

@@ -3,6 +3,7 @@ using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Platform;
+using Avalonia.Threading;
 using Melrotro.Core.Settings;
 using Melrotro.Platform;
 
@@ -34,8 +35,10 @@ public sealed class TrayIconHost : IDisposable
             ToolTipText = "Melrotro",
             Icon = new WindowIcon(AssetLoader.Open(new Uri("avares://Melrotro/Assets/app-icon.ico"))),
             Menu = menu,
-            IsVisible = true,
+            IsVisible = InTray(),
         };
+        // The icon policy's tray choice follows the setting at once; Dock is the notch window's.
+        services.Settings.Changed += (_, _) => Dispatcher.UIThread.Post(() => icon.IsVisible = InTray());
         // Clicking the icon itself does the same as the menu's first entry.
         icon.Clicked += (_, _) => OpenNotch();
         // Registers this icon as the application's tray icon set; Application.Current must already
@@ -49,6 +52,8 @@ public sealed class TrayIconHost : IDisposable
         icon.IsVisible = false;
         icon.Dispose();
     }
+
+    private bool InTray() => services.Settings.Snapshot.Appearance.IconPolicy == AppIconPolicy.MenuBar;
 
     /// <summary>
     /// Does nothing unless the app runs under the classic desktop lifetime; with no main window it

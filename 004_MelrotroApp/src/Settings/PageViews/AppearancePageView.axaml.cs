@@ -6,6 +6,16 @@ public sealed partial class AppearancePageView : UserControl
 {
     public AppearancePageView()
     {
+        // Must run first; it assigns HeightSlider from the layout.
         InitializeComponent();
+        if (HeightSlider is { } slider)
+        {
+            // Inclusive bounds give 33 ticks.
+            for (double value = 8; value <= 40; value += 1)
+            {
+                // No ticks are added when Ticks is null.
+                slider.Ticks?.Add(value);
+            }
+        }
     }
 }
