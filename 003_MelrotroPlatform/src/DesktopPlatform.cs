@@ -44,7 +44,8 @@ public class DesktopPlatform(IKnownFolders? folders = null) : IPlatform
 public sealed class DesktopFolders(string home, string data) : IKnownFolders
 {
     public DesktopFolders() : this(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile),
-        Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Melrotro")) { }
+        Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData,
+            Environment.SpecialFolderOption.DoNotVerify), "Melrotro")) { }
 
     public string Data => data;
     public string Home => home;

@@ -215,9 +215,8 @@ public sealed class NotchState
 
     public void FinishIntro()
     {
-        // Only the Hello and Welcome steps report finishing; ending from Tutorial closes without
-        // raising IntroFinished.
-        bool wasIntro = Intro is IntroStep.Hello or IntroStep.Welcome;
+        // Every intro step reports finishing, the tutorial's start button included.
+        bool wasIntro = Intro is not null;
         Intro = null;
         if (wasIntro) IntroFinished?.Invoke(this, EventArgs.Empty);
         // The pin and intro must be cleared before Close, which refuses while either is set.

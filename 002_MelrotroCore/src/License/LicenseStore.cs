@@ -120,10 +120,16 @@ public sealed class LicenseStore
             return;
         }
         TrialStatus result = await client.StartTrialAsync(DeviceId, DeviceName, cancellationToken).ConfigureAwait(false);
-        // Any other result, such as a network failure, leaves the saved trial as it was.
+        // A service that names no trial (Invalid) closes the saved one; a network failure or a
+        // rate limit leaves it as it was.
         if (result is TrialStatus.Active or TrialStatus.Expired)
         {
             ApplyTrial(result);
+        }
+        else if (result is TrialStatus.Invalid)
+        {
+            TrialDenied = true;
+            Persist();
         }
     }
 

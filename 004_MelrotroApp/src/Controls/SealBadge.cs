@@ -48,7 +48,8 @@ public sealed class SealBadge : Control
         context.DrawEllipse(SealBrush, null, center, radius, radius);
 
         var glyph = radius * 2 * GlyphScale;
-        if (GlyphGeometry is { } geometry && GlyphBrush is { } ink)
+        // An empty geometry (a placeholder mark) has no size to scale, so it draws nothing.
+        if (GlyphGeometry is { Bounds.Size: { Width: > 0 } or { Height: > 0 } } geometry && GlyphBrush is { } ink)
         {
             // The geometry is scaled to fit the glyph square and centred on the seal.
             var bounds = geometry.Bounds;

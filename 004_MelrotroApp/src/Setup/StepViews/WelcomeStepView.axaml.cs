@@ -4,8 +4,7 @@ using Avalonia.Controls;
 namespace Melrotro.App.Setup.StepViews;
 
 /// <summary>
-/// Code-behind for the welcome step; its AXAML turns off compiled bindings, so every binding there
-/// resolves by name on the runtime DataContext.
+/// Code-behind for the welcome step; its AXAML binds the WelcomeStepViewModel's members.
 /// </summary>
 public sealed partial class WelcomeStepView : UserControl
 {

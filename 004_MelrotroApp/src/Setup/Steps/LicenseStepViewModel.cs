@@ -1,4 +1,3 @@
-using System.Diagnostics;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Melrotro.App.ViewModels;
@@ -9,11 +8,6 @@ namespace Melrotro.App.Setup.Steps;
 
 public sealed partial class LicenseStepViewModel : ObservableBase
 {
-    /// <summary>
-    /// Opened through the shell by OpenPurchase so the system default browser handles it.
-    /// </summary>
-    private const string PurchaseUrl = "https://buy.stripe.com/PAYMENT_LINK_PLACEHOLDER";
-
     private readonly NotchServices services;
 
     [ObservableProperty]
@@ -44,8 +38,9 @@ public sealed partial class LicenseStepViewModel : ObservableBase
         }
 
         var language = services.Settings.Snapshot.Appearance.Language;
+        // Stays on the UI thread after the await, because the bound status is set afterwards.
         LicenseValidation result =
-            await services.License.ActivateAsync(LicenseKey.Trim()).ConfigureAwait(false);
+            await services.License.ActivateAsync(LicenseKey.Trim()).ConfigureAwait(true);
         // Any result that is neither Valid nor Denied is reported as the server being unavailable.
         StatusMessage = result is LicenseValidation.Valid
             ? "Licença ativada."
@@ -58,7 +53,7 @@ public sealed partial class LicenseStepViewModel : ObservableBase
     private async Task StartTrialAsync()
     {
         var language = services.Settings.Snapshot.Appearance.Language;
-        TrialStatus result = await services.License.StartTrialAsync().ConfigureAwait(false);
+        TrialStatus result = await services.License.StartTrialAsync().ConfigureAwait(true);
         // Active and Expired have fixed messages; other trial states fall back to the localized
         // copy, then to the unavailable text.
         StatusMessage = result is TrialStatus.Active
@@ -86,23 +81,11 @@ public sealed partial class LicenseStepViewModel : ObservableBase
 
         var language = services.Settings.Snapshot.Appearance.Language;
         RecoverResult result =
-            await services.License.RecoverAsync(RecoverEmail.Trim()).ConfigureAwait(false);
+            await services.License.RecoverAsync(RecoverEmail.Trim()).ConfigureAwait(true);
         // Without localized copy the generic inbox hint is shown whatever the result was.
         StatusMessage = LicenseCopy.Recovery(result, language) ?? "Verifique sua caixa de entrada.";
     }
 
     [RelayCommand]
-    private static void OpenPurchase()
-    {
-        try
-        {
-            // UseShellExecute is required for a URL to open in the browser rather than be run as
-            // an executable.
-            using var process = Process.Start(
-                new ProcessStartInfo(PurchaseUrl) { UseShellExecute = true });
-        }
-        catch (Exception exception) when (exception is System.IO.IOException or InvalidOperationException)
-        {
-        }
-    }
+    private void OpenPurchase() => services.Platform.Apps.OpenUrl(MelrotroLinks.Purchase);
 }

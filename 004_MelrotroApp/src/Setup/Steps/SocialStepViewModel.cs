@@ -1,50 +1,37 @@
-using System.Diagnostics;
 using CommunityToolkit.Mvvm.Input;
 using Melrotro.App.ViewModels;
+using Melrotro.Core.License;
 using Melrotro.Platform;
 
 namespace Melrotro.App.Setup.Steps;
 
 public sealed partial class SocialStepViewModel : ObservableBase
 {
-    /// <summary>
-    /// Services are accepted for a uniform step constructor but not used.
-    /// </summary>
+    private readonly NotchServices services;
+
     public SocialStepViewModel(NotchServices services)
     {
+        this.services = services;
     }
 
     [RelayCommand]
-    private static void OpenInstagram()
+    private void OpenInstagram()
     {
-        Open("https://instagram.com/examplecreator");
+        Open(MelrotroLinks.Instagram);
     }
 
     [RelayCommand]
-    private static void OpenTikTok()
+    private void OpenTikTok()
     {
-        Open("https://tiktok.com/@examplecreator");
+        Open(MelrotroLinks.TikTok);
     }
 
     [RelayCommand]
-    private static void OpenThreads()
+    private void OpenThreads()
     {
-        Open("https://threads.com/@examplecreator");
+        Open(MelrotroLinks.Threads);
     }
 
-    /// <summary>
-    /// Failures to launch the browser are swallowed so a click never crashes setup; only IO and
-    /// invalid-operation errors are caught.
-    /// </summary>
-    private static void Open(string url)
-    {
-        try
-        {
-            using var process = Process.Start(new ProcessStartInfo(url) { UseShellExecute = true });
-        }
-        catch (Exception exception) when (
-            exception is System.IO.IOException or InvalidOperationException)
-        {
-        }
-    }
+    /// <summary>The platform's shell opens it in the default browser.</summary>
+    private void Open(Uri url) => services.Platform.Apps.OpenUrl(url);
 }
