@@ -978,6 +978,8 @@ internal sealed partial class NotchHost : IDisposable
         // Leaving the island saves the note being typed.
         if (wasOpen && !State.IsOpen) SaveNote();
         wasOpen = State.IsOpen;
+        // Usage refreshes faster while someone is looking at it.
+        services.Usage.SetWatching(State.IsOpen && State.Tab == IslandTab.Agents);
         PublishLive();
         PlaceComposer();
         RefreshIsland();
