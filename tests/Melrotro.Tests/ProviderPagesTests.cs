@@ -1,5 +1,3 @@
-using System.Net;
-using System.Net.Sockets;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Headless;
@@ -166,11 +164,8 @@ public sealed class ProviderPagesTests : IDisposable
     [AvaloniaFact]
     public async Task The_license_page_shows_the_stand_ins_refusals()
     {
-        var probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        var prefix = $"http://127.0.0.1:{((IPEndPoint)probe.LocalEndpoint).Port}/";
-        probe.Stop();
-        using var server = Melrotro.Stubs.LicenseServer.Start(prefix, null);
+        var (server, prefix) = StandIn.Start();
+        using var _ = server;
         using var http = new HttpClient();
         using var own = NotchServices.Create(Platform(), false, [], new LicenseHttpClient(http, new Uri(prefix)));
         Open(SettingsPage.License, own);
