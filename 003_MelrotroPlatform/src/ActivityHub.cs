@@ -21,6 +21,10 @@ public sealed class ActivityHub : IDisposable
     // How long an arriving file or a connected device holds the notch.
     private static readonly TimeSpan FileFlash = TimeSpan.FromSeconds(4);
     private static readonly TimeSpan BluetoothFlash = TimeSpan.FromSeconds(4);
+    private static readonly TimeSpan LimitFlash = TimeSpan.FromSeconds(4);
+
+    // The headline shares at which a provider's own system notification goes out.
+    private static readonly double[] AlertShares = [0.8, 1];
 
     // A screenshot comes from the system screenshot folder AND the clipboard; every
     // capture can announce itself twice, a second apart. Remember both routes for
@@ -38,6 +42,7 @@ public sealed class ActivityHub : IDisposable
     private readonly List<FileSystemWatcher> folders = [];
     private readonly Lock gate = new();
     private readonly HashSet<string> announcedFiles = new(StringComparer.OrdinalIgnoreCase);
+    private readonly HashSet<string> reached = [];
     private bool cursorRunning;
     private DateTimeOffset lastShotAt = DateTimeOffset.MinValue;
     private SynchronizationContext? ui;
@@ -65,6 +70,9 @@ public sealed class ActivityHub : IDisposable
     /// reports as just finished.
     /// </summary>
     public event EventHandler<AgentSession>? AgentFinished;
+
+    /// <summary>Raised when a usage window that had reached its limit comes back under it.</summary>
+    public event EventHandler<UsageReading>? LimitRenewed;
 
     public void Start(bool demo)
     {
@@ -94,6 +102,7 @@ public sealed class ActivityHub : IDisposable
         };
 
         cursor.Changed += OnSessions;
+        usage.ReadingsChanged += OnReadings;
 
         settings.Changed += (_, change) =>
         {
@@ -175,6 +184,70 @@ public sealed class ActivityHub : IDisposable
             ActivityCopy.Title(just, language),
             failed ? ActivityCopy.Detail(just, language) : ActivityCopy.Phase(AgentPhase.Success, language),
             null);
+    }
+
+    // --- Usage limits ----------------------------------------------------------
+
+    private void OnReadings(object? sender, EventArgs e)
+    {
+        var snapshot = settings.Snapshot;
+        var alerts = snapshot.Notifications;
+        var language = snapshot.Appearance.Language;
+        var options = snapshot.RingOptions();
+        foreach (var reading in ReadingOrder.Visible(usage.Readings, [], snapshot))
+        {
+            var headline = RingMath.AlertFraction(reading, options, DateTimeOffset.Now);
+            foreach (var (window, used, shown) in new[]
+            {
+                ("session", (double?)headline, alerts.SessionLimit),
+                ("weekly", RingMath.WeeklyFraction(reading), alerts.WeeklyLimit),
+            })
+            {
+                var key = $"limit.{reading.Id}.{window}";
+                // A window flashes once as it reaches its limit, and once more when it comes back
+                // under it; the reset shows even when the limit alert itself is switched off.
+                switch (Crossed(key, used, 1))
+                {
+                    case true when shown:
+                        lives.Flash(key, new LiveKind.Limit(reading.Name, PercentCopy.Percent(used!.Value, language), LimitTone.Critical), LimitFlash);
+                        break;
+                    case false:
+                        if (alerts.ResetFromNotch)
+                        {
+                            lives.Flash(key, new LiveKind.Limit(reading.Name, PercentCopy.Percent(used!.Value, language), LimitTone.Renewed), LimitFlash);
+                        }
+                        LimitRenewed?.Invoke(this, reading);
+                        break;
+                }
+            }
+            // The provider's own notification, at each share once per crossing, unless its bell
+            // in Accounts is muted.
+            foreach (var share in AlertShares)
+            {
+                if (Crossed($"alert.{reading.Id}.{share}", headline, share) == true && !snapshot.IsMuted(reading.Id))
+                {
+                    platform.Toast.Show(reading.Name, PercentCopy.UsedLine(headline, language));
+                }
+            }
+        }
+    }
+
+    /// True when the share has just reached the threshold, false when it has just come back under
+    /// it, null otherwise; a window with no share keeps what it had.
+    private bool? Crossed(string key, double? used, double threshold)
+    {
+        if (used is not { } share)
+        {
+            return null;
+        }
+        lock (gate)
+        {
+            if (share >= threshold ? reached.Add(key) : reached.Remove(key))
+            {
+                return share >= threshold;
+            }
+        }
+        return null;
     }
 
     private void PublishMicrophone() =>
@@ -418,6 +491,7 @@ public sealed class ActivityHub : IDisposable
         // Detaches only the handlers held as methods; the lambdas added in Start stay attached to
         // their sources.
         cursor.Changed -= OnSessions;
+        usage.ReadingsChanged -= OnReadings;
         platform.Clipboard.Captured -= OnClipboardCaptured;
     }
 }

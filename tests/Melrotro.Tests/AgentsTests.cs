@@ -12,14 +12,15 @@ public sealed class AgentsTests : IDisposable
 {
     readonly string home = Directory.CreateTempSubdirectory("melrotro-agents-").FullName;
     readonly NotchServices services;
+    readonly ToastPlatform platform;
 
     public AgentsTests()
     {
         var root = AppContext.BaseDirectory;
         while (!File.Exists(Path.Combine(root, "Melrotro.slnx"))) root = Path.GetDirectoryName(root)!;
         Environment.SetEnvironmentVariable("CLAUDE_BINARY", Path.Combine(root, "stubs", "claude", "claude"));
-        services = NotchServices.Create(new DesktopPlatform(new DesktopFolders(home, Path.Combine(home, "data"))), false,
-            [new ClaudeProvider(home)]);
+        platform = new ToastPlatform(new DesktopFolders(home, Path.Combine(home, "data")));
+        services = NotchServices.Create(platform, false, [new ClaudeProvider(home)]);
     }
 
     public void Dispose()
@@ -74,6 +75,45 @@ public sealed class AgentsTests : IDisposable
         var item = Assert.Single(services.Inbox.Items);
         Assert.Equal(("Cursor", "Fix the build"), (item.App, item.Title));
         Assert.Null(services.Activity.BusyProviderId);
+    }
+
+    [Fact]
+    public async Task A_limit_flashes_once_per_crossing_its_reset_flashes_renewed_and_alerts_follow_the_settings()
+    {
+        var usage = Path.Combine(home, "usage.txt");
+        Environment.SetEnvironmentVariable("CLAUDE_STUB_USAGE", usage);
+        var flashes = new List<LiveKind?>();
+        services.LiveKinds.Changed += (_, _) => flashes.Add(services.LiveKinds.Current);
+        services.Activity.Start(false);
+        async Task Read(int session)
+        {
+            File.WriteAllText(usage, $"session={session}\nweekly=17\n");
+            await services.Usage.RefreshAsync();
+        }
+
+        await Read(85);
+        await Read(100);
+        await Read(100);
+        await Read(30);
+        Assert.Equal([new LiveKind.Limit("Claude", "100%", LimitTone.Critical), new LiveKind.Limit("Claude", "30%", LimitTone.Renewed)], flashes);
+        Assert.Equal(["85%", "100%"], platform.Toasts.Select(body => body.Split(' ')[0]));
+
+        services.Settings.Update(s => s with
+        {
+            Notifications = s.Notifications with { SessionLimit = false, ResetFromNotch = false },
+            Accounts = s.Accounts.Select(a => a.Id == "claude" ? a with { Muted = true } : a).ToList(),
+        });
+        await Read(100);
+        await Read(30);
+        Assert.Equal(2, flashes.Count);
+        Assert.Equal(2, platform.Toasts.Count);
+    }
+
+    sealed class ToastPlatform(IKnownFolders folders) : DesktopPlatform(folders), IToast
+    {
+        public readonly List<string> Toasts = [];
+        public override IToast Toast => this;
+        public void Show(string title, string body, string? sound = null) => Toasts.Add(body);
     }
 
     static async Task<bool> Within(Func<bool> done)

@@ -203,6 +203,10 @@ internal sealed partial class NotchHost : IDisposable
                     ? notifications.WaitingSound : notifications.DoneSound);
             }
         });
+        services.Activity.LimitRenewed += (_, _) => Dispatcher.UIThread.Post(() =>
+        {
+            if (Settings.Notifications.PlayResetSound) SoundPreview.Play(Settings.Notifications.ResetSound);
+        });
         AgentSessions = services.Cursor.Sessions;
         services.Cursor.Changed += (sessions) => Dispatcher.UIThread.Post(
             () => OnAgentSessions(sessions));
