@@ -181,19 +181,20 @@ internal sealed partial class NotchCanvas : Control
     private void PublishComposer()
     {
         var look = (NoteEditor?.Scale ?? 1, NoteEditor?.Opacity ?? 1);
+        var note = (NoteEditor?.Note, NoteEditor?.FontSize, NoteEditor?.Bold, NoteEditor?.Italic);
         // Raises ComposerLayoutChanged only when something moved by half a pixel or more, the note
-        // changed, or the editor's scale or opacity shifted by 0.001 or more. Without this the
-        // event would fire on every frame.
+        // or its size, bold or italic changed, or the editor's scale or opacity shifted by 0.001 or
+        // more. Without this the event would fire on every frame.
         if (Same(publishedComposer, Composer?.Bounds) &&
             Same(publishedEditor, NoteEditor?.Bounds) &&
-            publishedNote == NoteEditor?.Note &&
+            publishedNote == note &&
             Math.Abs(publishedLook.Scale - look.Item1) < 0.001 &&
             Math.Abs(publishedLook.Opacity - look.Item2) < 0.001)
             return;
 
         publishedComposer = Composer?.Bounds;
         publishedEditor = NoteEditor?.Bounds;
-        publishedNote = NoteEditor?.Note;
+        publishedNote = note;
         publishedLook = look;
         todoComposer = publishedComposer;
         ComposerLayoutChanged?.Invoke();

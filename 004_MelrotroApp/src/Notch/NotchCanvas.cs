@@ -49,7 +49,7 @@ internal sealed partial class NotchCanvas : Control
     Rect? todoComposer;
     Rect? publishedComposer;
     Rect? publishedEditor;
-    Guid? publishedNote;
+    (Guid?, double?, bool?, bool?) publishedNote;
     IslandTab? pageTab;
 
     const double TabIconsFit = 0.72;
