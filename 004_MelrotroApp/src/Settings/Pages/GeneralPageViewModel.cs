@@ -48,6 +48,10 @@ public sealed partial class GeneralPageViewModel : SettingsPageViewModel
 
     public string ShowDemoTitle => Text("Mostrar demo", "Show Demo");
 
+    public string DataFolderLabel => Text("Pasta de dados", "Data folder");
+
+    public string OpenDataFolderLabel => Text("Abrir", "Open");
+
     public string CreditTitle => Text("App projetado e desenvolvido por", "App designed and developed by");
 
     public static string CreditHandle => "@appmaker";
@@ -72,6 +76,10 @@ public sealed partial class GeneralPageViewModel : SettingsPageViewModel
 
     [RelayCommand]
     private void ShowDemo() => registry?.RequestDemo();
+
+    /// <summary>Opens the folder that holds settings.json and the stores, through the shell.</summary>
+    [RelayCommand]
+    private void OpenDataFolder() => Services.Platform.Apps.OpenUrl(new Uri(Services.Platform.Folders.Data));
 
     [RelayCommand]
     private void OpenCredit() => Services.Platform.Apps.OpenUrl(MelrotroLinks.Threads);
