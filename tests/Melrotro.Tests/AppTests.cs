@@ -83,13 +83,19 @@ public sealed class AppTests : IDisposable
     [AvaloniaFact]
     public void The_tray_menu_offers_its_entries_and_opens_settings_and_setup()
     {
+        var opened = new List<Window>();
+        using var watch = Window.WindowOpenedEvent.AddClassHandler<Window>((opening, _) => opened.Add(opening));
         var window = Start();
+        Settle(window, 3);
+        // The first start opens Setup by itself; it is closed so the tray has to open it again.
+        foreach (var setup in opened.OfType<Melrotro.App.Setup.SetupWindow>()) setup.Close();
+        opened.Clear();
         var items = TrayIcon.GetIcons(Application.Current!)![0].Menu!.Items.OfType<NativeMenuItem>().Where(item => item is not NativeMenuItemSeparator).ToList();
         Assert.Equal(["Abrir Melrotro", "Configurações", "Atualizar", "Mostrar setup", "Encerrar"], items.Select(item => item.Header));
-        // Building either window on the UI thread throws here if it breaks.
         ((INativeMenuItemExporterEventsImplBridge)items[1]).RaiseClicked();
         ((INativeMenuItemExporterEventsImplBridge)items[3]).RaiseClicked();
         Settle(window, 3);
+        Assert.Equal([typeof(Melrotro.App.Settings.SettingsWindow), typeof(Melrotro.App.Setup.SetupWindow)], opened.Select(opening => opening.GetType()));
     }
 
     [AvaloniaFact]
@@ -108,7 +114,7 @@ public sealed class AppTests : IDisposable
     }
 
     [AvaloniaFact]
-    public async Task A_note_edited_is_saved_after_typing_stops()
+    public async Task A_note_edited_is_saved_after_typing_stops_and_a_style_restyles_its_editor()
     {
         var window = Start();
         var host = window.Canvas.Host!;
@@ -121,6 +127,9 @@ public sealed class AppTests : IDisposable
         window.KeyTextInput("Call Ana");
         await Task.Delay(700);
         Assert.Contains("Call Ana", File.ReadAllText(Path.Combine(home, "data", "notes.json")));
+        host.Services.Notes.ToggleStyle(host.Services.Notes.Ordered().Single().Id, NoteStyle.Bold);
+        Settle(window);
+        Assert.Equal(Avalonia.Media.FontWeight.Bold, field.FontWeight);
     }
 
     [AvaloniaFact]

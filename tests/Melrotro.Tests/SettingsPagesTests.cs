@@ -19,7 +19,7 @@ namespace Melrotro.Tests;
 /// The Settings window as the registry builds it, over the services the start made.
 public sealed class SettingsPagesTests : IDisposable
 {
-    const string Api = "http://127.0.0.1:5121/";
+    static readonly string Api = StandIn.FreePrefix();
 
     /// MelrotroLinks reads MELROTRO_API once, so the stand-in's address is set before any test runs.
     [ModuleInitializer]
