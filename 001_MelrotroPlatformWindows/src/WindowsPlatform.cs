@@ -1,5 +1,6 @@
 using System.Runtime.Versioning;
 using Melrotro.Core.Clipboard;
+using Melrotro.Core.Island;
 
 namespace Melrotro.Platform.Windows;
 
@@ -13,6 +14,8 @@ public sealed class WindowsPlatform : DesktopPlatform, IDisposable
     private readonly WindowsMedia media = new();
     private readonly WindowsMicrophone microphone = new();
     private readonly WindowsClipboard clipboard = new();
+    private readonly WindowsNotifications notifications = new();
+    private readonly WindowsBluetooth bluetooth = new();
 
     public WindowsPlatform(IKnownFolders? folders = null) : base(folders) =>
         Secrets = new WindowsSecrets(Folders.Data);
@@ -24,11 +27,18 @@ public sealed class WindowsPlatform : DesktopPlatform, IDisposable
     public override IFileThumbnails Thumbnails { get; } = new WindowsThumbnails();
     public override IToast Toast { get; } = new WindowsToast();
     public override IClipboardSource Clipboard => clipboard;
+    public override ICalendarSource Calendar { get; } = new WindowsCalendar();
+    public override INotificationReader Notifications => notifications;
+    public override ICamera Camera { get; } = new WindowsCamera();
+    public override IBluetoothWatcher Bluetooth => bluetooth;
+    public override IBrightness Brightness { get; } = new WindowsBrightness();
 
     public Task InitializeAsync() => media.InitializeAsync();
 
     public void Dispose()
     {
+        bluetooth.Dispose();
+        notifications.Dispose();
         clipboard.Dispose();
         microphone.Dispose();
         media.Dispose();
