@@ -13,6 +13,8 @@ public sealed class WindowsPlatform : DesktopPlatform, IDisposable
     private readonly WindowsMedia media = new();
     private readonly WindowsMicrophone microphone = new();
     private readonly WindowsClipboard clipboard = new();
+    private readonly WindowsPower power = new();
+    private readonly WindowsAudio audio = new();
 
     public WindowsPlatform(IKnownFolders? folders = null) : base(folders) =>
         Secrets = new WindowsSecrets(Folders.Data);
@@ -24,11 +26,17 @@ public sealed class WindowsPlatform : DesktopPlatform, IDisposable
     public override IFileThumbnails Thumbnails { get; } = new WindowsThumbnails();
     public override IToast Toast { get; } = new WindowsToast();
     public override IClipboardSource Clipboard => clipboard;
+    public override IPowerSource Power => power;
+    public override IAudioEndpoint Audio => audio;
+    public override ILoginItem LoginItem { get; } = new WindowsLoginItem();
+    public override IOverlay Overlay { get; } = new WindowsOverlay();
 
     public Task InitializeAsync() => media.InitializeAsync();
 
     public void Dispose()
     {
+        audio.Dispose();
+        power.Dispose();
         clipboard.Dispose();
         microphone.Dispose();
         media.Dispose();
