@@ -39,13 +39,16 @@ internal sealed class WindowsOverlay : IOverlay
         if (Native.SetWindowRgn(hwnd, shape, true) == 0) Native.DeleteObject(shape);
     }
 
-    /// <summary>Physical pixels, as the app is per-monitor DPI aware; null while the desktop is
-    /// locked or another secure desktop is up.</summary>
+    /// <summary>
+    /// Physical pixels, as Avalonia makes the process per-monitor DPI aware; null while the desktop
+    /// is locked or another secure desktop is up.
+    /// </summary>
     public (int X, int Y)? CursorPixels() =>
         Native.GetCursorPos(out Native.Point point) ? (point.X, point.Y) : null;
 
-    /// <summary>GetAsyncKeyState reads the physical buttons, so swapped buttons make the right one
-    /// primary.</summary>
+    /// <summary>
+    /// GetAsyncKeyState reads the physical buttons, so swapped buttons make the right one primary.
+    /// </summary>
     public bool PrimaryButtonDown() =>
         Native.GetAsyncKeyState(Native.GetSystemMetrics(Native.SmSwapButton) != 0 ? Native.VkRButton : Native.VkLButton) < 0;
 
