@@ -16,6 +16,8 @@ public sealed class WindowsPlatform : DesktopPlatform, IDisposable
     private readonly WindowsClipboard clipboard = new();
     private readonly WindowsNotifications notifications = new();
     private readonly WindowsBluetooth bluetooth = new();
+    private readonly WindowsPower power = new();
+    private readonly WindowsAudio audio = new();
 
     public WindowsPlatform(IKnownFolders? folders = null) : base(folders) =>
         Secrets = new WindowsSecrets(Folders.Data);
@@ -32,6 +34,10 @@ public sealed class WindowsPlatform : DesktopPlatform, IDisposable
     public override ICamera Camera { get; } = new WindowsCamera();
     public override IBluetoothWatcher Bluetooth => bluetooth;
     public override IBrightness Brightness { get; } = new WindowsBrightness();
+    public override IPowerSource Power => power;
+    public override IAudioEndpoint Audio => audio;
+    public override ILoginItem LoginItem { get; } = new WindowsLoginItem();
+    public override IOverlay Overlay { get; } = new WindowsOverlay();
 
     public Task InitializeAsync() => media.InitializeAsync();
 
@@ -39,6 +45,8 @@ public sealed class WindowsPlatform : DesktopPlatform, IDisposable
     {
         bluetooth.Dispose();
         notifications.Dispose();
+        audio.Dispose();
+        power.Dispose();
         clipboard.Dispose();
         microphone.Dispose();
         media.Dispose();
