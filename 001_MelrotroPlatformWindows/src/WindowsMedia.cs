@@ -133,10 +133,10 @@ internal sealed class WindowsMedia : IMediaSource, IDisposable
         }
         finally
         {
-            // Released only after the loop, so a request that sets pending between the last check
-            // and here is dropped until the next event.
             refresh.Release();
         }
+        // A request that set pending between the last check and the release earns one more pass.
+        if (pending) await RefreshAsync().ConfigureAwait(false);
     }
 
     private async Task RefreshOnceAsync()
@@ -172,7 +172,7 @@ internal sealed class WindowsMedia : IMediaSource, IDisposable
                 timeline.EndTime.TotalSeconds - timeline.StartTime.TotalSeconds,
                 info.PlaybackStatus == GlobalSystemMediaTransportControlsSessionPlaybackStatus.Playing,
                 art,
-                DateTimeOffset.Now,
+                timeline.LastUpdatedTime,
                 current.SourceAppUserModelId,
                 FriendlyName(current.SourceAppUserModelId),
                 info.IsShuffleActive == true,

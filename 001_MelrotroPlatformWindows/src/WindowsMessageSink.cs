@@ -46,7 +46,9 @@ internal sealed class WindowsMessageSink : IDisposable
         if (hwnd != 0)
         {
             Native.RemoveClipboardFormatListener(hwnd);
-            Native.DestroyWindow(hwnd); // WM_DESTROY posts WM_QUIT so GetMessage returns 0 and the thread ends
+            // Only the pump's own thread may destroy its window: WM_CLOSE makes DefWindowProc do it
+            // there, and WM_DESTROY posts WM_QUIT so GetMessage returns 0 and the thread ends.
+            Native.PostMessage(hwnd, Native.WmClose, 0, 0);
         }
         // Bounded wait: a stuck pump cannot hang disposal, and the thread is background so it will
         // not keep the process alive.

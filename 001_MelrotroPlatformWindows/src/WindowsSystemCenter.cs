@@ -20,6 +20,7 @@ public sealed class WindowsSystemCenter : IDisposable
     private readonly Timer timer;
     private bool? wasCharging;
     private double lastVolume = -1;
+    private readonly Lock gate = new();
 
     public WindowsSystemCenter(Melrotro.Core.Island.LiveKindCenter lives, SettingsStore settingsStore,
         IPlatform platform)
@@ -29,8 +30,8 @@ public sealed class WindowsSystemCenter : IDisposable
         this.power = platform.Power;
         this.audio = platform.Audio;
 
-        // Polls every 500 ms starting at once, alongside the change events, so the timer thread
-        // and event threads can run Publish concurrently.
+        // Polls every 500 ms starting at once, alongside the change events; the gate keeps the timer
+        // thread and event threads from running Publish concurrently.
         timer = new Timer(_ => Sample(), null, TimeSpan.Zero, TimeSpan.FromMilliseconds(500));
         power.Changed += (_, state) => PublishPower(state);
         audio.VolumeChanged += (_, _) => PublishVolume(audio.Volume);
@@ -46,6 +47,7 @@ public sealed class WindowsSystemCenter : IDisposable
 
     private void PublishPower(PowerState state)
     {
+        using var scope = gate.EnterScope();
         // With charging activity off, wasCharging is never updated, so re-enabling it cannot flash
         // for a transition it did not see.
         if (!settingsStore.Snapshot.Island.Activities.Charging) return;
@@ -72,6 +74,7 @@ public sealed class WindowsSystemCenter : IDisposable
 
     private void PublishVolume(double level)
     {
+        using var scope = gate.EnterScope();
         // Changes under 0.01 are ignored, which also drops the repeated polls of an unchanged
         // level.
         if (Math.Abs(level - lastVolume) < 0.01) return;

@@ -290,13 +290,13 @@ public sealed class ActivityHub : IDisposable
         {
             return true;
         }
-        // Names shorter than three characters are ignored, so a short nickname cannot match almost
-        // any app name by containment. The match runs both ways: the app may contain the name or
-        // the name the app.
+        // Names and app names shorter than three characters are ignored, so neither can match
+        // almost any other by containment. The match runs both ways: the app may contain the name
+        // or the name the app.
         return settings.Snapshot.Accounts
             .SelectMany(account => new[] { account.Id, account.Nickname })
             .Select(name => name.Trim())
-            .Any(name => name.Length >= 3
+            .Any(name => Math.Min(name.Length, item.App.Length) >= 3
                         && (item.App.Contains(name, StringComparison.OrdinalIgnoreCase)
                             || name.Contains(item.App, StringComparison.OrdinalIgnoreCase)));
     }

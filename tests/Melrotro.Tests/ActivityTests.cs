@@ -28,6 +28,7 @@ public sealed class ActivityTests
                     ($$"""{"composerId":"run","name":"Refactor","unfinishedRunAt":{{Ms(30)}},"lastUpdatedAt":{{Ms(2)}}}""", 0),
                     ($$"""{"composerId":"done","lastUpdatedAt":{{Ms(3)}}}""", 0),
                     ($$"""{"composerId":"old","unfinishedRunAt":{{Ms(5)}}}""", 1),
+                    ($$"""{"composerId":"wait","hasBlockingPendingActions":true,"lastUpdatedAt":{{Ms(300)}}}""", 0),
                 ];
                 for (var i = 0; i < rows.Length; i++)
                 {
@@ -43,9 +44,12 @@ public sealed class ActivityTests
             var headers = CursorActivityStore.Headers(path);
             var sessions = CursorActivity.Sessions(headers, new CursorEditorPresence(null), now);
 
-            Assert.Equal(2, headers.Count);
-            Assert.Equal([("cursor.run", AgentPhase.Busy), ("cursor.done", AgentPhase.Success)],
+            Assert.Equal(3, headers.Count);
+            Assert.Equal([("cursor.wait", AgentPhase.Waiting), ("cursor.run", AgentPhase.Busy), ("cursor.done", AgentPhase.Success)],
                 sessions.Select(s => (s.Id, s.Phase)));
+            // A wait stamped before the running editor's launch is left over, not live.
+            Assert.DoesNotContain(CursorActivity.Sessions(headers, new CursorEditorPresence(now.AddSeconds(-60)), now),
+                s => s.Id == "cursor.wait");
         }
         finally
         {
@@ -64,5 +68,10 @@ public sealed class ActivityTests
 
         inbox.Receive("Claude", "Tests", "Done");
         Assert.Equal(["Tests", "Refactor"], inbox.Items.Select(i => i.Title));
+
+        // Two messages from one sender share a title, not a notice.
+        inbox.Receive("Mail", "Ana", "Lunch?");
+        inbox.Receive("Mail", "Ana", "At noon");
+        Assert.Equal(["At noon", "Lunch?"], inbox.Items.Take(2).Select(i => i.Body));
     }
 }

@@ -26,5 +26,10 @@ public sealed class ClipboardTests
         Assert.Equal([newImage.Id], store.Entries.Where(e => e.Kind == ClipboardKind.Image).Select(e => e.Id));
         Assert.Null(archive.LoadImage(oldImage.Id));
         Assert.Equal(store.Entries, archive.Saved);
+
+        // Unpinning moves an entry below the pinned ones at once, in the list and the saved index.
+        store.Pin(pinned.Id, false);
+        Assert.Equal(["c", "keep"], store.Entries.Where(e => e.Kind == ClipboardKind.Text).Select(e => e.Text));
+        Assert.Equal(store.Entries, archive.Saved);
     }
 }

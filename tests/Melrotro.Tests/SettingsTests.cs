@@ -68,4 +68,13 @@ public sealed class SettingsTests : IDisposable
         Assert.Equal(new AccountPreference("cursor", true, false), next.Accounts[0]);
         Assert.Equal("Home", next.Accounts.Single(a => a.Id == "claude").Nickname);
     }
+
+    [Fact]
+    public void DeepSeekPeakFlipsOnTheMinuteBoundary()
+    {
+        var window = new PeakWindow(Guid.NewGuid(), 600, 660);
+        var now = new DateTimeOffset(2026, 3, 1, 9, 59, 30, TimeSpan.Zero);
+
+        Assert.Equal(new DeepSeekSchedule.Phase(false, now.AddSeconds(30)), DeepSeekSchedule.For([1], [window], now));
+    }
 }

@@ -1,4 +1,5 @@
 using Melrotro.Core.Providers;
+using Melrotro.Core.Settings;
 using Melrotro.Core.Support;
 using Melrotro.Core.Usage;
 using Xunit;
@@ -62,6 +63,13 @@ public sealed class UsageTests
         Assert.Equal(ReadingStatus.Stale, shown.Status);
         Assert.Equal(good.Windows, shown.Windows);
         Assert.Equal(shown, archive.Saved!.Single());
+    }
+
+    [Fact]
+    public void UsedAndRemainingTenthsAddToAHundred()
+    {
+        Assert.Equal(("0.3%", "99.7%"),
+            (PercentCopy.Percent(0.0025, AppLanguage.English), PercentCopy.Remaining(0.0025, AppLanguage.English)));
     }
 
     [Fact]

@@ -41,9 +41,8 @@ public static partial class CursorActivity
             return clock is { } bound && now.Since(bound) <= StaleAfter;
         }
 
-        // With a launch time, a wait with no clock, one stamped at or after launch, or one within
-        // StaleAfter all count.
-        return clock is not { } date || date >= launch || now.Since(date) <= StaleAfter;
+        // With a launch time, a wait with no clock or one stamped at or after launch counts.
+        return clock is not { } date || date >= launch;
     }
 
     /// <summary>

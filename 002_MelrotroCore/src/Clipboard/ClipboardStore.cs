@@ -120,9 +120,9 @@ public sealed class ClipboardStore : IDisposable
             // Changed.
             if (index < 0 || entries[index].Pinned == pinned) return false;
 
-            // Order is not restored after a pin flip, so the list stays out of pinned-first order
-            // until the next Insert.
+            // Re-sorted after the flip, so the list and the saved index stay pinned first.
             entries[index] = entries[index] with { Pinned = pinned };
+            Reorder();
             Persist();
             changed = true;
         }

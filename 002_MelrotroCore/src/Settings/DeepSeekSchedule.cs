@@ -25,9 +25,10 @@ public static class DeepSeekSchedule
             return active.Any(w => Contains(w, minutes));
         }
         var current = Peak(now);
-        var cursor = now;
-        // Stepping a minute at a time, this scans at most 11,520 steps; if nothing flips, the
-        // scan's end is reported as the next change.
+        // The scan starts at the minute's boundary, since windows flip on whole minutes. Stepping
+        // a minute at a time, it takes at most 11,520 steps; if nothing flips, the scan's end is
+        // reported as the next change.
+        var cursor = now.AddTicks(-(now.Ticks % TimeSpan.TicksPerMinute));
         var end = Dates.Adding(now, 691_200); // 8 days
         while (cursor < end)
         {

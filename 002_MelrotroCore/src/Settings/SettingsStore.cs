@@ -66,10 +66,11 @@ public sealed class SettingsStore
             // below signal "no-op".
             if (after == before) return;
             current = after;
+            // Saved inside the lock, so two racing writers save in the order they changed.
+            storage.Save(after);
         }
-        // Save and the event run outside the lock so handlers may read Snapshot or call Update
-        // without blocking; two racing writers can therefore save in either order.
-        storage.Save(after);
+        // The event runs outside the lock so handlers may read Snapshot or call Update without
+        // blocking.
         Changed?.Invoke(this, new SettingsChange(before, after));
     }
 

@@ -159,7 +159,7 @@ public static class PercentCopy
     /// </summary>
     private static bool ShowsTenths(double value) => value > 0 && value < 1 || value > 99 && value < 100;
     private static string Tenths(double value, AppLanguage language) =>
-        Math.Round(value, 1, MidpointRounding.ToEven).ToString("N1", Dates.Culture(language.LocaleIdentifier()));
+        Math.Round(value, 1, MidpointRounding.AwayFromZero).ToString("N1", Dates.Culture(language.LocaleIdentifier()));
     private static string Suffix(double value, string unit)
     {
         // One decimal place is kept, and a trailing .0 is dropped. Example: 14,000 gives 14k,

@@ -79,8 +79,8 @@ internal sealed partial class NotchCanvas : Control
             0,
             1);
 
-        using var fade = context.PushOpacity(entrance);
-        using var shift = context.PushTransform(
+        var fade = context.PushOpacity(entrance);
+        var shift = context.PushTransform(
             Matrix.CreateTranslation(
                 (host.State.TabForward ? 64 : -64) * (1 - entrance) * scale,
                 0));
@@ -129,6 +129,8 @@ internal sealed partial class NotchCanvas : Control
 
         // Drawn after the page transforms are disposed, so leaving pages are not shifted with the
         // entering one.
+        shift.Dispose();
+        fade.Dispose();
         DrawLeaving(context);
     }
 

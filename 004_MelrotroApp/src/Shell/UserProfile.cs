@@ -93,12 +93,12 @@ public static class UserProfile
                     {
                         // Skips entries whose file is missing or zero-length so a stale entry
                         // falls through to a smaller size.
+                        // An undecodable file falls through the same way.
                         if (key.GetValue($"Image{size}") is string cached &&
-                            File.Exists(cached) && new FileInfo(cached).Length > 0)
+                            File.Exists(cached) && new FileInfo(cached).Length > 0 &&
+                            Open(cached) is { } picture)
                         {
-                            // Open may still return null for an undecodable file; that ends the
-                            // lookup here rather than trying the next size.
-                            return Open(cached);
+                            return picture;
                         }
                     }
                 }

@@ -55,6 +55,7 @@ internal sealed partial class HomeTabView : UserControl
             PosText.Text = "0:00";
             DurText.Text = "0:00";
             CoverHost.Background = null;
+            CoverHost.Child = null;
         }
         else
         {

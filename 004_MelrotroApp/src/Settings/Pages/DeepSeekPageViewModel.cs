@@ -247,9 +247,9 @@ public sealed partial class DeepSeekPageViewModel : SettingsPageViewModel
         }
 
         /// <summary>
-        /// The cast truncates toward zero, so a saved 779.6 becomes 779 while the label shows
-        /// 13:00.
+        /// Rounded as the labels are, so a saved 779.6 becomes 780, as the label's 13:00 shows.
         /// </summary>
-        private void Save() => apply((int)Start, (int)End);
+        private void Save() => apply((int)Math.Round(Start, MidpointRounding.AwayFromZero),
+            (int)Math.Round(End, MidpointRounding.AwayFromZero));
     }
 }
