@@ -172,7 +172,7 @@ internal sealed class WindowsMedia : IMediaSource, IDisposable
                 timeline.EndTime.TotalSeconds - timeline.StartTime.TotalSeconds,
                 info.PlaybackStatus == GlobalSystemMediaTransportControlsSessionPlaybackStatus.Playing,
                 art,
-                timeline.LastUpdatedTime,
+                DateTimeOffset.Now,
                 current.SourceAppUserModelId,
                 FriendlyName(current.SourceAppUserModelId),
                 info.IsShuffleActive == true,
