@@ -46,7 +46,7 @@ public sealed class InboxCenter
             // Catches the same notice re-posted with its text shifted, such as the title arriving
             // as the body. An empty body never matches on body alone.
             if (items.Any(recent => Support.Dates.Since(now, recent.Date) < RepeatWindow &&
-                ((recent.Title == title && recent.Body == body) || (body.Length > 0 && recent.Body == body) ||
+                ((recent.Body == body && (body.Length > 0 || recent.Title == title)) ||
                  recent.Title == body)))
                 return true;
             // Recorded before the permission check, so a blocked notice also suppresses its
