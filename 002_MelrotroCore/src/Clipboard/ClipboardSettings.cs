@@ -13,10 +13,10 @@ public sealed record ClipboardSettings
     /// Per-kind retention caps; unpinned text and image entries age out
     /// against theirs independently.
     /// </summary>
-    public int MaxText { get; init; } = 200;
+    public int MaxText { get; init; } = ClipboardStore.DefaultMaxText;
     /// <summary>
-    /// Defaults match ClipboardStore.DefaultMaxText and DefaultMaxImages; change both together or
-    /// the two sets of defaults drift apart.
+    /// Defaults are ClipboardStore.DefaultMaxText and DefaultMaxImages, so the two sets of defaults
+    /// cannot drift apart.
     /// </summary>
-    public int MaxImages { get; init; } = 50;
+    public int MaxImages { get; init; } = ClipboardStore.DefaultMaxImages;
 }

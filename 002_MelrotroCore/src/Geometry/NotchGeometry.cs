@@ -202,12 +202,12 @@ public static class NotchGeometry
             double height = Math.Min(screen.Height, max.Height + CanvasMargin);
             // Both edges overshoot the screen by 2 pt, matching the 2 pt bleed used by the placed
             // frames.
-            double y = edge == NotchEdge.Top ? screen.MaxY + 2 - height : screen.MinY - 2;
+            double y = edge == NotchEdge.Top ? screen.MaxY + BezelBleed - height : screen.MinY - BezelBleed;
             return new RectD(screen.MinX, y, screen.Width, height);
         }
 
         double width = Math.Min(screen.Width, max.Width + CanvasMargin);
-        double x = edge == NotchEdge.Left ? screen.MinX - 2 : screen.MaxX + 2 - width;
+        double x = edge == NotchEdge.Left ? screen.MinX - BezelBleed : screen.MaxX + BezelBleed - width;
         return new RectD(x, screen.MinY, width, screen.Height);
     }
 
@@ -350,7 +350,7 @@ public static class NotchGeometry
                 screen.MaxX - width - 8);
             // The bottom edge bleeds 2 pt below the screen, mirroring the 2 pt above the notch on
             // the top edge.
-            double y = edge == NotchEdge.Top ? anchor.MaxY + 2 - size.Height : screen.MinY - 2;
+            double y = edge == NotchEdge.Top ? anchor.MaxY + BezelBleed - size.Height : screen.MinY - BezelBleed;
             return new RectD(left, y, width, size.Height);
         }
 
@@ -361,7 +361,7 @@ public static class NotchGeometry
             screen.MinY + 8,
             screen.MaxY - height - 8);
         // The side edges clamp only the length; the depth keeps the requested width.
-        double x = edge == NotchEdge.Left ? screen.MinX - 2 : screen.MaxX + 2 - size.Width;
+        double x = edge == NotchEdge.Left ? screen.MinX - BezelBleed : screen.MaxX + BezelBleed - size.Width;
         return new RectD(x, bottom, size.Width, height);
     }
 

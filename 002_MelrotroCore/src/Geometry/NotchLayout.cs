@@ -41,7 +41,7 @@ public static class NotchLayout
         var frame = DesiredFrameRaw(input);
         // A floating island is detached from the edge.
         if (input.Appearance.NotchStyle == NotchStyle.Floating)
-            return NotchGeometry.Detached(frame, input.Appearance.Edge, 7);
+            return NotchGeometry.Detached(frame, input.Appearance.Edge, NotchGeometry.FloatingGap);
         return frame;
     }
 
@@ -139,7 +139,7 @@ public static class NotchLayout
         // The floating pill sits off the edge, so the hoverable zone reaches
         // back over the gap.
         if (appearance.NotchStyle == NotchStyle.Floating)
-            rect = Union(NotchGeometry.Detached(rect, appearance.Edge, 7), rect);
+            rect = Union(NotchGeometry.Detached(rect, appearance.Edge, NotchGeometry.FloatingGap), rect);
         return rect;
     }
 

@@ -39,7 +39,7 @@ public sealed class NotchState
     /// Closed, the corner radius follows the notch height with a floor of 8; a notch 32 tall gives
     /// 16, one 10 tall gives 8.
     /// </summary>
-    public double BottomRadius(double notchHeight) => IsOpen ? 30 : Math.Max(8, notchHeight / 2);
+    public double BottomRadius(double notchHeight) => IsOpen ? Geometry.NotchGeometry.OpenCornerRadius : Math.Max(8, notchHeight / 2);
 
     /// <summary>A double click fires two button downs; without this its second leg
     /// would re-pin what the first one opened.</summary>

@@ -180,5 +180,5 @@ public sealed record CustomEndpoint(Guid Id, string Name, string Address, string
     // Identidade estavel da conta: separada do nome justamente pois Name pode
     // ser renomeado sem tocar no identificador da conta salvo.
     [System.Text.Json.Serialization.JsonIgnore]
-    public string AccountId => $"custom-endpoint-{Id.Swift()}";
+    public string AccountId => $"{ConnectionCatalog.EndpointPrefix}{Id.Swift()}";
 }

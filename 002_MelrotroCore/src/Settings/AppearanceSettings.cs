@@ -57,7 +57,7 @@ public sealed record AppearanceSettings
     public int AccentIndex { get; init; }
     public AppIconPolicy IconPolicy { get; init; } = AppIconPolicy.MenuBar;
     public AppLanguage Language { get; init; } = AppLanguage.System;
-    public double NotchHeight { get; init; } = 24.0;
+    public double NotchHeight { get; init; } = NotchGeometry.DefaultNotchHeight;
 
     /// <summary>
     /// The width is left out of the JSON while null, so a file without it reads back as null.

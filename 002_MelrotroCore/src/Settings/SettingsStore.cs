@@ -167,8 +167,8 @@ public sealed class SettingsStore
             return settings with { Ollama = settings.Ollama with { Enabled = enabled } };
         if (id == "lmstudio" && settings.LmStudio.Enabled != enabled)
             return settings with { LmStudio = settings.LmStudio with { Enabled = enabled } };
-        if (id.StartsWith("custom-endpoint-", StringComparison.Ordinal)
-            && Guid.TryParse(id[16..], out var guid))
+        if (id.StartsWith(ConnectionCatalog.EndpointPrefix, StringComparison.Ordinal)
+            && Guid.TryParse(id[ConnectionCatalog.EndpointPrefix.Length..], out var guid))
         {
             var endpoints = settings.Endpoints.ToList();
             var index = endpoints.FindIndex(e => e.Id == guid);

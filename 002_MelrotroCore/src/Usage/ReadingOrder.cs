@@ -44,8 +44,8 @@ public static class ReadingOrder
     {
         "ollama-local" => modelId.StartsWith("ollama:", StringComparison.Ordinal),
         "lmstudio" => modelId.StartsWith("lmstudio:", StringComparison.Ordinal),
-        _ when accountId.StartsWith("custom-endpoint-", StringComparison.Ordinal) =>
-            modelId.Contains(accountId["custom-endpoint-".Length..], StringComparison.Ordinal),
+        _ when accountId.StartsWith(ConnectionCatalog.EndpointPrefix, StringComparison.Ordinal) =>
+            modelId.Contains(accountId[ConnectionCatalog.EndpointPrefix.Length..], StringComparison.Ordinal),
         _ => false,
     };
 }
