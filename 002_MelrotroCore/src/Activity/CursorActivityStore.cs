@@ -65,8 +65,8 @@ public static class CursorActivityStore
                 // Rows with a null blob are skipped; a null isSubagent counts as false.
                 if (!reader.IsDBNull(0))
                 {
-                    bool sub = !reader.IsDBNull(1) && reader.GetInt64(1) != 0;
-                    rows.Add(new CursorComposerRow(reader.GetString(0), sub));
+                    bool isSubagent = !reader.IsDBNull(1) && reader.GetInt64(1) != 0;
+                    rows.Add(new CursorComposerRow(reader.GetString(0), isSubagent));
                 }
             }
 

@@ -80,9 +80,9 @@ public sealed partial class ClaudeProvider(
                        StandardOutputEncoding = Encoding.UTF8
                    };
         // Arguments are passed one by one, never joined into a single string.
-        foreach (var a in new[] { "--print", "--no-session-persistence", "--strict-mcp-config", "/usage" })
+        foreach (var argument in new[] { "--print", "--no-session-persistence", "--strict-mcp-config", "/usage" })
         {
-            info.ArgumentList.Add(a);
+            info.ArgumentList.Add(argument);
         }
 
         try

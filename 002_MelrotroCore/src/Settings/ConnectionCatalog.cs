@@ -66,9 +66,9 @@ public static class ConnectionCatalog
     /// </summary>
     public static string Title(string id) => id switch
     {
-        _ when Has(id, "claude-", out var v) => $"Claude {v}",
-        _ when Has(id, "codex-", out var v) => $"Codex {v}",
-        _ when Has(id, "antigravity-", out var v) => $"Antigravity {v}",
+        _ when Has(id, "claude-", out var profile) => $"Claude {profile}",
+        _ when Has(id, "codex-", out var profile) => $"Codex {profile}",
+        _ when Has(id, "antigravity-", out var profile) => $"Antigravity {profile}",
         _ when id.StartsWith(EndpointPrefix, StringComparison.Ordinal) => "Endpoint",
         "claude" => "Claude",
         "cursor" => "Cursor",
@@ -181,11 +181,11 @@ public static class ConnectionCatalog
         // "claude-work" the text is filled with "~/.claude-work".
         return id switch
         {
-            _ when Has(id, "claude-", out var v) => Copy.Text(
+            _ when Has(id, "claude-", out var profile) => Copy.Text(
                 "Execute `claude` apontando para %@.",
                 "Run `claude` against %@.",
                 language,
-                "~/.claude-" + v),
+                "~/.claude-" + profile),
             _ when id.StartsWith("codex-", StringComparison.Ordinal) =>
                 Line("Este perfil não usa o comando `codex` sem slug.", "This profile does not use plain `codex`."),
             "claude" => Line("Execute `claude` uma vez — ele faz o login e é a origem destas leituras. Use /login lá para trocar de conta.",

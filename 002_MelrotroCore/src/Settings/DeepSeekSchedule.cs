@@ -19,9 +19,9 @@ public static class DeepSeekSchedule
         var active = windows.Where(w => w.StartMinutes != w.EndMinutes).ToList();
         bool Peak(DateTimeOffset date)
         {
-            var u = date.UtcDateTime;
-            if (!daySet.Contains((int)u.DayOfWeek + 1)) return false;
-            var minutes = u.Hour * 60 + u.Minute;
+            var utc = date.UtcDateTime;
+            if (!daySet.Contains((int)utc.DayOfWeek + 1)) return false;
+            var minutes = utc.Hour * 60 + utc.Minute;
             return active.Any(w => Contains(w, minutes));
         }
         var current = Peak(now);

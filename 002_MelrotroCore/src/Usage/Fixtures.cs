@@ -74,12 +74,12 @@ public static class Fixtures
     public static DateTimeOffset UpcomingThursdayMidnight(DateTimeOffset now, System.TimeZoneInfo? zone = null)
     {
         DateTimeOffset local = Dates.Local(now, zone);
-        int dotnetWeekday = (int)local.DayOfWeek;
+        int dayOfWeek = (int)local.DayOfWeek;
         // Shifts to Sunday = 1 … Saturday = 7 numbering, which is why Thursday is 5.
-        int swiftWeekday = dotnetWeekday + 1;
+        int weekday = dayOfWeek + 1;
         const int thursday = 5;
         // Days until the next Thursday. Monday gives (5 - 2 + 7) % 7 = 3.
-        int days = (thursday - swiftWeekday + 7) % 7;
+        int days = (thursday - weekday + 7) % 7;
         // On a Thursday the result is next week's Thursday, never today's midnight, which has
         // already passed.
         if (days == 0) days = 7;

@@ -184,21 +184,21 @@ public sealed class TrendScanner {
 			// Records that total no tokens add nothing and are skipped.
 			if (tokens <= 0) continue;
 
-			var prise = TokenPrice.Claude(model);
-			var write = cacheWrite * prise.CacheWrite5m;
+			var price = TokenPrice.Claude(model);
+			var write = cacheWrite * price.CacheWrite5m;
 			if (usage.TryGetProperty("cache_creation", out var split) && split.ValueKind == JsonValueKind.Object) {
 				var hour = Int(split, "ephemeral_1h_input_tokens");
 				var five = Int(split, "ephemeral_5m_input_tokens");
 				// A zero split means the breakdown is absent, so the unsplit count stays
 				// priced at the five-minute rate.
-				if (hour + five > 0) write = five * prise.CacheWrite5m + hour * prise.CacheWrite1h;
+				if (hour + five > 0) write = five * price.CacheWrite5m + hour * price.CacheWrite1h;
 			}
 			// Prices are per million tokens. For example, 2,000 input at 3.0 plus 500 output at
 			// 15.0 gives (6,000 + 7,500) / 1,000,000 = 0.0135 dollars.
-			var cost = (input * prise.Input + output * prise.Output + cacheRead * prise.CacheRead + write) / 1_000_000;
+			var cost = (input * price.Input + output * price.Output + cacheRead * price.CacheRead + write) / 1_000_000;
 			// An assistant turn can repeat under one requestId as it streams; the same occurrence
 			// carries the same id, so the global id collapses the duplicate.
-			var id = Str(message, "id") is { } message_id ? $"{message_id}:{Str(line, "requestId")}" : null;
+			var id = Str(message, "id") is { } messageId ? $"{messageId}:{Str(line, "requestId")}" : null;
 			entries.Add(new Entry(id, day, tokens, cost));
 		}
 		return entries;
@@ -241,11 +241,11 @@ public sealed class TrendScanner {
 			prior = current;
 			if (delta.Total <= 0) continue;
 
-			var prise = TokenPrice.Codex(model);
+			var price = TokenPrice.Codex(model);
 			// Cached input is part of input_tokens, so only the uncached remainder is charged at
 			// the input rate. For example, input 1,000 with 600 cached gives 400 at Input plus 600
 			// at CacheRead. The Max guards against cached exceeding input.
-			var cost = (Math.Max(0, delta.Input - delta.Cached) * prise.Input + delta.Cached * prise.CacheRead + delta.Output * prise.Output) / 1_000_000;
+			var cost = (Math.Max(0, delta.Input - delta.Cached) * price.Input + delta.Cached * price.CacheRead + delta.Output * price.Output) / 1_000_000;
 			entries.Add(new Entry(null, day, delta.Total, cost));
 		}
 		return entries;
@@ -269,7 +269,7 @@ public sealed class TrendScanner {
 		if (!element.TryGetProperty(name, out var value)) return 0;
 		return value.ValueKind switch {
 			JsonValueKind.Number => value.TryGetInt64(out var whole) ? whole : (long)value.GetDouble(),
-			JsonValueKind.String when long.TryParse(value.GetString(), NumberStyles.Integer, CultureInfo.InvariantCulture, out var text) => text,
+			JsonValueKind.String when long.TryParse(value.GetString(), NumberStyles.Integer, CultureInfo.InvariantCulture, out var number) => number,
 			_ => 0,
 		};
 	}
