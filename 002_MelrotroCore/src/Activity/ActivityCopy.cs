@@ -5,7 +5,7 @@ using Melrotro.Core.Support;
 namespace Melrotro.Core.Activity;
 
 /// One palpable label per phase, per language. Waiting says “something needs you”,
-/// not the phase name “Waiting” (research 02: state the human condition).
+/// not the phase name “Waiting”: it states the human condition.
 public static class ActivityCopy
 {
     /// <summary>

@@ -5,7 +5,7 @@ namespace Melrotro.Core.Activity;
 
 public static partial class CursorActivity
 {
-    /// Aligned with Codex (research 21): a brick whose row stopped moving for 15
+    /// Aligned with Codex: a brick whose row stopped moving for 15
     /// minutes is a session left open, not work to report.
     public const double StaleAfter = 900;
     /// <summary>

@@ -3,11 +3,11 @@ using Microsoft.Data.Sqlite;
 namespace Melrotro.Core.Activity;
 
 /// One composerHeaders row: the JSON blob and whether the header marks it as a
-/// background child. Cursor keeps the flag beside the blob, and research 25 is
-/// explicit the pair must never be torn apart.
+/// background child. Cursor keeps the flag beside the blob, and the pair must never
+/// be torn apart.
 public sealed record CursorComposerRow(string Json, bool IsSubagent);
 
-/// The only SQLite access Cursor-related code performs (research 25): one read
+/// The only SQLite access Cursor-related code performs: one read
 /// connection, recent plus explicit composers, no writes, locks or user-database
 /// artefacts.
 public static class CursorActivityStore

@@ -12,7 +12,7 @@ public sealed class SessionCompletionWatcher
     bool primed;
 
     /// The most recently active session that crossed Busy into a still-free
-    /// phase in this poll, or nil. The first poll only primes silently.
+    /// phase in this poll, or null. The first poll only primes silently.
     public AgentSession? Observe(IReadOnlyList<AgentSession> sessions)
     {
         // Busy sessions already present at start are recorded without reporting, so launching

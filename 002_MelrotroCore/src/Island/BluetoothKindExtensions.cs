@@ -16,8 +16,8 @@ public static class BluetoothKindExtensions
         _ => "keyboard.fill",
     };
 
-    /// Elige el tipo por el nombre y, si no dice nada, por el código de
-    /// periférico.
+    /// Picks the kind by the name and, when it says nothing, by the peripheral
+    /// class code.
     public static BluetoothKind Classify(string name, uint major, uint minor)
     {
         string lowered = name.ToLowerInvariant();

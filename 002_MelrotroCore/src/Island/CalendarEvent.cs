@@ -1,6 +1,6 @@
 namespace Melrotro.Core.Island;
 
-/// Un evento del Calendario, lo mínimo para pintarlo y abrirlo.
+/// A Calendar event, the least needed to draw it and open it.
 public sealed record CalendarEvent(
     string Id,
     string Title,

@@ -2,10 +2,10 @@ using Melrotro.Core.Support;
 
 namespace Melrotro.Core.Island;
 
-/// Los eventos del Calendario agrupados por día, para ir de un día a otro y no
-/// volver a consultar el mismo dos veces. Se van pidiendo al fuente los días
-/// que se mira y se guardan para no repetirlos; un refresco los pide todos de
-/// nuevo por si han movido algo.
+/// The Calendar's events grouped by day, to go from one day to the next without
+/// asking for the same one twice. Days are asked of the source as they are
+/// looked at and kept so they are not asked again; a refresh asks for all of them
+/// again in case something moved.
 public sealed class DayCenter
 {
     private readonly ICalendarSource source;
@@ -37,7 +37,7 @@ public sealed class DayCenter
     /// </summary>
     public DateOnly Today => DateOnly.FromDateTime(clock.GetLocalNow().DateTime);
 
-    /// La tira de días que se muestran, sin el pasado ni el futuro lejano.
+    /// The strip of days shown, without the far past or future.
     public IReadOnlyList<DateOnly> Days
     {
         get
@@ -75,8 +75,8 @@ public sealed class DayCenter
     public bool HasEvents(DateOnly day) => EventsOn(day).Count > 0;
     public IReadOnlyList<CalendarEvent> SelectedEvents => EventsOn(Selected);
 
-    /// Carga en segundo plano los días de `from` a `to` que aún no están
-    /// guardados ni cargándose.
+    /// Loads in the background the days from `from` to `to` that are not yet
+    /// stored or loading.
     public void Ensure(DateOnly from, DateOnly to)
     {
         if (!Granted)

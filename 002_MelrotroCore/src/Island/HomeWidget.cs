@@ -1,8 +1,7 @@
 namespace Melrotro.Core.Island;
 
-/// Cada widget de la pantalla de inicio, con su tamaño mínimo y los que vienen
-/// activos al principio: media, pendientes, calendario, espejo, notas y
-/// cronómetro, en ese orden.
+/// Each widget of the home screen, with its minimum size and the ones enabled at
+/// the start: media, todos, calendar, mirror, notes and timer, in that order.
 public enum HomeWidget
 {
     Media,

@@ -2,7 +2,7 @@ using Melrotro.Core.Support;
 
 namespace Melrotro.Core.Island;
 
-/// De dónde salen los eventos del Calendario.
+/// Where the Calendar's events come from.
 public interface ICalendarSource
 {
     Access Access { get; }

@@ -29,7 +29,7 @@ public sealed record IslandSettings
             : value;
     } = IslandTabExtensions.DefaultEnabled;
     public LiveActivityToggles Activities { get; init; } = new();
-    /// Which `IIslandProvider` renders the pill. Null picks the first one with something.
+    /// The provider whose reading the pill shows while pinned; null pins none.
     [JsonPropertyName("pinnedProviderID")]
     [JsonIgnore(Condition = JsonIgnoreCondition.WhenWritingNull)]
     public string? PinnedProviderId { get; init; }

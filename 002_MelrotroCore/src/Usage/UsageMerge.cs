@@ -1,6 +1,6 @@
 namespace Melrotro.Core.Usage;
 
-/// How a fetch result combines with what the navbar is already showing.
+/// How a fetch result combines with what the notch is already showing.
 public static class UsageMerge
 {
     /// A connected or needs-auth answer replaces what stood. Anything else keeps a
