@@ -11,24 +11,24 @@ public sealed class InboxCenter
     public const int Capacity = 40;
     /// Window in which an identical notification isn't repeated.
     const double RepeatWindow = 20;
-    readonly System.TimeProvider clock = System.TimeProvider.System;
-    readonly System.Threading.Lock gate = new();
-    readonly System.Collections.Generic.Dictionary<string, System.DateTimeOffset> seen = new();
-    System.Collections.Generic.List<InboxItem> items = [];
-    System.Collections.Generic.List<string> apps = [];
+    readonly TimeProvider clock = TimeProvider.System;
+    readonly Lock gate = new();
+    readonly Dictionary<string, DateTimeOffset> seen = new();
+    List<InboxItem> items = [];
+    List<string> apps = [];
 
     /// Whether an app is allowed to arrive at all (permission lives outside).
-    public System.Func<string, bool> Allows { get; set; } = _ => true;
+    public Func<string, bool> Allows { get; set; } = _ => true;
 
-    public System.Collections.Generic.IReadOnlyList<InboxItem> Items
+    public IReadOnlyList<InboxItem> Items
     { get { lock (gate) return items; } }
 
-    public System.Collections.Generic.IReadOnlyList<string> Apps
+    public IReadOnlyList<string> Apps
     { get { lock (gate) return apps; } }
 
     /// Whether it was shown. `announce` is false for the initial backfill.
     public bool Receive(string app, string title, string body,
-        System.DateTimeOffset? date = null, bool announce = true)
+        DateTimeOffset? date = null, bool announce = true)
     {
         var now = clock.GetUtcNow();
         var added = date ?? now;
@@ -54,11 +54,11 @@ public sealed class InboxCenter
             seen[key] = now;
             if (!Allows(app)) return false;
 
-            item = new InboxItem(System.Guid.NewGuid(), app, title, body, added);
+            item = new InboxItem(Guid.NewGuid(), app, title, body, added);
             // Lists are swapped rather than changed in place, so a list handed out by Items or
             // Apps never changes under its reader. With 40 held, the new item plus the first 39
             // keeps the count at 40.
-            var fresh = new System.Collections.Generic.List<InboxItem>(items.Count + 1) { item };
+            var fresh = new List<InboxItem>(items.Count + 1) { item };
             fresh.AddRange(items.Take(Capacity - 1));
             items = fresh;
             if (!apps.Contains(app))
@@ -66,12 +66,12 @@ public sealed class InboxCenter
         }
         // Events fire outside the lock, so handlers may call back into this class without
         // blocking.
-        Changed?.Invoke(this, System.EventArgs.Empty);
+        Changed?.Invoke(this, EventArgs.Empty);
         if (announce) Arrived?.Invoke(this, item);
         return true;
     }
 
-    public void Remove(System.Guid id)
+    public void Remove(Guid id)
     {
         lock (gate)
         {
@@ -79,7 +79,7 @@ public sealed class InboxCenter
             if (items.All(item => item.Id != id)) return;
             items = items.Where(item => item.Id != id).ToList();
         }
-        Changed?.Invoke(this, System.EventArgs.Empty);
+        Changed?.Invoke(this, EventArgs.Empty);
     }
 
     public void Clear()
@@ -90,9 +90,9 @@ public sealed class InboxCenter
             if (items.Count == 0) return;
             items = [];
         }
-        Changed?.Invoke(this, System.EventArgs.Empty);
+        Changed?.Invoke(this, EventArgs.Empty);
     }
 
-    public event System.EventHandler? Changed;
-    public event System.EventHandler<InboxItem>? Arrived;
+    public event EventHandler? Changed;
+    public event EventHandler<InboxItem>? Arrived;
 }

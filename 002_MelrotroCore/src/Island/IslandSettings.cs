@@ -20,7 +20,7 @@ public sealed record LiveActivityToggles
 
 public sealed record IslandSettings
 {
-    public System.Collections.Generic.IReadOnlyList<IslandTab> EnabledTabs
+    public IReadOnlyList<IslandTab> EnabledTabs
     {
         get;
         // Old builds saved a shorter default lineup; it upgrades to the full one.
@@ -41,33 +41,33 @@ public sealed record IslandSettings
     [JsonPropertyName("mirrorDeviceID")]
     [JsonIgnore(Condition = JsonIgnoreCondition.WhenWritingNull)]
     public string? MirrorDeviceId { get; init; }
-    public System.Collections.Generic.IReadOnlyList<string> ShortcutNames { get; init; } =
-        System.Array.Empty<string>();
+    public IReadOnlyList<string> ShortcutNames { get; init; } =
+        Array.Empty<string>();
     /// The user's own launchers, shown after the system ones in the Shortcuts tab.
-    public System.Collections.Generic.IReadOnlyList<LaunchShortcut> CustomShortcuts { get; init; } =
-        System.Array.Empty<LaunchShortcut>();
+    public IReadOnlyList<LaunchShortcut> CustomShortcuts { get; init; } =
+        Array.Empty<LaunchShortcut>();
     /// <summary>
     /// Apps without an entry are allowed; only a recorded false blocks them.
     /// </summary>
-    public System.Collections.Generic.IReadOnlyDictionary<string, bool> NotificationAllow { get; init; } =
-        new System.Collections.Generic.Dictionary<string, bool>();
+    public IReadOnlyDictionary<string, bool> NotificationAllow { get; init; } =
+        new Dictionary<string, bool>();
     public bool ShowCompletedTodos { get; init; } = true;
     public int ArchiveCompletedAfterDays { get; init; } = 7;
     public bool IntroSeen { get; init; }
-    public System.Collections.Generic.IReadOnlyList<HomeWidget> HomeWidgets { get; init; } =
+    public IReadOnlyList<HomeWidget> HomeWidgets { get; init; } =
         HomeWidgetExtensions.DefaultEnabled;
-    public System.Collections.Generic.IReadOnlyDictionary<string, bool> NotchSurfaceApps { get; init; } =
-        new System.Collections.Generic.Dictionary<string, bool>();
+    public IReadOnlyDictionary<string, bool> NotchSurfaceApps { get; init; } =
+        new Dictionary<string, bool>();
 
     /// Enabled tabs that the app still knows, never empty.
     [JsonIgnore]
-    public System.Collections.Generic.IReadOnlyList<IslandTab> Tabs
+    public IReadOnlyList<IslandTab> Tabs
     {
         get
         {
             // Drops saved values this build's enum no longer defines and keeps the first of any
             // repeats, so the user's order survives.
-            var ordered = EnabledTabs.Where(System.Enum.IsDefined).Distinct().ToList();
+            var ordered = EnabledTabs.Where(Enum.IsDefined).Distinct().ToList();
             // Falls back to Home, so the overlay always has a tab to show.
             return ordered.Count > 0 ? ordered : [IslandTab.Home];
         }
@@ -75,8 +75,8 @@ public sealed record IslandSettings
 
     /// Enabled widgets that the app still knows, without repeats.
     [JsonIgnore]
-    public System.Collections.Generic.IReadOnlyList<HomeWidget> OpenWidgets =>
-        HomeWidgets.Where(System.Enum.IsDefined).Distinct().ToList();
+    public IReadOnlyList<HomeWidget> OpenWidgets =>
+        HomeWidgets.Where(Enum.IsDefined).Distinct().ToList();
 
     public bool AllowsNotification(string app) =>
         !NotificationAllow.TryGetValue(app, out var allowed) || allowed;

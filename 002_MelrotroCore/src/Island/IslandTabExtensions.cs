@@ -5,18 +5,18 @@ namespace Melrotro.Core.Island;
 
 public static class IslandTabExtensions
 {
-    public static System.Collections.Generic.IReadOnlyList<IslandTab> AllCases { get; } =
-        System.Enum.GetValues<IslandTab>();
+    public static IReadOnlyList<IslandTab> AllCases { get; } =
+        Enum.GetValues<IslandTab>();
 
     /// The lineup older builds saved as their default. Settings files that still hold it
     /// upgrade once to the full lineup.
-    public static System.Collections.Generic.IReadOnlyList<IslandTab> LegacyDefault { get; } = [
+    public static IReadOnlyList<IslandTab> LegacyDefault { get; } = [
         IslandTab.Home, IslandTab.Inbox, IslandTab.Shelf, IslandTab.Timer, IslandTab.Agents];
 
     /// <summary>
     /// Every tab, in enum declaration order.
     /// </summary>
-    public static System.Collections.Generic.IReadOnlyList<IslandTab> DefaultEnabled => AllCases;
+    public static IReadOnlyList<IslandTab> DefaultEnabled => AllCases;
 
     /// <summary>
     /// Any tab not named, including values outside the enum, gets the Agents title.
