@@ -341,7 +341,7 @@ public static class NotchGeometry
         if (edge is NotchEdge.Top or NotchEdge.Bottom)
         {
             double width = Math.Min(size.Width, screen.Width - 16);
-            // The offset appears to run from −1 to 1, scaling half the free room; when the panel
+            // The offset runs from −1 to 1, scaling half the free room; when the panel
             // fills the screen it has no effect.
             double grown = Math.Max(0, screen.Width - width - 16);
             double left = ClampAlong(

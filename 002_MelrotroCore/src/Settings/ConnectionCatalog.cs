@@ -7,7 +7,7 @@ namespace Melrotro.Core.Settings;
 /// The connection list's truth, kept beside the models instead of inside the UI: the
 /// base ids, which ids are runtimes rather than a signed-in quota source, the names and
 /// symbols for a synthetic endpoint or Ollama/LM Studio `:model:` row, and the notch's
-/// reconciliation against what this Mac can actually read.
+/// reconciliation against what this machine can actually read.
 /// </summary>
 public static class ConnectionCatalog
 {
@@ -273,7 +273,7 @@ public static class ConnectionCatalog
     }
 
     /// <summary>
-    /// The rows this Mac can actually be reading: the base ids (Kiro and Devin only when
+    /// The rows this machine can actually be reading: the base ids (Kiro and Devin only when
     /// included), discovered profiles right after their provider, then endpoint rows.
     /// </summary>
     public static IReadOnlyList<string> ListedIds(string home, bool includeKiro, bool includeDevin,

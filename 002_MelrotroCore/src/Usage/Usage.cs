@@ -55,8 +55,8 @@ public sealed record UsageWindow
     [JsonIgnore(Condition = JsonIgnoreCondition.WhenWritingNull)]
     public double? Span { get; init; }
 
-    /// <summary>Integer percent used, 0 to 100, for the big ring label (Swift
-    /// <c>Int((usedFraction * 100).rounded())</c>).</summary>
+    /// <summary>Integer percent used, 0 to 100, for the big ring label, rounded half away
+    /// from zero.</summary>
     [JsonIgnore]
     public int PercentUsed => SwiftMath.RoundedInt(UsedFraction * 100);
 }
