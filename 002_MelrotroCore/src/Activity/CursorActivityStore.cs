@@ -3,11 +3,11 @@ using Microsoft.Data.Sqlite;
 namespace Melrotro.Core.Activity;
 
 /// One composerHeaders row: the JSON blob and whether the header marks it as a
-/// background child. Cursor keeps the flag beside the blob, and research 25 is
-/// explicit the pair must never be torn apart.
+/// background child. Cursor keeps the flag beside the blob, and the pair must never
+/// be torn apart.
 public sealed record CursorComposerRow(string Json, bool IsSubagent);
 
-/// The only SQLite access Cursor-related code performs (research 25): one read
+/// The only SQLite access Cursor-related code performs: one read
 /// connection, recent plus explicit composers, no writes, locks or user-database
 /// artefacts.
 public static class CursorActivityStore
@@ -65,8 +65,8 @@ public static class CursorActivityStore
                 // Rows with a null blob are skipped; a null isSubagent counts as false.
                 if (!reader.IsDBNull(0))
                 {
-                    bool sub = !reader.IsDBNull(1) && reader.GetInt64(1) != 0;
-                    rows.Add(new CursorComposerRow(reader.GetString(0), sub));
+                    bool isSubagent = !reader.IsDBNull(1) && reader.GetInt64(1) != 0;
+                    rows.Add(new CursorComposerRow(reader.GetString(0), isSubagent));
                 }
             }
 

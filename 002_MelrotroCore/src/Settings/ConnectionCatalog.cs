@@ -7,7 +7,7 @@ namespace Melrotro.Core.Settings;
 /// The connection list's truth, kept beside the models instead of inside the UI: the
 /// base ids, which ids are runtimes rather than a signed-in quota source, the names and
 /// symbols for a synthetic endpoint or Ollama/LM Studio `:model:` row, and the notch's
-/// reconciliation against what this Mac can actually read.
+/// reconciliation against what this machine can actually read.
 /// </summary>
 public static class ConnectionCatalog
 {
@@ -66,9 +66,9 @@ public static class ConnectionCatalog
     /// </summary>
     public static string Title(string id) => id switch
     {
-        _ when Has(id, "claude-", out var v) => $"Claude {v}",
-        _ when Has(id, "codex-", out var v) => $"Codex {v}",
-        _ when Has(id, "antigravity-", out var v) => $"Antigravity {v}",
+        _ when Has(id, "claude-", out var profile) => $"Claude {profile}",
+        _ when Has(id, "codex-", out var profile) => $"Codex {profile}",
+        _ when Has(id, "antigravity-", out var profile) => $"Antigravity {profile}",
         _ when id.StartsWith(EndpointPrefix, StringComparison.Ordinal) => "Endpoint",
         "claude" => "Claude",
         "cursor" => "Cursor",
@@ -181,11 +181,11 @@ public static class ConnectionCatalog
         // "claude-work" the text is filled with "~/.claude-work".
         return id switch
         {
-            _ when Has(id, "claude-", out var v) => Copy.Text(
+            _ when Has(id, "claude-", out var profile) => Copy.Text(
                 "Execute `claude` apontando para %@.",
                 "Run `claude` against %@.",
                 language,
-                "~/.claude-" + v),
+                "~/.claude-" + profile),
             _ when id.StartsWith("codex-", StringComparison.Ordinal) =>
                 Line("Este perfil não usa o comando `codex` sem slug.", "This profile does not use plain `codex`."),
             "claude" => Line("Execute `claude` uma vez — ele faz o login e é a origem destas leituras. Use /login lá para trocar de conta.",
@@ -273,7 +273,7 @@ public static class ConnectionCatalog
     }
 
     /// <summary>
-    /// The rows this Mac can actually be reading: the base ids (Kiro and Devin only when
+    /// The rows this machine can actually be reading: the base ids (Kiro and Devin only when
     /// included), discovered profiles right after their provider, then endpoint rows.
     /// </summary>
     public static IReadOnlyList<string> ListedIds(string home, bool includeKiro, bool includeDevin,
