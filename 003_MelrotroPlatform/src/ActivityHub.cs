@@ -159,7 +159,7 @@ public sealed class ActivityHub : IDisposable
     {
         // Observed on every update, before the running session is read, so a finish is reported
         // even when another session keeps running.
-        var just = completion.Observe(sessions);
+        var finished = completion.Observe(sessions);
         // Only the first running session counts; with several running, BusyProviderId names just
         // that one.
         var running = sessions.FirstOrDefault(session => session.Phase == AgentPhase.Busy);
@@ -170,19 +170,19 @@ public sealed class ActivityHub : IDisposable
             "working",
             running is { } session ? new LiveKind.Working(session.ProviderId) : null);
 
-        if (just is null)
+        if (finished is null)
         {
             return;
         }
-        AgentFinished?.Invoke(this, just);
+        AgentFinished?.Invoke(this, finished);
 
         // The finished session goes to the inbox; a failed one carries its detail.
         var language = settings.Snapshot.Appearance.Language;
-        var failed = just.Phase == AgentPhase.Waiting;
+        var failed = finished.Phase == AgentPhase.Waiting;
         inbox.Receive(
             "Cursor",
-            ActivityCopy.Title(just, language),
-            failed ? ActivityCopy.Detail(just, language) : ActivityCopy.Phase(AgentPhase.Success, language),
+            ActivityCopy.Title(finished, language),
+            failed ? ActivityCopy.Detail(finished, language) : ActivityCopy.Phase(AgentPhase.Success, language),
             null);
     }
 
@@ -264,12 +264,11 @@ public sealed class ActivityHub : IDisposable
         {
             return;
         }
-        var settings = this.settings.Snapshot.Notifications;
-        var peekSeconds = (int)settings.PeekSeconds;
-        // With PeekOnSessionEnd, the configured peek is raised to at least 4 seconds (2 becomes 4,
-        // 7 stays 7); without it, the peek is always 5 seconds. The cast drops any fraction, so
-        // 4.9 becomes 4 before the floor applies.
-        var seconds = settings.PeekOnSessionEnd ? Math.Max(peekSeconds, 4) : 5;
+        var notifications = settings.Snapshot.Notifications;
+        var peekSeconds = (int)notifications.PeekSeconds;
+        // With PeekOnSessionEnd, the chosen peek is raised to at least 4 seconds (3 becomes 4,
+        // 10 stays 10); without it, the peek is always 5 seconds.
+        var seconds = notifications.PeekOnSessionEnd ? Math.Max(peekSeconds, 4) : 5;
         lives.Flash(
             "notice",
             new LiveKind.Notice(item.App, item.Sender, item.NoticeBody),
