@@ -38,7 +38,7 @@ public sealed class NotchServices : IDisposable
         // Only account changes reach Usage; other setting changes leave connections alone.
         Settings.Changed += (_, change) =>
         {
-            if (change.AccountsChanged) Usage.ApplyConnection(change.After.Accounts.Where(e => e.Enabled).Select(@as => @as.Id));
+            if (change.AccountsChanged) Usage.ApplyConnection(change.After.Accounts.Where(account => account.Enabled).Select(account => account.Id));
         };
 
         // The same license storage is handed to DeviceIdentity, so the device id can be kept
