@@ -90,8 +90,8 @@ internal sealed class WindowsOverlay : IOverlay
     // Progman and WorkerW are the shell's desktop windows behind the icons.
     private static bool IsDesktop(nint window)
     {
-        var name = new char[16];
-        var className = new string(name, 0, Native.GetClassName(window, name, name.Length));
+        var buffer = new char[16];
+        var className = new string(buffer, 0, Native.GetClassName(window, buffer, buffer.Length));
         return className is "Progman" or "WorkerW";
     }
 }
