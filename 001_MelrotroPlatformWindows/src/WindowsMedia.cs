@@ -262,7 +262,7 @@ internal sealed class WindowsMedia : IMediaSource, IDisposable
     {
         if (string.IsNullOrWhiteSpace(aumid)) return null;
         // Checks run in order and the first substring match wins.
-        if (aumid!.Contains("Spotify", StringComparison.OrdinalIgnoreCase)) return "Spotify";
+        if (aumid.Contains("Spotify", StringComparison.OrdinalIgnoreCase)) return "Spotify";
         if (aumid.Contains("Zune", StringComparison.OrdinalIgnoreCase) || aumid.Contains("Groove", StringComparison.OrdinalIgnoreCase)) return "Groove";
         if (aumid.Contains("Chrome", StringComparison.OrdinalIgnoreCase)) return "Chrome";
         if (aumid.Contains("Edge", StringComparison.OrdinalIgnoreCase)) return "Edge";

@@ -53,7 +53,7 @@ internal sealed class WindowsMicrophone : IMicMonitor, IDisposable
     {
         try
         {
-            using RegistryKey? microphone = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(Store);
+            using RegistryKey? microphone = Registry.CurrentUser.OpenSubKey(Store);
             if (microphone is null) return null;
 
             // Unpackaged apps first.

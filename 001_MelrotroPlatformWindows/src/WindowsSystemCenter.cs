@@ -13,7 +13,7 @@ public sealed class WindowsSystemCenter : IDisposable
     private static readonly TimeSpan ChargingFlash = TimeSpan.FromSeconds(4);
     private static readonly TimeSpan HudHold = TimeSpan.FromSeconds(1.6);
 
-    private readonly Melrotro.Core.Island.LiveKindCenter lives;
+    private readonly LiveKindCenter lives;
     private readonly SettingsStore settingsStore;
     private readonly IPowerSource power;
     private readonly IAudioEndpoint audio;
@@ -22,7 +22,7 @@ public sealed class WindowsSystemCenter : IDisposable
     private double lastVolume = -1;
     private readonly Lock gate = new();
 
-    public WindowsSystemCenter(Melrotro.Core.Island.LiveKindCenter lives, SettingsStore settingsStore,
+    public WindowsSystemCenter(LiveKindCenter lives, SettingsStore settingsStore,
         IPlatform platform)
     {
         this.lives = lives;
