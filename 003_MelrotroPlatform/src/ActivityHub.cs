@@ -39,7 +39,7 @@ public sealed class ActivityHub : IDisposable
     private readonly UsageStore usage;
     private readonly CursorActivityMonitor cursor;
     private readonly SessionCompletionWatcher completion = new();
-    private readonly List<FileSystemWatcher> folders = [];
+    private readonly List<FileSystemWatcher> watchers = [];
     private readonly Lock gate = new();
     private readonly HashSet<string> announcedFiles = new(StringComparer.OrdinalIgnoreCase);
     private readonly HashSet<string> reached = [];
@@ -320,7 +320,7 @@ public sealed class ActivityHub : IDisposable
             // reports the finished name.
             watcher.Renamed += (_, e) => Arrived(e.FullPath, screenshots);
             watcher.EnableRaisingEvents = true;
-            folders.Add(watcher);
+            watchers.Add(watcher);
         }
         catch (Exception error) when (error is IOException or ArgumentException
             or UnauthorizedAccessException or PlatformNotSupportedException)
@@ -483,9 +483,9 @@ public sealed class ActivityHub : IDisposable
 
     public void Dispose()
     {
-        foreach (var folder in folders)
+        foreach (var watcher in watchers)
         {
-            folder.Dispose();
+            watcher.Dispose();
         }
         // Detaches only the handlers held as methods; the lambdas added in Start stay attached to
         // their sources.
