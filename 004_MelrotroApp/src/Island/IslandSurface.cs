@@ -64,7 +64,7 @@ internal sealed partial class IslandSurface : UserControl
     void ShowTab(IslandTab tab) =>
         BodyHost.Content = tab switch
         {
-            IslandTab.Home => (Control)home,
+            IslandTab.Home => home,
             IslandTab.Shelf => shelf,
             IslandTab.Timer => timer,
             IslandTab.Agents => agents,

@@ -88,7 +88,6 @@ internal sealed partial class HomeTabView : UserControl
         TodoList.Items.Clear();
         foreach (var item in host.Todos.Visible(showDone: true, limit: 7))
         {
-            var capture = item;
             var row = new CheckBox
             {
                 Content = item.Title,
@@ -97,7 +96,7 @@ internal sealed partial class HomeTabView : UserControl
                 Margin = new Avalonia.Thickness(0, 2),
             };
             // Toggles by Id, so the handler stays tied to the item rather than its row position.
-            row.Click += (_, _) => host.Todos.ToggleDone(capture.Id);
+            row.Click += (_, _) => host.Todos.ToggleDone(item.Id);
             TodoList.Items.Add(row);
         }
     }

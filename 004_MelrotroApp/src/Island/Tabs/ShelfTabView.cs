@@ -45,8 +45,7 @@ internal sealed partial class ShelfTabView : UserControl
         TileStrip.Items.Clear();
         foreach (var entry in model.ClipboardEntries)
         {
-            // Each tile's press handler restores the entry copied here.
-            var capturedEntry = entry;
+            // Each tile's press handler restores its own entry.
             var border = new Border
             {
                 Width = 84,
@@ -61,7 +60,7 @@ internal sealed partial class ShelfTabView : UserControl
             {
                 // The restore task is started but not awaited, so the tile's press handler returns
                 // at once and any failure from the restore is not observed here.
-                model.Host.Services.Clipboard.RestoreAsync(capturedEntry);
+                model.Host.Services.Clipboard.RestoreAsync(entry);
             };
 
             TileStrip.Items.Add(border);
