@@ -69,7 +69,7 @@ internal sealed partial class ShelfTabView : UserControl
 
     private static StackPanel BuildTile(ClipboardEntry entry)
     {
-        var panel = new StackPanel { Margin = new global::Avalonia.Thickness(8), Spacing = 6 };
+        var panel = new StackPanel { Margin = new Thickness(8), Spacing = 6 };
 
         // Image captures with no PNG bytes or an empty array fall back to the text icon.
         if (entry.Kind == ClipboardKind.Image && entry.Png is { Length: > 0 } png)
@@ -77,7 +77,7 @@ internal sealed partial class ShelfTabView : UserControl
             // The stream is disposed when this branch ends, after the Bitmap constructor has read
             // the PNG bytes.
             using var ms = new MemoryStream(png);
-            panel.Children.Add(new global::Avalonia.Controls.Image
+            panel.Children.Add(new Image
             {
                 Source = new Bitmap(ms),
                 Width = 52,
@@ -90,7 +90,7 @@ internal sealed partial class ShelfTabView : UserControl
             {
                 Mark = VectorMark.NoteText,
                 Size = 28,
-                HorizontalAlignment = global::Avalonia.Layout.HorizontalAlignment.Center
+                HorizontalAlignment = HorizontalAlignment.Center
             });
         }
 
@@ -98,9 +98,9 @@ internal sealed partial class ShelfTabView : UserControl
         {
             Text = entry.Preview,
             FontSize = 10,
-            TextWrapping = global::Avalonia.Media.TextWrapping.Wrap,
+            TextWrapping = TextWrapping.Wrap,
             MaxHeight = 28,
-            TextTrimming = global::Avalonia.Media.TextTrimming.CharacterEllipsis
+            TextTrimming = TextTrimming.CharacterEllipsis
         });
 
         return panel;
