@@ -18,8 +18,8 @@ public sealed class VectorIcon : Control
     public static readonly StyledProperty<VectorMark?> MarkProperty =
         AvaloniaProperty.Register<VectorIcon, VectorMark?>(nameof(Mark), VectorMark.Circle);
     /// <summary>
-    /// This is the side length of the square slot, 16 by default. The drawn glyph is smaller by a
-    /// factor of 1.25.
+    /// This is the side length of the square slot, 16 by default. The size handed to IslandIcons is
+    /// smaller by its IconScale, which IslandIcons applies again.
     /// </summary>
     public static readonly StyledProperty<double> SizeProperty =
         AvaloniaProperty.Register<VectorIcon, double>(nameof(Size), 16d);
@@ -38,7 +38,7 @@ public sealed class VectorIcon : Control
     /// The default width is 2.05. It has no effect on layout, only on how the glyph is drawn.
     /// </summary>
     public static readonly StyledProperty<double> StrokeProperty =
-        AvaloniaProperty.Register<VectorIcon, double>(nameof(Stroke), 2.05);
+        AvaloniaProperty.Register<VectorIcon, double>(nameof(Stroke), IslandIcons.StrokeWeight);
 
     static VectorIcon()
     {
@@ -64,12 +64,12 @@ public sealed class VectorIcon : Control
 
     public override void Render(DrawingContext context)
     {
-        // The geometry paints at Size/1.25 inside the Size×Size slot.
+        // The mark is handed over at Size/IconScale, so IslandIcons scales it back to Size.
         if (Foreground is not { } fg || SymbolFor(Mark) is not { } symbol) return;
         // The glyph size comes from Size, while the rect passed in is the arranged bounds. With
-        // the default 16, the glyph is 12.8 units. If a parent stretches the control, the slot can
-        // be larger than Size×Size.
-        IslandIcons.Draw(context, symbol, Size / 1.25, fg, new Rect(Bounds.Size), Filled, Stroke);
+        // the default 16, the size handed over is 12.8 units. If a parent stretches the control,
+        // the slot can be larger than Size×Size.
+        IslandIcons.Draw(context, symbol, Size / IslandIcons.IconScale, fg, new Rect(Bounds.Size), Filled, Stroke);
     }
 
     /// <summary>
