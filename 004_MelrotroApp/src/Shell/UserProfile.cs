@@ -80,12 +80,12 @@ public static class UserProfile
         {
             // The registry's AccountPicture store first; the folder
             // fallbacks below cover what it cannot provide.
-            if (WindowsIdentity.GetCurrent().User?.Value is { Length: > 0 } current)
+            if (WindowsIdentity.GetCurrent().User?.Value is { Length: > 0 } sid)
             {
                 // Keyed by the account's SID under HKLM, so the read may fail with a security or
                 // access error, which the filter below catches.
                 using var key = Registry.LocalMachine.OpenSubKey(
-                    @"SOFTWARE\Microsoft\Windows\CurrentVersion\AccountPicture\Users\" + current);
+                    @"SOFTWARE\Microsoft\Windows\CurrentVersion\AccountPicture\Users\" + sid);
                 if (key is not null)
                 {
                     // Largest size first.

@@ -24,7 +24,7 @@ internal sealed partial class AgentsTabView : UserControl
         {
             // Uses only the first window's percentage, and 0 when there are no windows. With the
             // 0.# format, 42.35 shows as "42.4%".
-            var percent = reading.Windows is { Count: > 0 } w ? w[0].PercentUsed : 0;
+            var percent = reading.Windows is { Count: > 0 } windows ? windows[0].PercentUsed : 0;
             var card = new StackPanel { Width = 100, HorizontalAlignment = HorizontalAlignment.Center, Spacing = 6 };
             var ring = new Grid { Width = 72, Height = 72 };
             ring.Children.Add(new Ellipse { Width = 72, Height = 72, Stroke = new SolidColorBrush(Color.FromArgb(51, 255, 255, 255)), StrokeThickness = 6 });
