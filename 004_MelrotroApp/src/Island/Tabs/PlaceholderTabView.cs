@@ -5,7 +5,7 @@ using Melrotro.Core.Settings;
 
 namespace Melrotro.App.Island.Tabs;
 
-/// <summary>Mantém a casca funcional enquanto Atividade / Relógio / Calendário ainda não têm UI dedicada.</summary>
+/// <summary>Mantém a casca funcional enquanto Avisos / Espelho ainda não têm UI dedicada.</summary>
 internal sealed partial class PlaceholderTabView : UserControl
 {
     private readonly TextBlock label;
