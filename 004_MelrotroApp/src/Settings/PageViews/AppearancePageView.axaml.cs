@@ -1,4 +1,5 @@
 using Avalonia.Controls;
+using Melrotro.Core.Geometry;
 
 namespace Melrotro.App.Settings.PageViews;
 
@@ -11,7 +12,7 @@ public sealed partial class AppearancePageView : UserControl
         if (HeightSlider is { } slider)
         {
             // Inclusive bounds give 33 ticks.
-            for (double value = 8; value <= 40; value += 1)
+            for (double value = NotchGeometry.NotchHeightMin; value <= NotchGeometry.NotchHeightMax; value += 1)
             {
                 // No ticks are added when Ticks is null.
                 slider.Ticks?.Add(value);

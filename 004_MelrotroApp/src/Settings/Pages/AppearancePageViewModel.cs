@@ -155,8 +155,8 @@ public sealed partial class AppearancePageViewModel : SettingsPageViewModel
     /// Slider bounds only. The stored width is not clamped here, so a value written elsewhere can
     /// fall outside 120 to 400.
     /// </summary>
-    public static double WidthMinimum => 120d;
-    public static double WidthMaximum => 400d;
+    public static double WidthMinimum => NotchGeometry.NotchWidthMin;
+    public static double WidthMaximum => NotchGeometry.NotchWidthMax;
 
     public string ResetTitle => Text("Restaurar", "Reset");
 
@@ -182,16 +182,16 @@ public sealed partial class AppearancePageViewModel : SettingsPageViewModel
 
     public string HeightTitle => Text("Altura do notch", "Notch height");
     /// <summary>
-    /// "%@" is the placeholder filled by Text with the third argument. The 24 is formatted in the
-    /// current culture.
+    /// "%@" is the placeholder filled by Text with the third argument. The default height is
+    /// formatted in the current culture.
     /// </summary>
     public string HeightNote => Text(
         "A altura da cápsula fechada. O padrão é %@ pontos.",
         "The height of the closed capsule. The default is %@ points.",
-        24.ToString(CultureInfo.CurrentCulture));
+        NotchGeometry.DefaultNotchHeight.ToString(CultureInfo.CurrentCulture));
     public string HeightReadout => $"{(int)Math.Round(NotchHeight, MidpointRounding.AwayFromZero)} pt";
-    public static double HeightMinimum => 8d;
-    public static double HeightMaximum => 40d;
+    public static double HeightMinimum => NotchGeometry.NotchHeightMin;
+    public static double HeightMaximum => NotchGeometry.NotchHeightMax;
 
     [ObservableProperty] private double notchHeight;
 

@@ -28,13 +28,13 @@ public sealed partial class OllamaPageViewModel : SettingsPageViewModel
         "Detected models appear in Accounts → Connected.");
     public string MeasureTitle => Text("Medir velocidade e thinking", "Measure speed and thinking");
     /// <summary>
-    /// The %@ placeholder is filled with port 11435 in invariant culture, so digit grouping never
+    /// The %@ placeholder is filled with the proxy port in invariant culture, so digit grouping never
     /// splits the number.
     /// </summary>
     public string MeasureNote => Text(
         "Para medir respostas, aponte o cliente de chat para http://127.0.0.1:%@ e deixe o Melrotro aberto.",
         "To measure responses, point your chat client to http://127.0.0.1:%@ and keep Melrotro open.",
-        11435.ToString(System.Globalization.CultureInfo.InvariantCulture));
+        OllamaSettings.ProxyPort.ToString(System.Globalization.CultureInfo.InvariantCulture));
 
     [ObservableProperty]
     private bool enabled;
