@@ -1,34 +1,34 @@
 namespace Melrotro.App.Setup;
 
 /// <summary>
-/// Этапы Setup Assistant'а.
+/// The setup wizard's steps, in order.
 /// </summary>
 public enum SetupStage
 {
-    /// <summary>S1 Welcome.</summary>
+    /// <summary>Welcome.</summary>
     Welcome,
 
-    /// <summary>S2 QuickSettings.</summary>
+    /// <summary>QuickSettings.</summary>
     QuickSettings,
 
-    /// <summary>S3 License.</summary>
+    /// <summary>License.</summary>
     License,
 
-    /// <summary>S4 Permissions.</summary>
+    /// <summary>Permissions.</summary>
     Permissions,
 
-    /// <summary>S5 Music.</summary>
+    /// <summary>Music.</summary>
     Music,
 
-    /// <summary>S6 Location.</summary>
+    /// <summary>Location.</summary>
     Location,
 
-    /// <summary>S7 Style.</summary>
+    /// <summary>Style.</summary>
     Style,
 
-    /// <summary>S8 Tray.</summary>
+    /// <summary>Tray.</summary>
     Tray,
 
-    /// <summary>S9 Social.</summary>
+    /// <summary>Social.</summary>
     Social
 }

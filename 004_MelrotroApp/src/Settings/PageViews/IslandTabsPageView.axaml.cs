@@ -3,7 +3,7 @@ using Avalonia.Controls;
 namespace Melrotro.App.Settings.PageViews;
 
 /// <summary>
-/// アイランドのタブ設定ページ。
+/// Island tabs settings page.
 /// </summary>
 public sealed partial class IslandTabsPageView : UserControl
 {

@@ -4,7 +4,6 @@ namespace Melrotro.App.Settings.PageViews;
 
 public sealed partial class NotificationsPageView : UserControl
 {
-    // Methods
     public NotificationsPageView()
     {
         // Loads the compiled XAML; without this call the page renders empty.

@@ -7,7 +7,7 @@ namespace Melrotro.App.Settings.PageViews;
 
 
 /// <summary>
-/// Ollama 提供商設定頁：啟用開關、可編輯欄位、動作按鈕與狀態說明。
+/// Ollama provider settings page: the enable switch, editable fields, action buttons and status line.
 /// </summary>
 
 

@@ -108,7 +108,7 @@ public sealed partial class KeysDisplaysPageViewModel : SettingsPageViewModel
     partial void OnMonitorChanged(DisplayBrightness? value)
     {
         // Selecting a monitor moves the slider to that monitor's level, which in turn fires
-        // OnBrightnessChanged and writes the same level back unless the base class suppresses it.
+        // OnBrightnessChanged and applies the same level to the monitor unless suppressed.
         if (value?.Level is { } level) Brightness = level;
     }
 

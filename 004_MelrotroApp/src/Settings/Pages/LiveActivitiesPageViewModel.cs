@@ -77,8 +77,8 @@ public sealed partial class LiveActivitiesPageViewModel : SettingsPageViewModel
     }
 
     /// <summary>
-    /// Assigning each property raises its On...Changed handler, which writes the same value back
-    /// into the activity settings. This is a round-trip of loaded values, not a user change.
+    /// Assigning each property raises its On...Changed handler; Load runs suppressed, so the
+    /// loaded values are not written back into the activity settings.
     /// </summary>
     protected override void Load()
     {

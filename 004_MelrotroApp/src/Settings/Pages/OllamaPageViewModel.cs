@@ -84,8 +84,8 @@ public sealed partial class OllamaPageViewModel : SettingsPageViewModel
     protected override void Load()
     {
         var ollama = Snapshot.Ollama;
-        // Assigning these properties raises their change handlers, which write each value back to
-        // settings as it is read.
+        // Assigning these properties raises their change handlers; Load runs suppressed, so
+        // nothing is written back to settings.
         Enabled = ollama.Enabled;
         Address = ollama.Address;
         Measure = ollama.Measure;

@@ -6,7 +6,7 @@ public sealed partial class LocationStepView : UserControl
 {
     public LocationStepView()
     {
-        // Loads the XAML whose ToggleSwitch binds UseLocation on the inherited DataContext.
+        // Loads the XAML whose ToggleSwitch binds Consent on the inherited DataContext.
         InitializeComponent();
     }
 }

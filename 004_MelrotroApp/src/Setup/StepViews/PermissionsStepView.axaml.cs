@@ -6,7 +6,7 @@ namespace Melrotro.App.Setup.StepViews;
 public sealed partial class PermissionsStepView : UserControl
 {
     /// <summary>
-    /// DataContext must be a SetupViewModel, since the compiled toggle binding targets it.
+    /// DataContext must be a PermissionsStepViewModel, since the compiled toggle binding targets it.
     /// </summary>
     public PermissionsStepView() => InitializeComponent();
 }

@@ -6,7 +6,7 @@ namespace Melrotro.App.Setup.StepViews;
 public sealed partial class StyleStepView : UserControl
 {
     /// <summary>
-    /// Compiled bindings expect a SetupViewModel DataContext, set by the hosting wizard.
+    /// Compiled bindings expect a StyleStepViewModel DataContext, set by the hosting wizard.
     /// </summary>
     public StyleStepView()
     {

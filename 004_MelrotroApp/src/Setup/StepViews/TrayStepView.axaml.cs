@@ -5,7 +5,7 @@ namespace Melrotro.App.Setup.StepViews;
 public sealed partial class TrayStepView : UserControl
 {
     /// <summary>
-    /// View for the tray step; binds to SetupViewModel, not its own model.
+    /// View for the tray step; binds to TrayStepViewModel.
     /// </summary>
     public TrayStepView()
     {

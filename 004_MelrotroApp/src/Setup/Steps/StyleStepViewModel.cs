@@ -44,8 +44,8 @@ public sealed partial class StyleStepViewModel : ObservableBase
     }
 
     /// <summary>
-    /// Rounding then clamping keeps any slider value in range, so 1.6 picks GlassDark and -3 picks
-    /// Glass.
+    /// Rounding then clamping keeps any slider value in range, so 1.6 picks DarkGlass and -3 picks
+    /// Liquid.
     /// </summary>
     public NotchSurface Surface => SurfaceOrder[Clamp(SurfaceIndex, SurfaceOrder.Length)];
 
