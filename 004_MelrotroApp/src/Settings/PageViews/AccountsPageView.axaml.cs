@@ -174,13 +174,13 @@ public sealed partial class AccountsPageView : UserControl
     /// <summary>The offset is a TranslateTransform so it can carry a transition when animated.</summary>
     private static void SetOffset(ContentPresenter container, double y, bool animate)
     {
-        if (container.RenderTransform is not TranslateTransform t)
+        if (container.RenderTransform is not TranslateTransform transform)
         {
-            t = new TranslateTransform();
-            container.RenderTransform = t;
+            transform = new TranslateTransform();
+            container.RenderTransform = transform;
         }
-        t.Transitions = animate ? new Transitions { new DoubleTransition { Property = TranslateTransform.YProperty, Duration = SlideDuration } } : null;
-        t.Y = y;
+        transform.Transitions = animate ? new Transitions { new DoubleTransition { Property = TranslateTransform.YProperty, Duration = SlideDuration } } : null;
+        transform.Y = y;
     }
 
     /// <summary>

@@ -63,19 +63,15 @@ public sealed partial class AppearancePageViewModel : SettingsPageViewModel
 
         // Language names are rendered in the language saved when the page was built, so they do
         // not change if the language is switched while this page stays open.
-        var choices = new List<LanguageChoice>();
-        choices.AddRange(Enum.GetValues<AppLanguage>()
-            .Select(value => new LanguageChoice(value, value.MenuTitle(appearance.Language))));
-        LanguageChoices = choices.AsReadOnly();
+        LanguageChoices = Enum.GetValues<AppLanguage>()
+            .Select(value => new LanguageChoice(value, value.MenuTitle(appearance.Language))).ToList().AsReadOnly();
 
-        var swatches = new List<AccentSwatch>();
         // Index 0 to Colors.Count - 1 covers the whole palette. A swatch is marked selected only
         // if it matches the AccentIndex saved when the page was built; picking a swatch sets
         // AccentIndex, and that change is saved.
-        swatches.AddRange(Enumerable.Range(0, AccentPalette.Colors.Count)
+        Accents = Enumerable.Range(0, AccentPalette.Colors.Count)
             .Select(index => new AccentSwatch(
-                index, Swatch(index), index == appearance.AccentIndex, () => AccentIndex = index)));
-        Accents = swatches.AsReadOnly();
+                index, Swatch(index), index == appearance.AccentIndex, () => AccentIndex = index)).ToList().AsReadOnly();
 
         // Reload runs only after every picker list exists, so anything it refreshes can rely on
         // these properties being non-null.
@@ -390,32 +386,32 @@ public sealed partial class AppearancePageViewModel : SettingsPageViewModel
     /// <summary>Shows the stored appearance; runs suppressed, so nothing is written back.</summary>
     protected override void Load()
     {
-        var a = Snapshot.Appearance;
-        Style = a.NotchStyle;
-        HasCustomWidth = a.NotchWidth is not null;
-        NotchWidth = a.NotchWidth ?? NotchGeometry.FallbackNotch.Width;
-        NotchHeight = a.NotchHeight;
-        Edge = a.Edge;
-        ShowPace = a.ShowPace;
-        ShowSpark = a.ShowSpark;
-        ClaudeDailyRing = a.ClaudeDailyRing;
-        Haptics = a.Haptics;
-        FoldForFullscreen = a.FoldForFullscreen;
-        CustomScale = a.CustomScale;
-        IsCustomSize = a.SizeMode == NotchSizeMode.Custom;
-        WatchLimit = a.WatchLimit;
-        CriticalLimit = a.CriticalLimit;
-        AccentIndex = a.AccentIndex;
-        foreach (var swatch in Accents) swatch.IsSelected = swatch.Index == a.AccentIndex;
-        SelectedLanguage = LanguageChoices.FirstOrDefault(choice => choice.Value == a.Language);
-        Surfaces.Show(a.Surface);
-        Renewals.Show(a.Renewal);
-        WeeklyRings.Show(a.WeeklyRing);
-        Visibilities.Show(a.Visibility);
-        Triggers.Show(a.OpenTrigger);
-        SizeModes.Show(a.SizeMode);
-        Presets.Show(a.Preset);
-        IconPolicies.Show(a.IconPolicy);
+        var appearance = Snapshot.Appearance;
+        Style = appearance.NotchStyle;
+        HasCustomWidth = appearance.NotchWidth is not null;
+        NotchWidth = appearance.NotchWidth ?? NotchGeometry.FallbackNotch.Width;
+        NotchHeight = appearance.NotchHeight;
+        Edge = appearance.Edge;
+        ShowPace = appearance.ShowPace;
+        ShowSpark = appearance.ShowSpark;
+        ClaudeDailyRing = appearance.ClaudeDailyRing;
+        Haptics = appearance.Haptics;
+        FoldForFullscreen = appearance.FoldForFullscreen;
+        CustomScale = appearance.CustomScale;
+        IsCustomSize = appearance.SizeMode == NotchSizeMode.Custom;
+        WatchLimit = appearance.WatchLimit;
+        CriticalLimit = appearance.CriticalLimit;
+        AccentIndex = appearance.AccentIndex;
+        foreach (var swatch in Accents) swatch.IsSelected = swatch.Index == appearance.AccentIndex;
+        SelectedLanguage = LanguageChoices.FirstOrDefault(choice => choice.Value == appearance.Language);
+        Surfaces.Show(appearance.Surface);
+        Renewals.Show(appearance.Renewal);
+        WeeklyRings.Show(appearance.WeeklyRing);
+        Visibilities.Show(appearance.Visibility);
+        Triggers.Show(appearance.OpenTrigger);
+        SizeModes.Show(appearance.SizeMode);
+        Presets.Show(appearance.Preset);
+        IconPolicies.Show(appearance.IconPolicy);
     }
 
     /// <summary>

@@ -16,14 +16,12 @@ public sealed partial class IslandTabsPageViewModel : SettingsPageViewModel
         // Tab titles are taken in the language current at construction and are not rebuilt
         // afterwards.
         var language = Language;
-        var rows = new List<TabRow>();
-        rows.AddRange(IslandTabExtensions.AllCases
+        Tabs = [.. IslandTabExtensions.AllCases
             .Select(tab => new TabRow(
                 tab,
                 tab.Title(language),
                 Snapshot.Island.Tabs.Contains(tab),
-                on => Toggle(tab, on))));
-        Tabs = [.. rows];
+                on => Toggle(tab, on)))];
 
         Shortcuts = new ObservableCollection<ShortcutRow>();
         // The PC is scanned once, when the page is built. Reloads and filter changes reuse this

@@ -107,13 +107,13 @@ public sealed partial class NotificationsPageViewModel : SettingsPageViewModel
     /// </summary>
     protected override void Load()
     {
-        var n = Snapshot.Notifications;
-        PeekOnSessionEnd = n.PeekOnSessionEnd; PlaySessionSound = n.PlaySessionSound; DoneSound = n.DoneSound; WaitingSound = n.WaitingSound;
-        SessionLimit = n.SessionLimit; WeeklyLimit = n.WeeklyLimit;
-        ResetFromNotch = n.ResetFromNotch; PlayResetSound = n.PlayResetSound; ResetSound = n.ResetSound;
+        var notifications = Snapshot.Notifications;
+        PeekOnSessionEnd = notifications.PeekOnSessionEnd; PlaySessionSound = notifications.PlaySessionSound; DoneSound = notifications.DoneSound; WaitingSound = notifications.WaitingSound;
+        SessionLimit = notifications.SessionLimit; WeeklyLimit = notifications.WeeklyLimit;
+        ResetFromNotch = notifications.ResetFromNotch; PlayResetSound = notifications.PlayResetSound; ResetSound = notifications.ResetSound;
         // Peeks.Show sets the segment without going through a bound property, so the stored peek
         // length reaches the screen without passing through the change handlers above.
-        Peeks.Show(n.PeekSeconds);
+        Peeks.Show(notifications.PeekSeconds);
         AccessLine = AccessText(Services.Platform.Notifications.Access);
     }
 

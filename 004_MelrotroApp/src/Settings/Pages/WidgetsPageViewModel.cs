@@ -30,11 +30,9 @@ public sealed partial class WidgetsPageViewModel : SettingsPageViewModel
 
     public WidgetsPageViewModel(NotchServices services) : base(services)
     {
-        // Language is read once before the rows are built, and the titles are fixed in each row at
-        // this point.
-        _ = Language;
-        var rows = new List<WidgetRow>();
-        rows.AddRange(HomeWidgetExtensions.AllCases.Select(widget =>
+        // The titles are fixed in each row at this point, in the language current when the page is
+        // built.
+        Widgets = HomeWidgetExtensions.AllCases.Select(widget =>
             new WidgetRow(
                 widget,
                 Title(widget),
@@ -42,8 +40,7 @@ public sealed partial class WidgetsPageViewModel : SettingsPageViewModel
                 Snapshot.Island.OpenWidgets.Contains(widget),
                 widget == HomeWidget.Media,
                 on => Toggle(widget, on),
-                () => Selected = widget)));
-        Widgets = rows.AsReadOnly();
+                () => Selected = widget)).ToList().AsReadOnly();
         Chips = new ObservableCollection<WidgetRow>();
         Cameras = new ObservableCollection<MirrorCamera>();
         Reload();
