@@ -1,12 +1,4 @@
-using Avalonia;
 using Avalonia.Controls;
-using Avalonia.Layout;
-using Avalonia.Markup.Xaml.Templates;
-using Avalonia.Media;
-using Avalonia.Metadata;
-using Melrotro.App.Settings.Pages;
-using Melrotro.App.Controls;
-using System.Runtime.CompilerServices;
 
 namespace Melrotro.App.Settings.PageViews;
 

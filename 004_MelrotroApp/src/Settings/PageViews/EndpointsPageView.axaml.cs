@@ -1,7 +1,4 @@
-using System.Diagnostics.CodeAnalysis;
-
 using Avalonia.Controls;
-using Avalonia.Markup.Xaml;
 
 namespace Melrotro.App.Settings.PageViews;
 

@@ -1,13 +1,5 @@
 namespace Melrotro.App.Settings.PageViews {
-    using Avalonia;
     using Avalonia.Controls;
-    using Avalonia.Controls.Primitives;
-    using Avalonia.Data;
-    using Avalonia.Input;
-    using Avalonia.Interactivity;
-    using Avalonia.Media;
-    using Avalonia.Media.Imaging;
-    using Avalonia.Styling;
 
 
     public sealed partial class LiveActivitiesPageView : UserControl {

@@ -1,7 +1,4 @@
 using Avalonia.Controls;
-using Avalonia.Markup.Xaml;
-using System.CodeDom.Compiler;
-using System.Diagnostics.CodeAnalysis;
 
 namespace Melrotro.App.Setup.StepViews;
 

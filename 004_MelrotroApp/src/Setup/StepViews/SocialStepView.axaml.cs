@@ -1,10 +1,4 @@
-using Avalonia;
-using Avalonia.Animation;
 using Avalonia.Controls;
-using Avalonia.Markup.Xaml;
-using Avalonia.Media;
-using Avalonia.Media.Transformation;
-using Avalonia.Styling;
 
 namespace Melrotro.App.Setup.StepViews;
 

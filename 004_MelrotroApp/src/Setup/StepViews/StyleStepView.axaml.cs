@@ -1,5 +1,4 @@
 using Avalonia.Controls;
-using Melrotro.App.Controls;
 
 namespace Melrotro.App.Setup.StepViews;
 

@@ -1,4 +1,3 @@
-using Avalonia.Markup.Xaml;
 using Avalonia.Controls;
 
 namespace Melrotro.App.Setup.StepViews;
