@@ -16,7 +16,7 @@ public static class UpdateCheck
 
     /// <summary>What the check found: the line to show, and the newer release's version when
     /// there is one to download (else null).</summary>
-    public sealed record Result(string Message, string? Asset);
+    public sealed record Result(string Message, string? NewerVersion);
 
     public static async Task<Result> RunAsync(string current, AppLanguage language)
     {

@@ -103,9 +103,9 @@ public sealed partial class GeneralPageViewModel : SettingsPageViewModel
             var result = await UpdateCheck.RunAsync(Version, Language).ConfigureAwait(true);
             UpdateMessage = result.Message;
 
-            // Downloading is attempted only when the check found an asset and the app runs from an
-            // installed copy; otherwise the check's own message stays.
-            if (result.Asset is not null && AppUpdater.IsInstalled)
+            // Downloading is attempted only when the check found a newer version and the app runs
+            // from an installed copy; otherwise the check's own message stays.
+            if (result.NewerVersion is not null && AppUpdater.IsInstalled)
             {
                 var version = await AppUpdater.DownloadAsync().ConfigureAwait(true);
                 // A null version leaves the check's message in place instead of claiming a
