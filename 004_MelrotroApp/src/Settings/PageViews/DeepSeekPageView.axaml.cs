@@ -9,5 +9,5 @@ public sealed partial class DeepSeekPageView : UserControl
     /// the caller.
     /// </summary>
     public DeepSeekPageView()
-        => InitializeComponent(true);
+        => InitializeComponent();
 }

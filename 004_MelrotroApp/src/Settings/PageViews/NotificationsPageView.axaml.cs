@@ -7,6 +7,6 @@ public sealed partial class NotificationsPageView : UserControl
     public NotificationsPageView()
     {
         // Loads the compiled XAML; without this call the page renders empty.
-        this.InitializeComponent(true);
+        this.InitializeComponent();
     }
 }
