@@ -71,14 +71,14 @@ internal sealed partial class NotchCanvas : Control
     private static string? Caption(UsageWindow window, RingOptions options, AppLanguage language, DateTimeOffset now)
     {
         var parts = new List<string>();
-        if (window.ResetsAt is { } ResetsAt)
+        if (window.ResetsAt is { } resetsAt)
         {
-            parts.Add(ResetStyle.Label(ResetsAt, now, options.Renewal, language));
+            parts.Add(ResetStyle.Label(resetsAt, now, options.Renewal, language));
             // Pace depends on the renewal time as well as the span, so it is never shown without a
             // reset label.
             if (options.ShowPace && window.Span is { } span)
             {
-                var pace = PaceMath.For(window.UsedFraction, ResetsAt, span, now);
+                var pace = PaceMath.For(window.UsedFraction, resetsAt, span, now);
                 if (pace is not null) parts.Add(PaceMath.Label(pace, language));
             }
         }
@@ -253,7 +253,7 @@ internal sealed partial class NotchCanvas : Control
             var lang = host.Settings.Appearance.Language;
             var pinned = host.Settings.Island.PinnedProviderId == id;
             var menu = new ContextMenu();
-            menu.Items.Add(ShelfMenuItem(pinned ? Melrotro.Core.Localization.Copy.Text("Soltar", "Unpin", lang) : Melrotro.Core.Localization.Copy.Text("Fixar", "Pin", lang),
+            menu.Items.Add(ContextMenuItem(pinned ? Melrotro.Core.Localization.Copy.Text("Soltar", "Unpin", lang) : Melrotro.Core.Localization.Copy.Text("Fixar", "Pin", lang),
                 () => host.Services.Settings.Update(settings => settings with
                 {
                     Island = settings.Island with { PinnedProviderId = pinned ? null : id }
@@ -288,13 +288,13 @@ internal sealed partial class NotchCanvas : Control
         var gutter = 16 * scale;
         // The month takes at most 200 * scale, or 46% of the frame when that is narrower. The
         // schedule gets the rest after the gutter.
-        var innerLeft = Math.Min(200 * scale, frame.Width * 0.46);
-        var innerRect = new Rect(frame.X, frame.Y, innerLeft, frame.Height);
-        var outerRect = new Rect(innerRect.Right + gutter, frame.Y, Math.Max(0, frame.Right - innerRect.Right - gutter), frame.Height);
+        var monthWidth = Math.Min(200 * scale, frame.Width * 0.46);
+        var monthArea = new Rect(frame.X, frame.Y, monthWidth, frame.Height);
+        var scheduleArea = new Rect(monthArea.Right + gutter, frame.Y, Math.Max(0, frame.Right - monthArea.Right - gutter), frame.Height);
         // The hairline sits in the middle of the gutter.
-        context.DrawRectangle(NotchPalette.Hairline, null, new Rect(innerRect.Right + gutter / 2, frame.Y, 1, frame.Height));
-        DrawMiniMonth(context, host, innerRect, culture, scale);
-        DrawDaySchedule(context, host, outerRect, culture, scale, language);
+        context.DrawRectangle(NotchPalette.Hairline, null, new Rect(monthArea.Right + gutter / 2, frame.Y, 1, frame.Height));
+        DrawMiniMonth(context, host, monthArea, culture, scale);
+        DrawDaySchedule(context, host, scheduleArea, culture, scale, language);
     }
 
     /// <summary>The month's title with back and forward chevrons, the weekday initials, and the grid of its weeks.</summary>
@@ -309,9 +309,9 @@ internal sealed partial class NotchCanvas : Control
         var title = Text(Capitalise(month.ToDateTime(TimeOnly.MinValue).ToString("MMMM yyyy", culture), culture),
             13 * s, NotchPalette.InkBrush, weight: FontWeight.SemiBold);
         context.DrawText(title, new Point(area.X, area.Y + (header - title.Height) / 2));
-        var neck = 18 * s;
-        var next = new Rect(area.Right - neck, area.Y + (header - neck) / 2, neck, neck);
-        var previous = new Rect(next.X - neck - 2 * s, next.Y, neck, neck);
+        var chevron = 18 * s;
+        var next = new Rect(area.Right - chevron, area.Y + (header - chevron) / 2, chevron, chevron);
+        var previous = new Rect(next.X - chevron - 2 * s, next.Y, chevron, chevron);
         DrawChevron(context, previous, "cal:prev", back: true, s, () => calendarMonth = month.AddMonths(-1));
         DrawChevron(context, next, "cal:next", back: false, s, () => calendarMonth = month.AddMonths(1));
         var cell = area.Width / 7;
@@ -361,27 +361,27 @@ internal sealed partial class NotchCanvas : Control
         var radius = diameter / 2;
         var circle = new Point(cell.Center.X, cell.Center.Y - 1.5 * s);
         var ring = new Rect(circle.X - radius, circle.Y - radius, diameter, diameter);
-        var epoch = Button(cell, key, () =>
+        Button(cell, key, () =>
         {
             // Clearing the browsed month makes the grid jump back to the month of the chosen day.
             calendarMonth = null;
             days.Select(date);
         });
-        var press = Hover(key);
-        var swap = Motion.Value(key + "\u0001sel", selected ? 1 : 0, NotchMotion.Tab);
-        using (PushPress(context, ring, epoch, 0.9))
+        var hover = Hover(key);
+        var selection = Motion.Value(key + "\u0001sel", selected ? 1 : 0, NotchMotion.Tab);
+        using (PushPress(context, ring, key, 0.9))
         {
             // Near-invisible layers are skipped. The hover fill fades out as the selection fill
             // fades in.
-            if (press > 0.004 && swap < 0.996)
+            if (hover > 0.004 && selection < 0.996)
             {
-                using var _fill = context.PushOpacity(press * (1 - swap));
+                using var _fill = context.PushOpacity(hover * (1 - selection));
                 context.DrawEllipse(NotchPalette.Chip, null, circle, radius, radius);
             }
 
-            if (swap > 0.004)
+            if (selection > 0.004)
             {
-                using var _sel = context.PushOpacity(Math.Min(1, swap));
+                using var _sel = context.PushOpacity(Math.Min(1, selection));
                 context.DrawEllipse(NotchPalette.InkBrush, null, circle, radius, radius);
             }
 
@@ -404,10 +404,10 @@ internal sealed partial class NotchCanvas : Control
     private void DrawChevron(DrawingContext context, Rect box, string key, bool back, double s, System.Action run)
     {
         Button(box, key, run);
-        var press = Hover(key);
+        var hover = Hover(key);
         using var _ = PushPress(context, box, key, 0.86);
-        if (press > 0.004)
-            using (context.PushOpacity(press)) context.DrawEllipse(NotchPalette.Chip, null, box.Center, box.Width / 2, box.Height / 2);
+        if (hover > 0.004)
+            using (context.PushOpacity(hover)) context.DrawEllipse(NotchPalette.Chip, null, box.Center, box.Width / 2, box.Height / 2);
         var wing = 3.2 * s;
         var stroke = new Pen(NotchPalette.InkBrush, 1.6 * s) { LineCap = PenLineCap.Round, LineJoin = PenLineJoin.Round };
         var centre = box.Center;

@@ -149,13 +149,13 @@ internal sealed partial class NotchCanvas : Control
         double s = scale;
         bool focus = clock.Mode == TimerMode.Focus;
 
-        double face = 46 * s;
+        double digitSize = 46 * s;
         string digits = $"{clock.Minutes}:00";
 
-        var focusLabel = Face(Copy.Text("Começar", "Start", language), 12 * s, Brushes.Black, UiSemi);
+        var startLabel = Face(Copy.Text("Começar", "Start", language), 12 * s, Brushes.Black, UiSemi);
         var modeFocus = Face(Copy.Text("Foco", "Focus", language), 12 * s, Brushes.White, UiSemi);
         var modeBreak = Face(Copy.Text("Pausa", "Break", language), 12 * s, NotchPalette.InkBrush, UiSemi);
-        var clockFace = Face(digits, face, NotchPalette.Focus, RoundedBold);
+        var clockFace = Face(digits, digitSize, NotchPalette.Focus, RoundedBold);
 
         // The mode chain leads: a select toggle, so Focus and Break read as
         // one pair with the active end filled.
@@ -164,20 +164,20 @@ internal sealed partial class NotchCanvas : Control
         // The rolling digits ascend past the top edge on a round, so the strip
         // is held down by how far the glyphs overshoot it.
         double clockH = Math.Min(clockFace.Height, clockFace.Baseline + 3 * s);
-        double startH = focusLabel.Height + 14 * s;
-        double formed = modeH + 8 * s + clockH + 8 * s + startH;
+        double startH = startLabel.Height + 14 * s;
+        double controlsH = modeH + 8 * s + clockH + 8 * s + startH;
 
         // The ruler, then either a row of preset chips or up to two session rows.
         double presetsH = 44 * s;
-        var perMin = Face("25 min", 12 * s, NotchPalette.InkBrush, UiSemi);
-        double chipH = perMin.Height + 12 * s;
+        var presetSample = Face("25 min", 12 * s, NotchPalette.InkBrush, UiSemi);
+        double chipH = presetSample.Height + 12 * s;
         // Action height follows what the right column will draw: one chip row when idle, otherwise
         // up to two 38-high session rows.
         double actions = presetsH + AgentCardGap * s + (clock.Sessions.Count == 0
             ? chipH
             : Math.Min(2, clock.Sessions.Count) * (38 * s));
 
-        double block = Math.Max(formed, actions);
+        double block = Math.Max(controlsH, actions);
         // Centred vertically, but never closer than 4 to the top of the body when the block is
         // taller than the body.
         double top = body.Y + Math.Max(4 * s, (body.Height - block) / 2);
@@ -187,10 +187,10 @@ internal sealed partial class NotchCanvas : Control
 
         // The controls open the block rather than trailing it — a right column
         // left empty below the ruler read as a component with no content.
-        double formedTop = top + (block - formed) / 2;
+        double controlsTop = top + (block - controlsH) / 2;
 
-        var modeBounds = new Rect(left, formedTop, modeFocus.Width + 20 * s, modeH);
-        var modeOther = new Rect(modeBounds.Right + 2 * s, formedTop, modeBreak.Width + 20 * s, modeH);
+        var modeBounds = new Rect(left, controlsTop, modeFocus.Width + 20 * s, modeH);
+        var modeOther = new Rect(modeBounds.Right + 2 * s, controlsTop, modeBreak.Width + 20 * s, modeH);
 
         string modeFocusId = Zone(modeBounds, "timer:mode:focus");
         string modeBreakId = Zone(modeOther, "timer:mode:break");
@@ -250,7 +250,7 @@ internal sealed partial class NotchCanvas : Control
         timerHits.Add((modeBounds, TimerGesture.FocusMode, 0));
         timerHits.Add((modeOther, TimerGesture.BreakMode, 0));
 
-        formedTop += modeH + (8 * s);
+        controlsTop += modeH + (8 * s);
 
         // The minutes roll instead of cutting, so turning the ruler reads as
         // one count continuing to its new value.
@@ -261,20 +261,20 @@ internal sealed partial class NotchCanvas : Control
             context,
             "timer:hero",
             digits,
-            face,
+            digitSize,
             NotchPalette.Focus,
             RoundedBold,
-            new Point(left, formedTop),
+            new Point(left, controlsTop),
             slower);
 
-        formedTop += clockH + (8 * s);
+        controlsTop += clockH + (8 * s);
 
         // Start banner — the whole pill is the primary action.
         const double glyph = 8;
         // Width is built from the same pieces used to place the glyph and label below: 14 padding,
         // glyph, 6 gap, label, 14 padding.
-        double packW = (14 * s) + (glyph * s) + (6 * s) + focusLabel.Width + (14 * s);
-        var startBounds = new Rect(left, formedTop, packW, startH);
+        double packW = (14 * s) + (glyph * s) + (6 * s) + startLabel.Width + (14 * s);
+        var startBounds = new Rect(left, controlsTop, packW, startH);
         string startId = Zone(startBounds, "timer:start");
         using (PushPress(context, startBounds, startId, 0.92))
         {
@@ -295,18 +295,18 @@ internal sealed partial class NotchCanvas : Control
                     (glyph * 1.15) * s),
                 Brushes.Black);
             context.DrawText(
-                focusLabel,
+                startLabel,
                 new Point(
                     startBounds.X + (14 * s) + (glyph * s) + (6 * s),
-                    startBounds.Y + ((startH - focusLabel.Height) / 2)));
+                    startBounds.Y + ((startH - startLabel.Height) / 2)));
         }
 
         timerHits.Add((startBounds, TimerGesture.Start, 0));
 
         // Right column — the ruler IS the control for running a timer: drag
         // any number of minutes, press once.
-        const double wrench = 190;
-        double rightLeft = left + (wrench * s) + (18 * s);
+        const double controlsWidth = 190;
+        double rightLeft = left + (controlsWidth * s) + (18 * s);
         // The column never narrows below one wheel pitch, even if that runs past the body's right
         // edge.
         double rightWidth = Math.Max(NoteWheelPitch, body.Right - (20 * s) - rightLeft);
@@ -731,11 +731,11 @@ internal sealed partial class NotchCanvas : Control
                             bold: true)
                         : null;
 
-                    double width2 = mark + (caption is null
+                    double contentWidth = mark + (caption is null
                         ? 0
                         : 4 + caption.Width);
 
-                    double start = area.X + ((area.Width - width2) / 2);
+                    double start = area.X + ((area.Width - contentWidth) / 2);
 
                     var (glyph, filledMark) = IslandIcons.Tab(tab);
                     IslandIcons.Draw(

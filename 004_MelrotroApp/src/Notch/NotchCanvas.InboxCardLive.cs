@@ -31,7 +31,7 @@ internal sealed partial class NotchCanvas : Control
         // The hover spring stays hot while the pointer is over either the card or its close
         // button, so reaching for the button does not fade it away under the cursor.
         var hot = Motion.Value(key + "\u0001c", hovered == key || hovered == key + ":x" ? 1 : 0, HoverSpring);
-        using var card_ = context.PushOpacity(shown);
+        using var fade = context.PushOpacity(shown);
         using var _ = context.PushTransform(About(new Point(card.Center.X, card.Y), bloom.scale));
         context.DrawRectangle(new SolidColorBrush(Colors.White, 0.05 + 0.04 * hot), null, card, 16 * s, 16 * s);
 
@@ -74,9 +74,9 @@ internal sealed partial class NotchCanvas : Control
         var close = new Rect(card.Right - button - 6 * s, card.Y + 6 * s, button, button);
         // Removing the item changes the list, so the canvas is repainted right away instead of
         // waiting for the next animation tick.
-        var control = Button(close, key + ":x", () => { inbox.Remove(item.Id); InvalidateVisual(); });
+        var closeKey = Button(close, key + ":x", () => { inbox.Remove(item.Id); InvalidateVisual(); });
         using var __ = context.PushOpacity(hot);
-        using var ___ = PushPress(context, close, control, 0.8);
+        using var ___ = PushPress(context, close, closeKey, 0.8);
         context.DrawEllipse(new SolidColorBrush(Color.FromRgb(64, 64, 64)), null, close.Center, button / 2, button / 2);
         IslandIcons.Draw(context, IslandIcons.Close, 8 * s / 1.25, NotchPalette.InkBrush, close);
     }
@@ -147,7 +147,7 @@ internal sealed partial class NotchCanvas : Control
         double trailingX;
         if (flush)
         {
-            // The Logical spreads the content to the island's own dimensions with a generous margin --
+            // The classic style spreads the content to the island's own dimensions with a generous margin --
             // not locked against the sensor housing, which sits in the middle.
             leadingX = stage.X + 14;
             trailingX = stage.MaxX - 14;
@@ -171,17 +171,17 @@ internal sealed partial class NotchCanvas : Control
     private static void DrawNoticeCard(DrawingContext context, Rect pill, Rect area, string app, string sender, string message, bool flipped)
     {
         // The tint falls back to a fixed blue when the accent brush is not a solid colour.
-        var vein = NotchNotices.IsWhatsApp(app)
+        var tint = NotchNotices.IsWhatsApp(app)
             ? Color.FromRgb(38, 184, 92)
             : NotchPalette.Accent is ISolidColorBrush accent ? accent.Color : Color.FromRgb(59, 130, 246);
 
         var glow = new LinearGradientBrush
         {
-            StartPoint = new RelativePoint(0.5, flipped ? 0.5 : 0.5, RelativeUnit.Relative),
+            StartPoint = new RelativePoint(0.5, 0.5, RelativeUnit.Relative),
             EndPoint = new RelativePoint(0.5, flipped ? 0 : 1, RelativeUnit.Relative)
         };
         glow.GradientStops.Add(new GradientStop(Colors.Transparent, 0));
-        glow.GradientStops.Add(new GradientStop(Color.FromArgb(82, vein.R, vein.G, vein.B), 1));
+        glow.GradientStops.Add(new GradientStop(Color.FromArgb(82, tint.R, tint.G, tint.B), 1));
         context.DrawRectangle(glow, null, pill);
 
         var icon = new Rect(area.X + 18, area.Center.Y - 19, 38, 38);
@@ -189,7 +189,7 @@ internal sealed partial class NotchCanvas : Control
             Controls.ProviderMarks.Draw(context, app, icon.Deflate(4), NotchPalette.InkBrush, app);
         else
         {
-            context.DrawRectangle(new SolidColorBrush(vein), null, icon, 10, 10);
+            context.DrawRectangle(new SolidColorBrush(tint), null, icon, 10, 10);
             IslandIcons.Draw(context, IslandIcons.Bell, 12.8, Brushes.White, icon);
         }
 
@@ -200,8 +200,8 @@ internal sealed partial class NotchCanvas : Control
         var tag = sender.Equals(app, StringComparison.OrdinalIgnoreCase) ? null : Text(app, WingPadding, NotchPalette.Dim, weight: FontWeight.Medium);
         // The tag may take at most 45 percent of the text width; the sender title gets the rest
         // minus an 8 gap.
-        var senderWidth = tag == null ? 0 : Math.Min(tag.Width, textWidth * 0.45);
-        var title = Fit(sender, textWidth - senderWidth - (tag == null ? 0 : 8), candidate => Text(candidate, 14, NotchPalette.InkBrush, weight: FontWeight.SemiBold));
+        var tagWidth = tag == null ? 0 : Math.Min(tag.Width, textWidth * 0.45);
+        var title = Fit(sender, textWidth - tagWidth - (tag == null ? 0 : 8), candidate => Text(candidate, 14, NotchPalette.InkBrush, weight: FontWeight.SemiBold));
         var body = message.Length == 0 ? null : Fit(message, textWidth, candidate => Text(candidate, 12, new SolidColorBrush(Colors.White, 0.78)));
         var height = title.Height + (body == null ? 0 : 2 + body.Height);
         // Title and optional body are centred as a block on the card's vertical middle.
@@ -210,12 +210,12 @@ internal sealed partial class NotchCanvas : Control
         if (tag != null)
         {
             // The source names the app in a quieter face, pinned to the same baseline as the sender.
-            tag.MaxTextWidth = Math.Max(1, senderWidth);
+            tag.MaxTextWidth = Math.Max(1, tagWidth);
             tag.MaxLineCount = 1;
             tag.Trimming = TextTrimming.CharacterEllipsis;
             // The tag is aligned to the right edge and shifted by the difference in baselines, so
             // two faces of different size share one baseline.
-            context.DrawText(tag, new Point(area.Right - 18 - senderWidth, y + title.Baseline - tag.Baseline));
+            context.DrawText(tag, new Point(area.Right - 18 - tagWidth, y + title.Baseline - tag.Baseline));
         }
         if (body != null) context.DrawText(body, new Point(left, y + title.Height + 2));
     }
@@ -235,7 +235,7 @@ internal sealed partial class NotchCanvas : Control
             case LiveKind.Music: DrawLiveCover(context, box, host.NowPlaying); break;
             case LiveKind.Timer: Glyph(context, IslandIcons.Timer, NotchPalette.Focus, box); break;
             case LiveKind.Working(var provider):
-                if (Reading(host, provider) is { } asset) Controls.ProviderMarks.Draw(context, asset.Symbol.ToString(), box, NotchPalette.InkBrush, asset.Name);
+                if (Reading(host, provider) is { } reading) Controls.ProviderMarks.Draw(context, reading.Symbol.ToString(), box, NotchPalette.InkBrush, reading.Name);
                 break;
             case LiveKind.Pinned:
                 if (PinnedReading(host) is { } pinned) Controls.ProviderMarks.Draw(context, pinned.Symbol.ToString(), box, NotchPalette.InkBrush, pinned.Name);

@@ -143,7 +143,7 @@ internal sealed partial class NotchCanvas : Control
     {
         var language = Host?.Settings.Appearance.Language ?? AppLanguage.System;
         var menu = new ContextMenu();
-        menu.Items.Add(ShelfMenuItem(Copy.Text("Apagar nota", "Delete note", language), () => NoteDeleted?.Invoke(id)));
+        menu.Items.Add(ContextMenuItem(Copy.Text("Apagar nota", "Delete note", language), () => NoteDeleted?.Invoke(id)));
         menu.Open(this);
     }
 

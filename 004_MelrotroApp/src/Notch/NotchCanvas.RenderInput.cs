@@ -493,10 +493,10 @@ internal sealed partial class NotchCanvas : Control
     {
         // Progress is clamped to 0–1 before Bloom. The first value drives the transform about the
         // row's left centre and the second drives the opacity.
-        var (alpha, scale) = Bloom(Math.Clamp(progress, 0, 1), 0.9);
+        var (scale, alpha) = Bloom(Math.Clamp(progress, 0, 1), 0.9);
         string key = "cal:ev:" + calendarEvent.Id;
-        using var opacity = context.PushOpacity(scale);
-        using var bloom = context.PushTransform(About(new Point(row.X, row.Center.Y), alpha));
+        using var opacity = context.PushOpacity(alpha);
+        using var bloom = context.PushTransform(About(new Point(row.X, row.Center.Y), scale));
         var link = calendarEvent.MeetingUrl;
         // The row is registered as a button on every draw, even without a meeting link; a press
         // then does nothing.
@@ -515,11 +515,11 @@ internal sealed partial class NotchCanvas : Control
         IBrush stripe = Color.TryParse(calendarEvent.Color, out var stripeColor)
                         ? new SolidColorBrush(stripeColor)
                         : NotchPalette.Accent;
-        var colour = new Rect(row.X + 4 * s, row.Y + (row.Height - 26 * s) / 2, 3 * s, 26 * s);
-        context.DrawRectangle(stripe, null, colour, 1.5 * s, 1.5 * s);
+        var stripeRect = new Rect(row.X + 4 * s, row.Y + (row.Height - 26 * s) / 2, 3 * s, 26 * s);
+        context.DrawRectangle(stripe, null, stripeRect, 1.5 * s, 1.5 * s);
         var action = link is null ? null : Text(Copy.Text("Entrar", "Join", language), 10 * s, NotchPalette.InkBrush, false, FontWeight.SemiBold);
         double actionWidth = action is null ? 0 : action.Width + 14 * s;
-        double textLeft = colour.Right + 8 * s;
+        double textLeft = stripeRect.Right + 8 * s;
         // Room is kept for the join pill and an 8 pixel gap only when a link exists; the width
         // never goes negative.
         double textWidth = Math.Max(0, row.Right - textLeft - (action is null ? 0 : actionWidth + 8 * s));
@@ -548,17 +548,17 @@ internal sealed partial class NotchCanvas : Control
         // The card is bounded before anything is placed.
         var box = new Rect(area.X, area.Y, area.Width, Math.Min(area.Height, 96 * s));
         context.DrawRectangle(NotchPalette.Field, null, box, 14 * s, 14 * s);
-        var text = new Rect(box.X + 12 * s, box.Y + 10 * s, Math.Max(0, box.Width - 24 * s), Math.Max(0, box.Height - 20 * s));
+        var textArea = new Rect(box.X + 12 * s, box.Y + 10 * s, Math.Max(0, box.Width - 24 * s), Math.Max(0, box.Height - 20 * s));
         var title = Text(Copy.Text("O Calendário está bloqueado", "Calendar access is off", language), 12 * s, NotchPalette.InkBrush, false, FontWeight.SemiBold);
         var message = Text(Copy.Text("Permita o acesso para ver os eventos do dia aqui.", "Allow access to see the day's events here.", language), 11 * s, NotchPalette.Dim, false, FontWeight.Medium);
-        message.MaxTextWidth = text.Width;
-        context.DrawText(title, text.TopLeft);
-        context.DrawText(message, new Point(text.X, text.Y + title.Height + 4 * s));
+        message.MaxTextWidth = textArea.Width;
+        context.DrawText(title, textArea.TopLeft);
+        context.DrawText(message, new Point(textArea.X, textArea.Y + title.Height + 4 * s));
         var label = Text(Copy.Text("Permitir acesso", "Allow access", language), 11 * s, Brushes.Black, false, FontWeight.SemiBold);
         double h = 24 * s;
         // The button sits at the card's bottom, 10 scaled units up, and is sized to the label plus
         // 22 units of padding.
-        var hotSpot = new Rect(text.X, box.Bottom - 10 * s - h, label.Width + 22 * s, h);
+        var hotSpot = new Rect(textArea.X, box.Bottom - 10 * s - h, label.Width + 22 * s, h);
         string key = Button(hotSpot, "cal:allow", () => CalendarAccessRequested?.Invoke());
         using var press = PushPress(context, hotSpot, key, 0.94);
         context.DrawRectangle(NotchPalette.Focus, null, hotSpot, h / 2, h / 2);

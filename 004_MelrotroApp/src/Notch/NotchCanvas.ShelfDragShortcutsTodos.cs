@@ -201,16 +201,16 @@ internal sealed partial class NotchCanvas : Control
         }
         var language = host.Settings.Appearance.Language;
         var menu = new ContextMenu();
-        menu.Items.Add(ShelfMenuItem(Copy.Text("Abrir", "Open", language), () => NotchHost.OpenShelfItem(file.FullPath)));
-        menu.Items.Add(ShelfMenuItem(Copy.Text("Mostrar no Explorer", "Show in Explorer", language),
+        menu.Items.Add(ContextMenuItem(Copy.Text("Abrir", "Open", language), () => NotchHost.OpenShelfItem(file.FullPath)));
+        menu.Items.Add(ContextMenuItem(Copy.Text("Mostrar no Explorer", "Show in Explorer", language),
             () => NotchHost.RevealShelfItem(file.FullPath)));
         menu.Items.Add(new Separator());
-        menu.Items.Add(ShelfMenuItem(Copy.Text("Remover da bandeja", "Remove from tray", language),
+        menu.Items.Add(ContextMenuItem(Copy.Text("Remover da bandeja", "Remove from tray", language),
             () => host.RemoveShelfItem(file.FullPath)));
         menu.Open(this);
     }
 
-    private static MenuItem ShelfMenuItem(string header, Action run)
+    private static MenuItem ContextMenuItem(string header, Action run)
     {
         var item = new MenuItem { Header = header };
         item.Click += (_, _) => run();
@@ -285,9 +285,9 @@ internal sealed partial class NotchCanvas : Control
         DrawingContext context, Rect tile, string id, string title, Bitmap? picture, SymbolMark mark,
         double s, Action run)
     {
-        var path = Button(tile, id, run);
-        var hover = Hover(path);
-        using var pressed = PushPress(context, tile, path, 0.94);
+        var key = Button(tile, id, run);
+        var hover = Hover(key);
+        using var pressed = PushPress(context, tile, key, 0.94);
         context.DrawRectangle(new SolidColorBrush(Colors.White, 0.07 + 0.06 * hover), null, tile, 14 * s, 14 * s);
         var glyph = new Rect(tile.Center.X - 14 * s, tile.Y + 10 * s, 28 * s, 28 * s);
         if (picture is not null)
@@ -327,9 +327,9 @@ internal sealed partial class NotchCanvas : Control
         context.DrawText(note, new Point(area.X, top + mark + 6 * s));
         var width = action.Width + 24 * s;
         var pillRect = new Rect(area.Center.X - width / 2, top + mark + 6 * s + note.Height + 10 * s, width, pill);
-        var path = Button(pillRect, "shortcuts:choose", () => SettingsClicked?.Invoke());
-        using var pressed = PushPress(context, pillRect, path, 0.94);
-        context.DrawRectangle(new SolidColorBrush(Colors.White, 0.12 + 0.06 * Hover(path)), null, pillRect, pill / 2, pill / 2);
+        var key = Button(pillRect, "shortcuts:choose", () => SettingsClicked?.Invoke());
+        using var pressed = PushPress(context, pillRect, key, 0.94);
+        context.DrawRectangle(new SolidColorBrush(Colors.White, 0.12 + 0.06 * Hover(key)), null, pillRect, pill / 2, pill / 2);
         context.DrawText(action, new Point(pillRect.X + 12 * s, pillRect.Y + 5 * s));
     }
 
@@ -389,13 +389,13 @@ internal sealed partial class NotchCanvas : Control
             composer.Y + (rowHeight - diameter) / 2, diameter, diameter);
         if (hasDraft)
         {
-            var path = Button(submit, "todos:submit", () => TodoSubmitted?.Invoke());
+            var key = Button(submit, "todos:submit", () => TodoSubmitted?.Invoke());
             var appear = Math.Clamp(Enter("todos:submit"), 0, 1);
             using (context.PushOpacity(appear))
             using (context.PushTransform(About(submit.Center, Bloom(appear, 0.4).Item1)))
-            using (PushPress(context, submit, path, 0.86))
+            using (PushPress(context, submit, key, 0.86))
             {
-                context.DrawRectangle(new SolidColorBrush(Colors.White, 0.1 + 0.06 * Hover(path)), null, submit, diameter / 2, diameter / 2);
+                context.DrawRectangle(new SolidColorBrush(Colors.White, 0.1 + 0.06 * Hover(key)), null, submit, diameter / 2, diameter / 2);
                 IslandIcons.Draw(context, IslandIcons.ArrowUp, 11 * s, NotchPalette.InkBrush, submit, false, 2.6);
             }
         }
@@ -408,8 +408,8 @@ internal sealed partial class NotchCanvas : Control
         {
             // Fills the rest of the body, so the state sits where the rows will land instead of
             // leaving the tab ending in empty space under a small centered block.
-            var wing = new Rect(page.X, listTop, page.Width, Math.Max(0, page.Bottom - listTop));
-            DrawEmptyState(context, wing, IslandIcons.CheckSeal, Copy.Text("Nada pendente", "All clear", language), s, "todos:empty");
+            var emptyArea = new Rect(page.X, listTop, page.Width, Math.Max(0, page.Bottom - listTop));
+            DrawEmptyState(context, emptyArea, IslandIcons.CheckSeal, Copy.Text("Nada pendente", "All clear", language), s, "todos:empty");
             return;
         }
         var y = listTop;
@@ -445,11 +445,11 @@ internal sealed partial class NotchCanvas : Control
         }
         var box = 18 * s;
         var check = new Rect(row.X + 10 * s, row.Y + (row.Height - box) / 2, box, box);
-        var checkPath = Button(check, "todo:" + id + ":check", () => TodoToggled?.Invoke(item.Id));
+        var checkKey = Button(check, "todo:" + id + ":check", () => TodoToggled?.Invoke(item.Id));
         var center = check.Center;
         var radius = box / 2;
         var done = Motion.Value("todo:" + id + ":done", item.Done ? 1 : 0, NotchMotion.Peek);
-        using (PushPress(context, check, checkPath, 0.8))
+        using (PushPress(context, check, checkKey, 0.8))
         {
             var ring = new Pen(new SolidColorBrush(NotchPalette.Ink, 0.4 * (1 - Math.Clamp(done, 0, 1))), 1.5 * s);
             // The radius is reduced by half the pen width so the stroke lies inside the box
@@ -482,10 +482,10 @@ internal sealed partial class NotchCanvas : Control
         }
         var star = 22 * s;
         var starRect = new Rect(row.Right - 10 * s - star, row.Y + (row.Height - star) / 2, star, star);
-        var starPath = Button(starRect, "todo:" + id + ":star", () => TodoPrioritised?.Invoke(item.Id));
-        var weight = Motion.Value("todo:" + id + ":star", item.Priority ? 1 : 0, NotchMotion.Peek);
-        using (PushPress(context, starRect, starPath, 0.8))
-        using (context.PushTransform(About(starRect.Center, 1 + 0.12 * Math.Sin(Math.Clamp(weight, 0, 1) * Math.PI))))
+        var starKey = Button(starRect, "todo:" + id + ":star", () => TodoPrioritised?.Invoke(item.Id));
+        var starred = Motion.Value("todo:" + id + ":star", item.Priority ? 1 : 0, NotchMotion.Peek);
+        using (PushPress(context, starRect, starKey, 0.8))
+        using (context.PushTransform(About(starRect.Center, 1 + 0.12 * Math.Sin(Math.Clamp(starred, 0, 1) * Math.PI))))
         {
             IslandIcons.Draw(context, IslandIcons.Star, 12 * s, item.Priority ? NotchPalette.Spark : NotchPalette.Faint,
                 starRect, item.Priority, AgentPulseSeconds);
@@ -496,14 +496,14 @@ internal sealed partial class NotchCanvas : Control
         }
         var trash = 22 * s;
         var trashRect = new Rect(starRect.X - 2 * s - trash, row.Y + (row.Height - trash) / 2, trash, trash);
-        var trashPath = Button(trashRect, "todo:" + id + ":trash", () => TodoDeleted?.Invoke(item.Id));
-        var shown2 = Math.Clamp(Enter("todo:" + id + ":trash"), 0, 1);
-        using (context.PushOpacity(shown2))
-        using (context.PushTransform(About(trashRect.Center, Bloom(shown2, 0.4).Item1)))
-        using (PushPress(context, trashRect, trashPath, 0.86))
+        var trashKey = Button(trashRect, "todo:" + id + ":trash", () => TodoDeleted?.Invoke(item.Id));
+        var trashShown = Math.Clamp(Enter("todo:" + id + ":trash"), 0, 1);
+        using (context.PushOpacity(trashShown))
+        using (context.PushTransform(About(trashRect.Center, Bloom(trashShown, 0.4).Item1)))
+        using (PushPress(context, trashRect, trashKey, 0.86))
         {
             IslandIcons.Draw(context, IslandIcons.Trash, 10 * s,
-                new SolidColorBrush(NotchPalette.Ink, 0.5 + 0.5 * Hover(trashPath)), trashRect, false, AgentPulseSeconds);
+                new SolidColorBrush(NotchPalette.Ink, 0.5 + 0.5 * Hover(trashKey)), trashRect, false, AgentPulseSeconds);
         }
     }
 }
