@@ -163,7 +163,7 @@ internal sealed partial class NotchCanvas : Control
                 Spinning = true;
                 // Taking time modulo 1.1 gives a full turn every 1.1 s. For example, t = 12.65
                 // gives 0.55 / 1.1 = 0.5, which is a half turn or π.
-                var angle = (t % 1.1) / 1.1 * Math.PI * 2;
+                var angle = (t % AgentSpinSeconds) / AgentSpinSeconds * Math.PI * 2;
                 // The rotation is wrapped in translations so the arc turns about its own centre
                 // instead of the canvas origin.
                 var transform = Matrix.CreateTranslation(-centre.X, -centre.Y)
@@ -236,7 +236,7 @@ internal sealed partial class NotchCanvas : Control
         var delta = Math.Abs(e.Delta.X) > Math.Abs(e.Delta.Y) ? e.Delta.X : e.Delta.Y;
         var scale = Host?.Settings.Appearance.Scale ?? 1;
         // Each wheel unit moves 60 px times the appearance scale, kept within 0..agentsMaxScroll.
-        agentsOffset = Math.Clamp(agentsOffset - delta * 60 * scale, 0, agentsMaxScroll);
+        agentsOffset = Math.Clamp(agentsOffset - delta * AgentsWheelPitch * scale, 0, agentsMaxScroll);
         e.Handled = true;
         return true;
     }

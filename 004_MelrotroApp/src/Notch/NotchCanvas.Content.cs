@@ -173,7 +173,7 @@ internal sealed partial class NotchCanvas : Control
         double chipH = presetSample.Height + 12 * s;
         // Action height follows what the right column will draw: one chip row when idle, otherwise
         // up to two 38-high session rows.
-        double actions = presetsH + AgentCardGap * s + (clock.Sessions.Count == 0
+        double actions = presetsH + 10 * s + (clock.Sessions.Count == 0
             ? chipH
             : Math.Min(2, clock.Sessions.Count) * (38 * s));
 
@@ -307,9 +307,9 @@ internal sealed partial class NotchCanvas : Control
         // any number of minutes, press once.
         const double controlsWidth = 190;
         double rightLeft = left + (controlsWidth * s) + (18 * s);
-        // The column never narrows below one wheel pitch, even if that runs past the body's right
+        // The column never narrows below 40, even if that runs past the body's right
         // edge.
-        double rightWidth = Math.Max(NoteWheelPitch, body.Right - (20 * s) - rightLeft);
+        double rightWidth = Math.Max(40, body.Right - (20 * s) - rightLeft);
 
         // The right column is centred in the same block as the controls.
         double rightTop = top + ((block - actions) / 2);
@@ -325,7 +325,7 @@ internal sealed partial class NotchCanvas : Control
             s);
         timerHits.Add((ruler, TimerGesture.Ruler, 0));
 
-        double sessionsTop = ruler.Bottom + (AgentCardGap * s);
+        double sessionsTop = ruler.Bottom + (10 * s);
 
         if (clock.Sessions.Count == 0)
         {
@@ -508,9 +508,9 @@ internal sealed partial class NotchCanvas : Control
         // selectedX. Fractional minutes from the spring slide the strip smoothly between ticks.
         double originX = selectedX - (((minutes - 1) + 0.5) * pitch);
 
-        // The fade reaches in from each edge by a wheel pitch, or a third of
+        // The fade reaches in from each edge by 40, or a third of
         // the ruler when it is narrower.
-        double edge = Math.Min(NoteWheelPitch * scale, ruler.Width / 3);
+        double edge = Math.Min(40 * scale, ruler.Width / 3);
 
         using (context.PushClip(ruler))
         {
@@ -634,7 +634,7 @@ internal sealed partial class NotchCanvas : Control
 
         double notchWidth = host.NotchSize.Width;
         double wingroom = Math.Max(0, (stage.Width - 20 - notchWidth) / 2);
-        double left = stage.X + AgentCardGap;
+        double left = stage.X + 10;
 
         // Names appear in whatever room remains either side of the notch.
         TabLabels labels = TabLabels.Icons;
@@ -718,7 +718,7 @@ internal sealed partial class NotchCanvas : Control
                     }
                 }
 
-                using (context.PushOpacity(Math.Max(0.4 + (WelcomeStep * hot), 0.4 + (0.6 * filled))))
+                using (context.PushOpacity(Math.Max(0.4 + (0.35 * hot), 0.4 + (0.6 * filled))))
                 {
                     // The tab is a symbol, with its name beside it where the
                     // row has room for it.
@@ -778,11 +778,11 @@ internal sealed partial class NotchCanvas : Control
             return 64;
         }
 
-        var text = Face($"{percent}%", WingPadding, NotchPalette.Dim, RoundedSemi);
+        var text = Face($"{percent}%", 11, NotchPalette.Dim, RoundedSemi);
         // Mirrors DrawChrome's layout: two 26-wide buttons with their gaps, the 25.5 battery
         // frame, a 5 gap and the percentage text. Keep the two in step, or the tabs will run under
         // the chrome.
-        return (2 * (26 + AgentCardGap)) + 25.5 + 5 + text.Width;
+        return (2 * (26 + 10)) + 25.5 + 5 + text.Width;
     }
 
     private void DrawChrome(
@@ -793,10 +793,10 @@ internal sealed partial class NotchCanvas : Control
     {
         double height = 26;
         double top = stage.Y + ((row - height) / 2);
-        double right = stage.X + stage.Width - AgentCardGap - 26;
+        double right = stage.X + stage.Width - 10 - 26;
 
         var close = new Rect(right, top, 26, 26);
-        DrawChromeButton(context, close, IslandIcons.Close, WingPadding, Chrome.Close, false);
+        DrawChromeButton(context, close, IslandIcons.Close, 11, Chrome.Close, false);
 
         right -= 28;
 
@@ -821,7 +821,7 @@ internal sealed partial class NotchCanvas : Control
 
         DrawBattery(context, frame, percent, host.Charging);
 
-        var label = Face($"{percent}%", WingPadding, NotchPalette.Dim, RoundedSemi);
+        var label = Face($"{percent}%", 11, NotchPalette.Dim, RoundedSemi);
         context.DrawText(
             label,
             new Point(frame.X - 5 - label.Width, top + ((height - label.Height) / 2)));
@@ -977,7 +977,7 @@ internal sealed partial class NotchCanvas : Control
             double frameWidth = widths[index];
             var box = new Rect(startX, inner.Y, frameWidth, inner.Height);
 
-            double gutter = AgentCardGap * scale;
+            double gutter = 10 * scale;
             var card = new Rect(
                 box.X + gutter,
                 box.Y,

@@ -50,8 +50,8 @@ internal sealed partial class NotchCanvas : Control
 		var transport = 28.0 * scale;
 		// Cover side is capped at 78pt but never shrinks below the transport height plus 8pt, even
 		// when the column is too short to fit cover, gap and scrubber.
-		var art = Math.Min(78.0 * scale, Math.Max(transport + 8.0 * scale, column.Height - transport - AgentCardGap * scale));
-		var block = art + AgentCardGap * scale + transport;
+		var art = Math.Min(78.0 * scale, Math.Max(transport + 8.0 * scale, column.Height - transport - 10.0 * scale));
+		var block = art + 10.0 * scale + transport;
 		// Centres the cover plus scrubber block vertically; a column shorter than the block pins
 		// it to the top rather than pushing it upward.
 		var top = column.Y + Math.Max(0, (column.Height - block) / 2);
@@ -98,7 +98,7 @@ internal sealed partial class NotchCanvas : Control
 		DrawTransport(context, x + 28.0 * scale, detentsY, 32.0 * scale, now.Playing ? IslandIcons.Pause : IslandIcons.Play, 16.0 * scale, Chrome.Toggle);
 		DrawTransport(context, x + 60.0 * scale, detentsY, 28.0 * scale, IslandIcons.Forward, 13.0 * scale, Chrome.Next);
 
-		DrawScrubber(context, new Rect(column.X, top + art + AgentCardGap * scale, column.Width, transport), now, scale);
+		DrawScrubber(context, new Rect(column.X, top + art + 10.0 * scale, column.Width, transport), now, scale);
 	}
 
 	private void DrawTransport(DrawingContext context, double x, double y, double diameter, SymbolMark mark, double size, Chrome kind)
@@ -164,13 +164,13 @@ internal sealed partial class NotchCanvas : Control
 			}
 		}
 
-		var strip = new Rect(area.X, area.Y, area.Width, AgentCardGap * scale);
+		var strip = new Rect(area.X, area.Y, area.Width, 10.0 * scale);
 		var code = Zone(strip, "media:scrubber");
 
 		// The stem, 5pt resting, swelling to 7 under a hovering pointer or a live drag.
 		var swell = Motion.Value($"{code}\u0001t", hovered == code || scrubbing is not null ? 1.0 : 0.0, NotchMotion.Press);
 		var thickness = (5.0 + 2.0 * swell) * scale;
-		var track = new Rect(area.X, area.Y + (AgentCardGap * scale - thickness) / 2, area.Width, thickness);
+		var track = new Rect(area.X, area.Y + (10.0 * scale - thickness) / 2, area.Width, thickness);
 		context.DrawRectangle(NotchPalette.Chip, null, track, track.Height / 2, track.Height / 2);
 		if (fraction > 0)
 		{
@@ -202,7 +202,7 @@ internal sealed partial class NotchCanvas : Control
 		var block = glyph + 8.0 * scale + title.Height + 6.0 * scale + caption.Height;
 		var y = column.Y + Math.Max(0, (column.Height - block) / 2);
 		var art = new Rect(column.X + (column.Width - glyph) / 2, y, glyph, glyph);
-		context.DrawRectangle(NotchPalette.Chip, null, art, AgentCardGap * scale, AgentCardGap * scale);
+		context.DrawRectangle(NotchPalette.Chip, null, art, 10.0 * scale, 10.0 * scale);
 		IslandIcons.Draw(context, IslandIcons.MusicNote, glyph * 0.5, NotchPalette.Dim, art, true, 2.05);
 
 		y += glyph + 8.0 * scale;
@@ -215,7 +215,7 @@ internal sealed partial class NotchCanvas : Control
 		var composer = new Rect(column.X, column.Y, column.Width, 30.0 * scale);
 		context.DrawRectangle(NotchPalette.Field, null, composer, 9 * scale, 9 * scale);
 		todoComposer = composer;
-		Composer = new ComposerSpec(composer, 12.0 * scale, 9.0 * scale, AgentCardGap * scale, Copy.Text("Nova tarefa…", "New task…", host.Settings.Appearance.Language));
+		Composer = new ComposerSpec(composer, 12.0 * scale, 9.0 * scale, 10.0 * scale, Copy.Text("Nova tarefa…", "New task…", host.Settings.Appearance.Language));
 		var y = composer.Bottom + 8.0 * scale;
 		var rowHeight = 24.0 * scale;
 		var rowGap = 2.0 * scale;
@@ -427,7 +427,7 @@ internal sealed partial class NotchCanvas : Control
 		// The 20pt glyph opens the calendar tab.
 		var openGlyph = new Rect(column.Right - 20.0 * s, column.Y, 20.0 * s, headerHeight);
 		var openZone = Button(openGlyph, "home:cal:open", () => host.State.SelectTab(IslandTab.Calendar, host.Settings.Island.Tabs));
-		DrawHomeIconButton(context, openGlyph, openZone, IslandIcons.Calendar, AgentCardGap * s);
+		DrawHomeIconButton(context, openGlyph, openZone, IslandIcons.Calendar, 10 * s);
 
 		var strip = new Rect(column.X, column.Y + headerHeight + 6 * s, column.Width, 42.0 * s);
 		homeStrip = strip;
@@ -497,7 +497,7 @@ internal sealed partial class NotchCanvas : Control
 				using (context.PushOpacity(focus))
 				using (context.PushTransform(About(plate.Center, 0.6 + 0.4 * focus)))
 				{
-					context.DrawRectangle(NotchPalette.InkBrush, null, plate, AgentCardGap * s, AgentCardGap * s);
+					context.DrawRectangle(NotchPalette.InkBrush, null, plate, 10 * s, 10 * s);
 				}
 			}
 

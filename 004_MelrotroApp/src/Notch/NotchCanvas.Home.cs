@@ -42,7 +42,7 @@ sealed partial class NotchCanvas
         if (chosen.Count == 0)
         {
             var glyph = new Rect(area.X, area.Y + 1 * s, 13 * s, 13 * s);
-            IslandIcons.Draw(context, IslandIcons.Sun, 11 * s, NotchPalette.Faint, glyph, false, AgentPulseSeconds);
+            IslandIcons.Draw(context, IslandIcons.Sun, 11 * s, NotchPalette.Faint, glyph, false, 1.8);
             FormattedText copy = Text(
                 Copy.Text("Nada agendado", "Nothing scheduled", language), 11 * s,
                 NotchPalette.Faint, weight: FontWeight.Medium);
@@ -166,7 +166,7 @@ sealed partial class NotchCanvas
             return true;
         }
         // Dragging left moves forward. Travel is damped to 0.6 and divided by one scaled cell
-        // width; at scale 1 with a 40 wide cell, -100 becomes 60 / 40 = 1.5, which rounds to 2
+        // width; at scale 1 with a 30 wide cell, -100 becomes 60 / 30 = 2
         // days.
         int move = (int)Math.Round(-(offset * 0.6) / (HomeCellWidth * homeScale));
         if (move != 0) days.Select(days.Selected.AddDays(move));

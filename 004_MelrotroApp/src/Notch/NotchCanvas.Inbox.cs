@@ -124,7 +124,7 @@ sealed partial class NotchCanvas
     // fifty points.
     private static double InboxCardHeight(InboxItem item, double width, double s)
     {
-        double textWidth = Math.Max(1, width - 20 * s - HomeCellWidth * s - 10 * s);
+        double textWidth = Math.Max(1, width - 20 * s - 30 * s - 10 * s);
         double height = 10 * s + Text("App", 10 * s, NotchPalette.Dim).Height + 2 * s
             + Text("Title", 12 * s, NotchPalette.InkBrush).Height;
         if (item.Body.Length > 0)

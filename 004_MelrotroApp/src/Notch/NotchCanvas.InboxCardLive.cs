@@ -35,24 +35,24 @@ internal sealed partial class NotchCanvas : Control
         using var _ = context.PushTransform(About(new Point(card.Center.X, card.Y), bloom.scale));
         context.DrawRectangle(new SolidColorBrush(Colors.White, 0.05 + 0.04 * hot), null, card, 16 * s, 16 * s);
 
-        var icon = new Rect(card.X + AgentCardGap * s, card.Y + AgentCardGap * s, HomeCellWidth * s, HomeCellWidth * s);
+        var icon = new Rect(card.X + 10 * s, card.Y + 10 * s, 30 * s, 30 * s);
         if (Controls.ProviderMarks.AssetFor(item.App, item.App) is not null)
             Controls.ProviderMarks.Draw(context, item.App, icon.Deflate(4 * s), NotchPalette.InkBrush, item.App);
         else
             IslandIcons.Draw(context, IslandIcons.Named("app.badge.fill"), 16 * s / 1.25, NotchPalette.Dim, icon, filled: true);
 
-        var left = icon.Right + AgentCardGap * s;
+        var left = icon.Right + 10 * s;
         // Width has a floor of 1 so a very narrow card never asks for a negative text width.
-        var width = Math.Max(1, card.Right - AgentCardGap * s - left);
-        var age = Text(ActivityCopy.Ago(item.Date, DateTimeOffset.Now, language), AgentCardGap * s, NotchPalette.Faint, weight: FontWeight.Medium);
+        var width = Math.Max(1, card.Right - 10 * s - left);
+        var age = Text(ActivityCopy.Ago(item.Date, DateTimeOffset.Now, language), 10 * s, NotchPalette.Faint, weight: FontWeight.Medium);
         // The app name is clipped to the width left after the age stamp and a 4 gap, so the two
         // never overlap.
-        var source = Clipped(item.App, AgentCardGap * s, NotchPalette.Dim, FontWeight.SemiBold, width - age.Width - 4 * s);
-        var y = card.Y + AgentCardGap * s;
+        var source = Clipped(item.App, 10 * s, NotchPalette.Dim, FontWeight.SemiBold, width - age.Width - 4 * s);
+        var y = card.Y + 10 * s;
         context.DrawText(source, new Point(left, y));
         // The age fades out as the close button fades in, since both sit in the top right corner.
         using (context.PushOpacity(1 - hot))
-            context.DrawText(age, new Point(card.Right - AgentCardGap * s - age.Width, y));
+            context.DrawText(age, new Point(card.Right - 10 * s - age.Width, y));
 
         y += source.Height + 2 * s;
         var title = Clipped(item.Title, 12 * s, NotchPalette.InkBrush, FontWeight.SemiBold, width);
@@ -60,7 +60,7 @@ internal sealed partial class NotchCanvas : Control
         y += title.Height + 2 * s;
         if (item.Body.Length > 0)
         {
-            var body = Text(item.Body, WingPadding * s, NotchPalette.Dim);
+            var body = Text(item.Body, 11 * s, NotchPalette.Dim);
             body.MaxTextWidth = width;
             body.MaxLineCount = 2;
             body.Trimming = TextTrimming.CharacterEllipsis;
@@ -106,7 +106,7 @@ internal sealed partial class NotchCanvas : Control
         var vertical = appearance.Edge.IsVertical();
         var flush = appearance.NotchStyle == NotchStyle.Classic;
         // The vertical wings bloom by crossfade -- the same fade the non-mac layouts use, so the switch doesn't snap.
-        var bloom = Math.Clamp((vertical ? 1.0 : Math.Clamp((stage.Width - baseW) / Math.Max(live.CapsuleExtra, 1), 0, 1)) - WelcomeStep, 0, 1) / (1 - WelcomeStep);
+        var bloom = Math.Clamp((vertical ? 1.0 : Math.Clamp((stage.Width - baseW) / Math.Max(live.CapsuleExtra, 1), 0, 1)) - 0.35, 0, 1) / (1 - 0.35);
         if (bloom <= 0.01) return;
 
         using var _ = context.PushOpacity(bloom);
@@ -197,7 +197,7 @@ internal sealed partial class NotchCanvas : Control
         var textWidth = Math.Max(1, area.Right - 18 - left);
         // The app tag is dropped when the sender already names the app, compared without case, so
         // the same word is not shown twice.
-        var tag = sender.Equals(app, StringComparison.OrdinalIgnoreCase) ? null : Text(app, WingPadding, NotchPalette.Dim, weight: FontWeight.Medium);
+        var tag = sender.Equals(app, StringComparison.OrdinalIgnoreCase) ? null : Text(app, 11, NotchPalette.Dim, weight: FontWeight.Medium);
         // The tag may take at most 45 percent of the text width; the sender title gets the rest
         // minus an 8 gap.
         var tagWidth = tag == null ? 0 : Math.Min(tag.Width, textWidth * 0.45);
@@ -301,7 +301,7 @@ internal sealed partial class NotchCanvas : Control
         if (text.Length == 0) return;
 
         var formatted = isSymbol
-            ? Fit(text, limit, candidate => Text(candidate, WingPadding, brush, weight: FontWeight.Medium))
+            ? Fit(text, limit, candidate => Text(candidate, 11, brush, weight: FontWeight.Medium))
             : Fit(text, limit, candidate => Face(candidate, 12, brush, RoundedSemi));
         // Side wings are right-aligned to the anchor; the vertical layout centres on it.
         var x = centred ? anchor.X - formatted.Width / 2 : anchor.X - formatted.Width;

@@ -38,7 +38,7 @@ internal sealed partial class NotchCanvas : Control
             var dy = point.Y - press.Origin.Y;
             // Movement under 4 pixels from the press origin still counts as a tap, so a slightly
             // shaky click opens the file instead of starting a reorder.
-            if (Math.Sqrt(dx * dx + dy * dy) < 4)
+            if (Math.Sqrt(dx * dx + dy * dy) < ShelfDragThreshold)
             {
                 return false;
             }
@@ -161,7 +161,7 @@ internal sealed partial class NotchCanvas : Control
         var scale = Host?.Settings.Appearance.Scale ?? 1;
         // Each wheel unit moves 60 pixels times the appearance scale; the offset stays within 0
         // and shelfMaxScroll, so over-scrolling stops at either end.
-        shelfOffset = Math.Clamp(shelfOffset - delta * 60 * scale, 0, shelfMaxScroll);
+        shelfOffset = Math.Clamp(shelfOffset - delta * ShelfWheelPitch * scale, 0, shelfMaxScroll);
         e.Handled = true;
         return true;
     }
@@ -436,7 +436,7 @@ internal sealed partial class NotchCanvas : Control
         // The actions stay up while the cursor is over the row or any of its buttons.
         var actionsVisible = hovered is { } name && name.StartsWith("todo:" + id, StringComparison.Ordinal);
         using var shown = context.PushOpacity(appear);
-        using var lift = context.PushTransform(About(new Point(row.X, row.Center.Y), Bloom(appear, AgentRefreshSpinSeconds).Item1));
+        using var lift = context.PushTransform(About(new Point(row.X, row.Center.Y), Bloom(appear, 0.9).Item1));
         if (hover > 0.004 || actionsVisible)
         {
             // The row washes to a softer white as the cursor enters it, revealing its actions.
@@ -488,7 +488,7 @@ internal sealed partial class NotchCanvas : Control
         using (context.PushTransform(About(starRect.Center, 1 + 0.12 * Math.Sin(Math.Clamp(starred, 0, 1) * Math.PI))))
         {
             IslandIcons.Draw(context, IslandIcons.Star, 12 * s, item.Priority ? NotchPalette.Spark : NotchPalette.Faint,
-                starRect, item.Priority, AgentPulseSeconds);
+                starRect, item.Priority, 1.8);
         }
         if (!actionsVisible)
         {
@@ -503,7 +503,7 @@ internal sealed partial class NotchCanvas : Control
         using (PushPress(context, trashRect, trashKey, 0.86))
         {
             IslandIcons.Draw(context, IslandIcons.Trash, 10 * s,
-                new SolidColorBrush(NotchPalette.Ink, 0.5 + 0.5 * Hover(trashKey)), trashRect, false, AgentPulseSeconds);
+                new SolidColorBrush(NotchPalette.Ink, 0.5 + 0.5 * Hover(trashKey)), trashRect, false, 1.8);
         }
     }
 }
