@@ -89,14 +89,14 @@ internal sealed partial class NotchCanvas : Control
 			}
 		}
 
-		var detentsY = y + 2.0 * scale;
+		var transportY = y + 2.0 * scale;
 		// The 7pt pull-back lines the backward glyph's visual edge up with the text above rather
 		// than its round hit box.
 		var x = textLeft - 7.0 * scale;
-		DrawTransport(context, x, detentsY, 28.0 * scale, IslandIcons.Backward, 13.0 * scale, Chrome.Previous);
+		DrawTransport(context, x, transportY, 28.0 * scale, IslandIcons.Backward, 13.0 * scale, Chrome.Previous);
 		// The toggle is 32pt against 28pt neighbours, so the third button starts at 28+32 = 60.
-		DrawTransport(context, x + 28.0 * scale, detentsY, 32.0 * scale, now.Playing ? IslandIcons.Pause : IslandIcons.Play, 16.0 * scale, Chrome.Toggle);
-		DrawTransport(context, x + 60.0 * scale, detentsY, 28.0 * scale, IslandIcons.Forward, 13.0 * scale, Chrome.Next);
+		DrawTransport(context, x + 28.0 * scale, transportY, 32.0 * scale, now.Playing ? IslandIcons.Pause : IslandIcons.Play, 16.0 * scale, Chrome.Toggle);
+		DrawTransport(context, x + 60.0 * scale, transportY, 28.0 * scale, IslandIcons.Forward, 13.0 * scale, Chrome.Next);
 
 		DrawScrubber(context, new Rect(column.X, top + art + 10.0 * scale, column.Width, transport), now, scale);
 	}
@@ -165,10 +165,10 @@ internal sealed partial class NotchCanvas : Control
 		}
 
 		var strip = new Rect(area.X, area.Y, area.Width, 10.0 * scale);
-		var code = Zone(strip, "media:scrubber");
+		var key = Zone(strip, "media:scrubber");
 
 		// The stem, 5pt resting, swelling to 7 under a hovering pointer or a live drag.
-		var swell = Motion.Value($"{code}\u0001t", hovered == code || scrubbing is not null ? 1.0 : 0.0, NotchMotion.Press);
+		var swell = Motion.Value($"{key}\u0001t", hovered == key || scrubbing is not null ? 1.0 : 0.0, NotchMotion.Press);
 		var thickness = (5.0 + 2.0 * swell) * scale;
 		var track = new Rect(area.X, area.Y + (10.0 * scale - thickness) / 2, area.Width, thickness);
 		context.DrawRectangle(NotchPalette.Chip, null, track, track.Height / 2, track.Height / 2);
@@ -251,19 +251,19 @@ internal sealed partial class NotchCanvas : Control
 		}
 
 		var diameter = 12.0 * scale;
-		var box = new Point(row.X + 4.0 * scale + diameter / 2, row.Y + row.Height / 2);
+		var center = new Point(row.X + 4.0 * scale + diameter / 2, row.Y + row.Height / 2);
 		var radius = diameter / 2;
-		var checked_ = Motion.Value($"{zone}\u0001d", item.Done ? 1.0 : 0.0, NotchMotion.Peek);
+		var done = Motion.Value($"{zone}\u0001d", item.Done ? 1.0 : 0.0, NotchMotion.Peek);
 		var ring = new Pen(NotchPalette.Dim, Math.Max(1.0, 1.15 * scale));
 		// Inset by half the pen so the stroke stays inside the 12pt circle.
-		context.DrawEllipse(null, ring, box, radius - ring.Thickness / 2, radius - ring.Thickness / 2);
-		if (checked_ > 0.004)
+		context.DrawEllipse(null, ring, center, radius - ring.Thickness / 2, radius - ring.Thickness / 2);
+		if (done > 0.004)
 		{
-			using (context.PushOpacity(Math.Min(1.0, checked_)))
-			using (context.PushTransform(About(box, Math.Clamp(checked_, 0.2, 1.0))))
+			using (context.PushOpacity(Math.Min(1.0, done)))
+			using (context.PushTransform(About(center, Math.Clamp(done, 0.2, 1.0))))
 			{
-				context.DrawEllipse(NotchPalette.Focus, null, box, radius, radius);
-				IslandIcons.Draw(context, IslandIcons.Checkmark, diameter * 0.62, Brushes.Black, new Rect(box.X - radius, box.Y - radius, diameter, diameter), false, 2.8);
+				context.DrawEllipse(NotchPalette.Focus, null, center, radius, radius);
+				IslandIcons.Draw(context, IslandIcons.Checkmark, diameter * 0.62, Brushes.Black, new Rect(center.X - radius, center.Y - radius, diameter, diameter), false, 2.8);
 			}
 		}
 
@@ -272,7 +272,7 @@ internal sealed partial class NotchCanvas : Control
 		title.MaxTextWidth = Math.Max(0, row.Width - diameter - 18.0 * scale);
 		title.MaxLineCount = 1;
 		title.Trimming = TextTrimming.CharacterEllipsis;
-		var at = new Point(box.X + radius + 6.0 * scale, row.Y + (row.Height - title.Height) / 2);
+		var at = new Point(center.X + radius + 6.0 * scale, row.Y + (row.Height - title.Height) / 2);
 		context.DrawText(title, at);
 		if (item.Done)
 		{
@@ -454,7 +454,7 @@ internal sealed partial class NotchCanvas : Control
 			{
 				// Cells sit on an axis anchored at today; subtracting the animated focus offset
 				// slides the selected day to the centre, and the damped drag adds on top. With a
-				// 40pt cell and selection two days ahead, focusAt settles at 80 and the selected
+				// 30pt cell and selection two days ahead, focusAt settles at 60 and the selected
 				// cell is centred.
 				var x = center - cell / 2 + (day - today.DayNumber) * cell - focusAt + drag;
 				// Cells wholly outside the strip are skipped, so homeCells only ever holds boxes
@@ -487,9 +487,9 @@ internal sealed partial class NotchCanvas : Control
 			0.0,
 			1.0);
 		// Days fade out as they near either edge of the strip.
-		var depart = Math.Clamp(Math.Min(box.Center.X - strip.X, strip.Right - box.Center.X) / 22.0 / s, 0.0, 1.0);
+		var edgeFade = Math.Clamp(Math.Min(box.Center.X - strip.X, strip.Right - box.Center.X) / 22.0 / s, 0.0, 1.0);
 		var number = selected ? (IBrush)Brushes.Black : today ? NotchPalette.Focus : NotchPalette.InkBrush;
-		using (context.PushOpacity(depart))
+		using (context.PushOpacity(edgeFade))
 		{
 			if (focus > 0.004)
 			{

@@ -52,17 +52,17 @@ sealed partial class NotchCanvas
 
         // Event rows reuse the strip cell width as their height, so a row and a strip cell scale
         // together with s.
-        double height2 = HomeCellWidth * s;
+        double rowHeight = HomeCellWidth * s;
         double y = area.Y;
         foreach (CalendarEvent calendarEvent in chosen.Take(2))
         {
             // Half a pixel of slack keeps a row that lands exactly on the bottom edge from being
             // dropped by rounding; a row that would overflow stops the loop and skips the "+N"
             // line too.
-            if (y + height2 > area.Bottom + 0.5) return;
-            DrawHomeEventRow(context, host, new Rect(area.X, y, area.Width, height2), calendarEvent, s, culture,
+            if (y + rowHeight > area.Bottom + 0.5) return;
+            DrawHomeEventRow(context, host, new Rect(area.X, y, area.Width, rowHeight), calendarEvent, s, culture,
                 language);
-            y += height2 + 2 * s;
+            y += rowHeight + 2 * s;
         }
 
         // With five events and room left, this prints "+3", counting everything past the two rows
@@ -313,33 +313,33 @@ sealed partial class NotchCanvas
                 height * s);
             string key = Button(pill, "home:shortcut:choose", () => SettingsClicked?.Invoke());
             using DrawingContext.PushedState press = PushPress(context, pill, key);
-            double lift = Hover(key);
-            context.DrawRectangle(new SolidColorBrush(Colors.White, 0.12 + 0.06 * lift), null, pill,
+            double hover = Hover(key);
+            context.DrawRectangle(new SolidColorBrush(Colors.White, 0.12 + 0.06 * hover), null, pill,
                 height * s / 2, height * s / 2);
             context.DrawText(action, new Point(pill.X + 12 * s, pill.Y + (height * s - action.Height) / 2));
             return;
         }
 
-        IReadOnlyList<LaunchShortcut> names = host.ChosenShortcuts();
+        IReadOnlyList<LaunchShortcut> shortcuts = host.ChosenShortcuts();
         const double gap = 6;
-        double pill2 = HomeCellWidth * s;
+        double pillHeight = HomeCellWidth * s;
         double space = gap * s;
         // At most four shortcut pills are drawn; any more are left out.
-        int amount = Math.Min(4, names.Count);
-        double block2 = amount * pill2 + (amount - 1) * space;
-        double y = column.Y + Math.Max(0, (column.Height - block2) / 2);
+        int amount = Math.Min(4, shortcuts.Count);
+        double listHeight = amount * pillHeight + (amount - 1) * space;
+        double y = column.Y + Math.Max(0, (column.Height - listHeight) / 2);
         for (int index = 0; index < amount; index++)
         {
-            var row = new Rect(column.X, y, column.Width, pill2);
-            string shortcutName = names[index].Name;
+            var row = new Rect(column.X, y, column.Width, pillHeight);
+            string shortcutName = shortcuts[index].Name;
             string key = Button(row, "home:shortcut:" + shortcutName,
                 () => ShortcutRequested?.Invoke(shortcutName));
             double hover = Hover(key);
             using DrawingContext.PushedState press = PushPress(context, row, key);
             context.DrawRectangle(new SolidColorBrush(Colors.White, 0.10 + 0.05 * hover), null, row,
-                pill2 / 2, pill2 / 2);
-            var iconBox = new Rect(row.X + 10 * s, row.Y, 16 * s, pill2);
-            Avalonia.Media.Imaging.Bitmap? picture = ShortcutPicture(host, names[index].Target);
+                pillHeight / 2, pillHeight / 2);
+            var iconBox = new Rect(row.X + 10 * s, row.Y, 16 * s, pillHeight);
+            Avalonia.Media.Imaging.Bitmap? picture = ShortcutPicture(host, shortcuts[index].Target);
             if (picture is not null)
                 DrawFitted(context, picture, new Rect(iconBox.X, row.Center.Y - 8 * s, 16 * s, 16 * s));
             else IslandIcons.Draw(context, IslandIcons.Sparkles, 12 * s, NotchPalette.Spark, iconBox, true, 2.05);
@@ -349,8 +349,8 @@ sealed partial class NotchCanvas
             label.MaxTextWidth = Math.Max(0, row.Width - 40 * s);
             label.MaxLineCount = 1;
             label.Trimming = TextTrimming.CharacterEllipsis;
-            context.DrawText(label, new Point(row.X + 32 * s, row.Y + (pill2 - label.Height) / 2));
-            y += pill2 + space;
+            context.DrawText(label, new Point(row.X + 32 * s, row.Y + (pillHeight - label.Height) / 2));
+            y += pillHeight + space;
         }
     }
 

@@ -131,13 +131,13 @@ internal sealed partial class NotchCanvas : Control
         }
         var size = 18 * s;
         var remove = new Rect(tile.Right - size - 3 * s, tile.Y + 3 * s, size, size);
-        var path = Button(remove, key + ":remove", () => host.RemoveShelfItem(file.FullPath));
-        var pop = Math.Clamp(Enter(path), 0, 1);
+        var removeKey = Button(remove, key + ":remove", () => host.RemoveShelfItem(file.FullPath));
+        var pop = Math.Clamp(Enter(removeKey), 0, 1);
         using (context.PushOpacity(pop))
         using (context.PushTransform(About(remove.Center, Bloom(pop, 0.4).scale)))
-        using (PushPress(context, remove, path, 0.86))
+        using (PushPress(context, remove, removeKey, 0.86))
         {
-            context.DrawEllipse(new SolidColorBrush(Colors.Black, 0.6 + 0.2 * Hover(path)), null, remove.Center, size / 2, size / 2);
+            context.DrawEllipse(new SolidColorBrush(Colors.Black, 0.6 + 0.2 * Hover(removeKey)), null, remove.Center, size / 2, size / 2);
             IslandIcons.Draw(context, IslandIcons.Close, 7 * s, NotchPalette.InkBrush, remove, false, 2.6);
         }
     }
@@ -145,9 +145,9 @@ internal sealed partial class NotchCanvas : Control
     /// Puts the newest clipboard entry on the shelf.
     private void DrawShelfPaste(DrawingContext context, Rect tile, double s, AppLanguage language)
     {
-        var path = Button(tile, "shelf:paste", () => ShelfPasteRequested?.Invoke());
-        using var pressed = PushPress(context, tile, path, 0.94);
-        context.DrawRectangle(new SolidColorBrush(Colors.White, 0.05 + 0.07 * Hover(path)), null, tile, 14 * s, 14 * s);
+        var key = Button(tile, "shelf:paste", () => ShelfPasteRequested?.Invoke());
+        using var pressed = PushPress(context, tile, key, 0.94);
+        context.DrawRectangle(new SolidColorBrush(Colors.White, 0.05 + 0.07 * Hover(key)), null, tile, 14 * s, 14 * s);
         var label = Text(Copy.Text("Colar", "Paste", language), 10.5 * s, NotchPalette.Dim, weight: FontWeight.Medium);
         var glyph = new Rect(tile.Center.X - 11 * s, tile.Center.Y - (22 * s + 4 * s + label.Height) / 2, 22 * s, 22 * s);
         IslandIcons.Draw(context, IslandIcons.Clipboard, 14 * s / 1.25, NotchPalette.Dim, glyph, false);
