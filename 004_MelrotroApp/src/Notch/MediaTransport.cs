@@ -1,7 +1,7 @@
 namespace Melrotro.App.Notch;
 
 /// <summary>
-/// Логическое действие медиа-транспорта.
+/// A media transport command.
 /// </summary>
 internal enum MediaTransport
 {

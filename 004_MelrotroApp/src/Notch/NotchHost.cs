@@ -452,12 +452,12 @@ internal sealed partial class NotchHost : IDisposable
 
     void Measure()
     {
-        var screenObj = window.Screens?.ScreenFromWindow(window) ?? window.Screens?.Primary;
-        if (screenObj == null)
+        var display = window.Screens?.ScreenFromWindow(window) ?? window.Screens?.Primary;
+        if (display == null)
             return;
         var appearance = Settings.Appearance;
-        scaling = screenObj.Scaling;
-        screenPixels = screenObj.Bounds;
+        scaling = display.Scaling;
+        screenPixels = display.Bounds;
         screen = new RectD(0, 0, screenPixels.Width / scaling, screenPixels.Height / scaling);
         var notchWidth = NotchGeometry.ResolvedNotchWidth(
             appearance.NotchWidth, NotchGeometry.FallbackNotch.Width,

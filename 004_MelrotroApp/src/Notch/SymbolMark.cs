@@ -12,7 +12,7 @@ namespace Melrotro.App.Notch;
 internal sealed partial class SymbolMark
 {
     /// <summary>
-    /// This limit is not checked anywhere in the code shown.
+    /// How many tinted colours a master keeps before its tint cache starts over.
     /// </summary>
     private const int TintCacheLimit = 24;
     private readonly string name;
