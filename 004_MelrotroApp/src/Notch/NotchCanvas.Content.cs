@@ -745,7 +745,7 @@ internal sealed partial class NotchCanvas : Control
                         NotchPalette.InkBrush,
                         new Rect(start, area.Y + ((height - mark) / 2), mark, mark),
                         filledMark,
-                        2.05 * fit);
+                        IslandIcons.StrokeWeight * fit);
 
                     if (caption is not null)
                     {
@@ -917,7 +917,7 @@ internal sealed partial class NotchCanvas : Control
                 Brushes.Black,
                 body,
                 true,
-                stroke: 2.05);
+                stroke: IslandIcons.StrokeWeight);
         }
     }
 

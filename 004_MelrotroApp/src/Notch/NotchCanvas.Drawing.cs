@@ -118,7 +118,7 @@ internal sealed partial class NotchCanvas : Control
 
 			using (context.PushOpacity(0.82 + 0.18 * hot))
 			{
-				IslandIcons.Draw(context, mark, size, NotchPalette.InkBrush, box, true, 2.05);
+				IslandIcons.Draw(context, mark, size, NotchPalette.InkBrush, box, true, IslandIcons.StrokeWeight);
 			}
 		}
 
@@ -139,7 +139,7 @@ internal sealed partial class NotchCanvas : Control
 		}
 
 		context.DrawRectangle(NotchPalette.Chip, null, art, radius, radius);
-		IslandIcons.Draw(context, IslandIcons.MusicNote, art.Width * 0.3, NotchPalette.Dim, art, true, 2.05);
+		IslandIcons.Draw(context, IslandIcons.MusicNote, art.Width * 0.3, NotchPalette.Dim, art, true, IslandIcons.StrokeWeight);
 	}
 
 	/// The scrubber is the slider the drag gesture steers. A live drag outranks the source;
@@ -203,7 +203,7 @@ internal sealed partial class NotchCanvas : Control
 		var y = column.Y + Math.Max(0, (column.Height - block) / 2);
 		var art = new Rect(column.X + (column.Width - glyph) / 2, y, glyph, glyph);
 		context.DrawRectangle(NotchPalette.Chip, null, art, 10.0 * scale, 10.0 * scale);
-		IslandIcons.Draw(context, IslandIcons.MusicNote, glyph * 0.5, NotchPalette.Dim, art, true, 2.05);
+		IslandIcons.Draw(context, IslandIcons.MusicNote, glyph * 0.5, NotchPalette.Dim, art, true, IslandIcons.StrokeWeight);
 
 		y += glyph + 8.0 * scale;
 		context.DrawText(title, new Point(column.X + (column.Width - title.Width) / 2, y));

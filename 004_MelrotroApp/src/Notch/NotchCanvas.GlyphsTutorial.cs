@@ -106,7 +106,7 @@ internal sealed partial class NotchCanvas : Control
             using (context.PushTransform(About(new Point(center.X, top + (iconSize + captionHeight) / 2), 0.85 + 0.15 * visible)))
             {
                 context.DrawEllipse(NotchPalette.Chip, null, center, iconSize / 2, iconSize / 2);
-                IslandIcons.Draw(context, IslandIcons.Named(tips[i].Item1), 18 * s / 1.25, NotchPalette.InkBrush, new Rect(center.X - iconSize / 2, top, iconSize, iconSize), filled: false);
+                IslandIcons.Draw(context, IslandIcons.Named(tips[i].Item1), 18 * s / IslandIcons.IconScale, NotchPalette.InkBrush, new Rect(center.X - iconSize / 2, top, iconSize, iconSize), filled: false);
                 context.DrawText(captions[i], new Point(frame.X + cell * i + 6 * s, top + iconSize + 8 * s));
             }
         }

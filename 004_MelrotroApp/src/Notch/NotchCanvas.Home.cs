@@ -200,7 +200,7 @@ sealed partial class NotchCanvas
         string key = Button(face, "home:mirror", () => host.State.SelectTab(IslandTab.Mirror, host.Settings.Island.Tabs));
         double hover = Hover(key);
         // The icon box is 1.25 times the glyph size so the icon has room around it.
-        double glyph = 16 * s * 1.25;
+        double glyph = 16 * s * IslandIcons.IconScale;
         FormattedText copy = Text(
             Copy.Text("Espelho", "Mirror", language), 11 * s, NotchPalette.InkBrush, weight: FontWeight.SemiBold);
         double block = glyph + 6 * s + copy.Height;
@@ -342,7 +342,7 @@ sealed partial class NotchCanvas
             Avalonia.Media.Imaging.Bitmap? picture = ShortcutPicture(host, shortcuts[index].Target);
             if (picture is not null)
                 DrawFitted(context, picture, new Rect(iconBox.X, row.Center.Y - 8 * s, 16 * s, 16 * s));
-            else IslandIcons.Draw(context, IslandIcons.Sparkles, 12 * s, NotchPalette.Spark, iconBox, true, 2.05);
+            else IslandIcons.Draw(context, IslandIcons.Sparkles, 12 * s, NotchPalette.Spark, iconBox, true, IslandIcons.StrokeWeight);
             FormattedText label = Text(shortcutName, 12 * s, NotchPalette.InkBrush,
                 weight: FontWeight.Medium);
             // Forty units are kept for the icon and padding, so long names end in an ellipsis.

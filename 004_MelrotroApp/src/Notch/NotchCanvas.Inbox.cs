@@ -115,8 +115,8 @@ sealed partial class NotchCanvas
         const double glyph = 20;
         double block = glyph * s + 6 * s + copy.Height;
         double top = area.Y + Math.Max(0, (area.Height - block) / 2);
-        IslandIcons.Draw(context, IslandIcons.BellBadge, glyph * s / 1.25, NotchPalette.Faint,
-            new Rect(area.Center.X - glyph * s / 2, top, glyph * s, glyph * s), false, 2.05);
+        IslandIcons.Draw(context, IslandIcons.BellBadge, glyph * s / IslandIcons.IconScale, NotchPalette.Faint,
+            new Rect(area.Center.X - glyph * s / 2, top, glyph * s, glyph * s), false, IslandIcons.StrokeWeight);
         context.DrawText(copy, new Point(area.Center.X - copy.Width / 2, top + glyph * s + 6 * s));
     }
 

@@ -39,7 +39,7 @@ internal sealed partial class NotchCanvas : Control
         if (Controls.ProviderMarks.AssetFor(item.App, item.App) is not null)
             Controls.ProviderMarks.Draw(context, item.App, icon.Deflate(4 * s), NotchPalette.InkBrush, item.App);
         else
-            IslandIcons.Draw(context, IslandIcons.Named("app.badge.fill"), 16 * s / 1.25, NotchPalette.Dim, icon, filled: true);
+            IslandIcons.Draw(context, IslandIcons.Named("app.badge.fill"), 16 * s / IslandIcons.IconScale, NotchPalette.Dim, icon, filled: true);
 
         var left = icon.Right + 10 * s;
         // Width has a floor of 1 so a very narrow card never asks for a negative text width.
@@ -78,7 +78,7 @@ internal sealed partial class NotchCanvas : Control
         using var __ = context.PushOpacity(hot);
         using var ___ = PushPress(context, close, closeKey, 0.8);
         context.DrawEllipse(new SolidColorBrush(Color.FromRgb(64, 64, 64)), null, close.Center, button / 2, button / 2);
-        IslandIcons.Draw(context, IslandIcons.Close, 8 * s / 1.25, NotchPalette.InkBrush, close);
+        IslandIcons.Draw(context, IslandIcons.Close, 8 * s / IslandIcons.IconScale, NotchPalette.InkBrush, close);
     }
 
     private bool WheelInbox(PointerWheelEventArgs e)

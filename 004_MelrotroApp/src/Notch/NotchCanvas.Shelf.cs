@@ -121,7 +121,7 @@ internal sealed partial class NotchCanvas : Control
                     LoadShelfPicture(file.FullPath, host.Services.Platform.Thumbnails);
                 }
                 var mark = IslandIcons.Named(Directory.Exists(file.FullPath) ? "folder.fill" : "doc.fill");
-                IslandIcons.Draw(context, mark, side * 0.5 / 1.25, NotchPalette.Dim, picture, true);
+                IslandIcons.Draw(context, mark, side * 0.5 / IslandIcons.IconScale, NotchPalette.Dim, picture, true);
             }
             context.DrawText(label, new Point(tile.X + 5 * s, picture.Bottom + 6 * s));
         }
@@ -150,7 +150,7 @@ internal sealed partial class NotchCanvas : Control
         context.DrawRectangle(new SolidColorBrush(Colors.White, 0.05 + 0.07 * Hover(key)), null, tile, 14 * s, 14 * s);
         var label = Text(Copy.Text("Colar", "Paste", language), 10.5 * s, NotchPalette.Dim, weight: FontWeight.Medium);
         var glyph = new Rect(tile.Center.X - 11 * s, tile.Center.Y - (22 * s + 4 * s + label.Height) / 2, 22 * s, 22 * s);
-        IslandIcons.Draw(context, IslandIcons.Clipboard, 14 * s / 1.25, NotchPalette.Dim, glyph, false);
+        IslandIcons.Draw(context, IslandIcons.Clipboard, 14 * s / IslandIcons.IconScale, NotchPalette.Dim, glyph, false);
         context.DrawText(label, new Point(tile.Center.X - label.Width / 2, glyph.Bottom + 4 * s));
     }
 

@@ -298,7 +298,7 @@ internal sealed partial class NotchCanvas : Control
         {
             // The size is divided by 1.25, likely so the glyph's drawn extent matches the 28 pixel
             // box; the same factor appears in the empty state.
-            IslandIcons.Draw(context, mark, 16 * s / 1.25, NotchPalette.Spark, glyph, true, 2.05);
+            IslandIcons.Draw(context, mark, 16 * s / IslandIcons.IconScale, NotchPalette.Spark, glyph, true, IslandIcons.StrokeWeight);
         }
         var label = Text(title, 11 * s, NotchPalette.InkBrush, weight: FontWeight.Medium);
         label.MaxTextWidth = Math.Max(1, tile.Width - 12 * s);
@@ -322,8 +322,8 @@ internal sealed partial class NotchCanvas : Control
         // in the area.
         var block = mark + 6 * s + note.Height + 10 * s + pill;
         var top = area.Y + Math.Max(0, (area.Height - block) / 2);
-        IslandIcons.Draw(context, IslandIcons.Bolt, 20 * s / 1.25, NotchPalette.Faint,
-            new Rect(area.Center.X - mark / 2, top, mark, mark), true, 2.05);
+        IslandIcons.Draw(context, IslandIcons.Bolt, 20 * s / IslandIcons.IconScale, NotchPalette.Faint,
+            new Rect(area.Center.X - mark / 2, top, mark, mark), true, IslandIcons.StrokeWeight);
         context.DrawText(note, new Point(area.X, top + mark + 6 * s));
         var width = action.Width + 24 * s;
         var pillRect = new Rect(area.Center.X - width / 2, top + mark + 6 * s + note.Height + 10 * s, width, pill);

@@ -203,7 +203,7 @@ internal sealed partial class NotchCanvas : Control
         var top = area.Y + (area.Height - iconSize - 6 * s - text.Height) / 2;
         using var fade = context.PushOpacity(appear);
         using var rise = context.PushTransform(About(area.Center, Bloom(appear, 0.92).scale));
-        IslandIcons.Draw(context, icon, iconSize / 1.25, NotchPalette.Faint, new Rect(area.Center.X - iconSize / 2, top, iconSize, iconSize), false);
+        IslandIcons.Draw(context, icon, iconSize / IslandIcons.IconScale, NotchPalette.Faint, new Rect(area.Center.X - iconSize / 2, top, iconSize, iconSize), false);
         context.DrawText(text, new Point(area.Center.X - text.Width / 2, top + iconSize + 6 * s));
     }
 

@@ -194,7 +194,7 @@ internal sealed partial class NotchCanvas : Control
                 * Matrix.CreateRotation(angle)
                 * Matrix.CreateTranslation(box.Center.X, box.Center.Y);
             using (c.PushTransform(spin))
-                IslandIcons.Draw(c, IslandIcons.ArrowCounterclockwise, 9.5 * s, brush, box, false, 2.05);
+                IslandIcons.Draw(c, IslandIcons.ArrowCounterclockwise, 9.5 * s, brush, box, false, IslandIcons.StrokeWeight);
         });
         DrawBoardButton(context, accounts, "agent:accounts:header", () => AccountsRequested?.Invoke(),
             (c, box, brush) => DrawSliders(c, box.Center, s, brush));
