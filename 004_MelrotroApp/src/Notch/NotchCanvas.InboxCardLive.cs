@@ -95,8 +95,8 @@ internal sealed partial class NotchCanvas : Control
         return true;
     }
 
-    /// <summary>The Control surface outside the notch: only the pieces whose own geometry extends beyond
-    /// the capsule -- the vertical variant's artwork tile -- are drawn here, above the physical rectangle.</summary>
+    /// <summary>The closed island's live content: a notice card, the vertical variant's art over its text,
+    /// or the leading mark and trailing reading in the wings beside the notch.</summary>
     private static void DrawClosedLive(DrawingContext context, NotchHost host, RectD stage)
     {
         if (host.ActiveLive is not { } live) return;

@@ -63,7 +63,7 @@ internal sealed partial class NotchCanvas : Control
     private void DrawIntroHello(DrawingContext context, NotchHost host, Rect body, AppearanceSettings appearance)
     {
         var elapsed = IntroElapsed(IntroStep.Hello);
-        // The third part starts at 0.24 s and settles 0.3 s later; until then frames keep coming.
+        // The third part starts at 0.36 s and settles 0.3 s later; until then frames keep coming.
         if (elapsed < 0.12 + 2 * 0.12 + 0.3) Spinning = true;
         double Stage(int index) => EaseOut(Math.Clamp((elapsed - 0.12 - index * 0.12) / 0.30, 0, 1));
         var s = appearance.Scale;
