@@ -131,7 +131,7 @@ internal sealed partial class NotchCanvas : Control
             // bar.
             if (days[i].Tokens <= 0) continue;
             // Non-zero days are at least 2 * s tall so small counts stay visible.
-            var height = Math.Max(2 * s, plot.Height * days[i].Tokens / (double)peak);
+            var height = Math.Max(2 * s, plot.Height * days[i].Tokens / peak);
             // While a day is hovered, only that bar is bright at 0.95 and the rest drop to 0.35.
             // Otherwise the last bar is 0.9 against 0.5 for history.
             var opacity = hover is { } highlighted ? (highlighted == i ? 0.95 : 0.35) : (i == days.Count - 1 ? 0.9 : 0.5);
