@@ -71,7 +71,7 @@ internal static class NotchPalette
     /// <summary>Act now: blocking, stalled, out of the limit, broken.</summary>
     public static readonly IBrush Critical = Brush("NotchCriticalBrush", new SolidColorBrush(Color.FromRgb(255, 69, 58)));
 
-    /// <summary>The examiner's identity and drop acceptance, AI-adjacent.</summary>
+    /// <summary>Drop acceptance: the shelf tray lit while a file hovers over the notch.</summary>
     public static readonly Color DropColor = Color.FromRgb(10, 132, 255);
     /// <summary>
     /// This brush is built straight from DropColor, so the theme cannot override it the way it can
@@ -82,10 +82,10 @@ internal static class NotchPalette
     /// <summary>Jump-to-app: a clearly clickable hover the calm tones would not signal.</summary>
     public static readonly IBrush Focus = new SolidColorBrush(Color.FromRgb(255, 148, 41));
 
-    /// <summary>The mascot, seen completing a task.</summary>
+    /// <summary>The warm highlight of shortcut glyphs and a starred to-do.</summary>
     public static readonly IBrush Spark = new SolidColorBrush(Color.FromRgb(255, 204, 51));
 
-    /// <summary>A read root's accent stripe and the rooms' section marks. Follows the app's accent color.</summary>
+    /// <summary>Accent marks: an event's fallback stripe, a done to-do's check, live download and screenshot glyphs. Follows the app's accent color.</summary>
     public static readonly IBrush Accent = Brush("NotchAccentBrush", new SolidColorBrush(LookupColor("NotchAccentColor", Color.FromRgb(59, 130, 246))));
 
     /// <summary>A resource color the theme may overlay, with a literal floor so the notch draws under any test host.</summary>
