@@ -115,8 +115,8 @@ sealed partial class NotchCanvas
         const double glyph = 20;
         double block = glyph * s + 6 * s + copy.Height;
         double top = area.Y + Math.Max(0, (area.Height - block) / 2);
-        IslandIcons.Draw(context, IslandIcons.BellBadge, glyph * s / 1.25, NotchPalette.Faint,
-            new Rect(area.Center.X - glyph * s / 2, top, glyph * s, glyph * s), false, 2.05);
+        IslandIcons.Draw(context, IslandIcons.BellBadge, glyph * s / IslandIcons.IconScale, NotchPalette.Faint,
+            new Rect(area.Center.X - glyph * s / 2, top, glyph * s, glyph * s), false, IslandIcons.StrokeWeight);
         context.DrawText(copy, new Point(area.Center.X - copy.Width / 2, top + glyph * s + 6 * s));
     }
 
@@ -124,7 +124,7 @@ sealed partial class NotchCanvas
     // fifty points.
     private static double InboxCardHeight(InboxItem item, double width, double s)
     {
-        double textWidth = Math.Max(1, width - 20 * s - HomeCellWidth * s - 10 * s);
+        double textWidth = Math.Max(1, width - 20 * s - 30 * s - 10 * s);
         double height = 10 * s + Text("App", 10 * s, NotchPalette.Dim).Height + 2 * s
             + Text("Title", 12 * s, NotchPalette.InkBrush).Height;
         if (item.Body.Length > 0)

@@ -31,28 +31,28 @@ internal sealed partial class NotchCanvas : Control
         // The hover spring stays hot while the pointer is over either the card or its close
         // button, so reaching for the button does not fade it away under the cursor.
         var hot = Motion.Value(key + "\u0001c", hovered == key || hovered == key + ":x" ? 1 : 0, HoverSpring);
-        using var card_ = context.PushOpacity(shown);
+        using var fade = context.PushOpacity(shown);
         using var _ = context.PushTransform(About(new Point(card.Center.X, card.Y), bloom.scale));
         context.DrawRectangle(new SolidColorBrush(Colors.White, 0.05 + 0.04 * hot), null, card, 16 * s, 16 * s);
 
-        var icon = new Rect(card.X + AgentCardGap * s, card.Y + AgentCardGap * s, HomeCellWidth * s, HomeCellWidth * s);
+        var icon = new Rect(card.X + 10 * s, card.Y + 10 * s, 30 * s, 30 * s);
         if (Controls.ProviderMarks.AssetFor(item.App, item.App) is not null)
             Controls.ProviderMarks.Draw(context, item.App, icon.Deflate(4 * s), NotchPalette.InkBrush, item.App);
         else
-            IslandIcons.Draw(context, IslandIcons.Named("app.badge.fill"), 16 * s / 1.25, NotchPalette.Dim, icon, filled: true);
+            IslandIcons.Draw(context, IslandIcons.Named("app.badge.fill"), 16 * s / IslandIcons.IconScale, NotchPalette.Dim, icon, filled: true);
 
-        var left = icon.Right + AgentCardGap * s;
+        var left = icon.Right + 10 * s;
         // Width has a floor of 1 so a very narrow card never asks for a negative text width.
-        var width = Math.Max(1, card.Right - AgentCardGap * s - left);
-        var age = Text(ActivityCopy.Ago(item.Date, DateTimeOffset.Now, language), AgentCardGap * s, NotchPalette.Faint, weight: FontWeight.Medium);
+        var width = Math.Max(1, card.Right - 10 * s - left);
+        var age = Text(ActivityCopy.Ago(item.Date, DateTimeOffset.Now, language), 10 * s, NotchPalette.Faint, weight: FontWeight.Medium);
         // The app name is clipped to the width left after the age stamp and a 4 gap, so the two
         // never overlap.
-        var source = Clipped(item.App, AgentCardGap * s, NotchPalette.Dim, FontWeight.SemiBold, width - age.Width - 4 * s);
-        var y = card.Y + AgentCardGap * s;
+        var source = Clipped(item.App, 10 * s, NotchPalette.Dim, FontWeight.SemiBold, width - age.Width - 4 * s);
+        var y = card.Y + 10 * s;
         context.DrawText(source, new Point(left, y));
         // The age fades out as the close button fades in, since both sit in the top right corner.
         using (context.PushOpacity(1 - hot))
-            context.DrawText(age, new Point(card.Right - AgentCardGap * s - age.Width, y));
+            context.DrawText(age, new Point(card.Right - 10 * s - age.Width, y));
 
         y += source.Height + 2 * s;
         var title = Clipped(item.Title, 12 * s, NotchPalette.InkBrush, FontWeight.SemiBold, width);
@@ -60,7 +60,7 @@ internal sealed partial class NotchCanvas : Control
         y += title.Height + 2 * s;
         if (item.Body.Length > 0)
         {
-            var body = Text(item.Body, WingPadding * s, NotchPalette.Dim);
+            var body = Text(item.Body, 11 * s, NotchPalette.Dim);
             body.MaxTextWidth = width;
             body.MaxLineCount = 2;
             body.Trimming = TextTrimming.CharacterEllipsis;
@@ -74,11 +74,11 @@ internal sealed partial class NotchCanvas : Control
         var close = new Rect(card.Right - button - 6 * s, card.Y + 6 * s, button, button);
         // Removing the item changes the list, so the canvas is repainted right away instead of
         // waiting for the next animation tick.
-        var control = Button(close, key + ":x", () => { inbox.Remove(item.Id); InvalidateVisual(); });
+        var closeKey = Button(close, key + ":x", () => { inbox.Remove(item.Id); InvalidateVisual(); });
         using var __ = context.PushOpacity(hot);
-        using var ___ = PushPress(context, close, control, 0.8);
+        using var ___ = PushPress(context, close, closeKey, 0.8);
         context.DrawEllipse(new SolidColorBrush(Color.FromRgb(64, 64, 64)), null, close.Center, button / 2, button / 2);
-        IslandIcons.Draw(context, IslandIcons.Close, 8 * s / 1.25, NotchPalette.InkBrush, close);
+        IslandIcons.Draw(context, IslandIcons.Close, 8 * s / IslandIcons.IconScale, NotchPalette.InkBrush, close);
     }
 
     private bool WheelInbox(PointerWheelEventArgs e)
@@ -95,8 +95,8 @@ internal sealed partial class NotchCanvas : Control
         return true;
     }
 
-    /// <summary>The Control surface outside the notch: only the pieces whose own geometry extends beyond
-    /// the capsule -- the vertical variant's artwork tile -- are drawn here, above the physical rectangle.</summary>
+    /// <summary>The closed island's live content: a notice card, the vertical variant's art over its text,
+    /// or the leading mark and trailing reading in the wings beside the notch.</summary>
     private static void DrawClosedLive(DrawingContext context, NotchHost host, RectD stage)
     {
         if (host.ActiveLive is not { } live) return;
@@ -106,7 +106,7 @@ internal sealed partial class NotchCanvas : Control
         var vertical = appearance.Edge.IsVertical();
         var flush = appearance.NotchStyle == NotchStyle.Classic;
         // The vertical wings bloom by crossfade -- the same fade the non-mac layouts use, so the switch doesn't snap.
-        var bloom = Math.Clamp((vertical ? 1.0 : Math.Clamp((stage.Width - baseW) / Math.Max(live.CapsuleExtra, 1), 0, 1)) - WelcomeStep, 0, 1) / (1 - WelcomeStep);
+        var bloom = Math.Clamp((vertical ? 1.0 : Math.Clamp((stage.Width - baseW) / Math.Max(live.CapsuleExtra, 1), 0, 1)) - 0.35, 0, 1) / (1 - 0.35);
         if (bloom <= 0.01) return;
 
         using var _ = context.PushOpacity(bloom);
@@ -147,7 +147,7 @@ internal sealed partial class NotchCanvas : Control
         double trailingX;
         if (flush)
         {
-            // The Logical spreads the content to the island's own dimensions with a generous margin --
+            // The classic style spreads the content to the island's own dimensions with a generous margin --
             // not locked against the sensor housing, which sits in the middle.
             leadingX = stage.X + 14;
             trailingX = stage.MaxX - 14;
@@ -171,17 +171,17 @@ internal sealed partial class NotchCanvas : Control
     private static void DrawNoticeCard(DrawingContext context, Rect pill, Rect area, string app, string sender, string message, bool flipped)
     {
         // The tint falls back to a fixed blue when the accent brush is not a solid colour.
-        var vein = NotchNotices.IsWhatsApp(app)
+        var tint = NotchNotices.IsWhatsApp(app)
             ? Color.FromRgb(38, 184, 92)
             : NotchPalette.Accent is ISolidColorBrush accent ? accent.Color : Color.FromRgb(59, 130, 246);
 
         var glow = new LinearGradientBrush
         {
-            StartPoint = new RelativePoint(0.5, flipped ? 0.5 : 0.5, RelativeUnit.Relative),
+            StartPoint = new RelativePoint(0.5, 0.5, RelativeUnit.Relative),
             EndPoint = new RelativePoint(0.5, flipped ? 0 : 1, RelativeUnit.Relative)
         };
         glow.GradientStops.Add(new GradientStop(Colors.Transparent, 0));
-        glow.GradientStops.Add(new GradientStop(Color.FromArgb(82, vein.R, vein.G, vein.B), 1));
+        glow.GradientStops.Add(new GradientStop(Color.FromArgb(82, tint.R, tint.G, tint.B), 1));
         context.DrawRectangle(glow, null, pill);
 
         var icon = new Rect(area.X + 18, area.Center.Y - 19, 38, 38);
@@ -189,7 +189,7 @@ internal sealed partial class NotchCanvas : Control
             Controls.ProviderMarks.Draw(context, app, icon.Deflate(4), NotchPalette.InkBrush, app);
         else
         {
-            context.DrawRectangle(new SolidColorBrush(vein), null, icon, 10, 10);
+            context.DrawRectangle(new SolidColorBrush(tint), null, icon, 10, 10);
             IslandIcons.Draw(context, IslandIcons.Bell, 12.8, Brushes.White, icon);
         }
 
@@ -197,11 +197,11 @@ internal sealed partial class NotchCanvas : Control
         var textWidth = Math.Max(1, area.Right - 18 - left);
         // The app tag is dropped when the sender already names the app, compared without case, so
         // the same word is not shown twice.
-        var tag = sender.Equals(app, StringComparison.OrdinalIgnoreCase) ? null : Text(app, WingPadding, NotchPalette.Dim, weight: FontWeight.Medium);
+        var tag = sender.Equals(app, StringComparison.OrdinalIgnoreCase) ? null : Text(app, 11, NotchPalette.Dim, weight: FontWeight.Medium);
         // The tag may take at most 45 percent of the text width; the sender title gets the rest
         // minus an 8 gap.
-        var senderWidth = tag == null ? 0 : Math.Min(tag.Width, textWidth * 0.45);
-        var title = Fit(sender, textWidth - senderWidth - (tag == null ? 0 : 8), candidate => Text(candidate, 14, NotchPalette.InkBrush, weight: FontWeight.SemiBold));
+        var tagWidth = tag == null ? 0 : Math.Min(tag.Width, textWidth * 0.45);
+        var title = Fit(sender, textWidth - tagWidth - (tag == null ? 0 : 8), candidate => Text(candidate, 14, NotchPalette.InkBrush, weight: FontWeight.SemiBold));
         var body = message.Length == 0 ? null : Fit(message, textWidth, candidate => Text(candidate, 12, new SolidColorBrush(Colors.White, 0.78)));
         var height = title.Height + (body == null ? 0 : 2 + body.Height);
         // Title and optional body are centred as a block on the card's vertical middle.
@@ -210,12 +210,12 @@ internal sealed partial class NotchCanvas : Control
         if (tag != null)
         {
             // The source names the app in a quieter face, pinned to the same baseline as the sender.
-            tag.MaxTextWidth = Math.Max(1, senderWidth);
+            tag.MaxTextWidth = Math.Max(1, tagWidth);
             tag.MaxLineCount = 1;
             tag.Trimming = TextTrimming.CharacterEllipsis;
             // The tag is aligned to the right edge and shifted by the difference in baselines, so
             // two faces of different size share one baseline.
-            context.DrawText(tag, new Point(area.Right - 18 - senderWidth, y + title.Baseline - tag.Baseline));
+            context.DrawText(tag, new Point(area.Right - 18 - tagWidth, y + title.Baseline - tag.Baseline));
         }
         if (body != null) context.DrawText(body, new Point(left, y + title.Height + 2));
     }
@@ -235,7 +235,7 @@ internal sealed partial class NotchCanvas : Control
             case LiveKind.Music: DrawLiveCover(context, box, host.NowPlaying); break;
             case LiveKind.Timer: Glyph(context, IslandIcons.Timer, NotchPalette.Focus, box); break;
             case LiveKind.Working(var provider):
-                if (Reading(host, provider) is { } asset) Controls.ProviderMarks.Draw(context, asset.Symbol.ToString(), box, NotchPalette.InkBrush, asset.Name);
+                if (Reading(host, provider) is { } reading) Controls.ProviderMarks.Draw(context, reading.Symbol.ToString(), box, NotchPalette.InkBrush, reading.Name);
                 break;
             case LiveKind.Pinned:
                 if (PinnedReading(host) is { } pinned) Controls.ProviderMarks.Draw(context, pinned.Symbol.ToString(), box, NotchPalette.InkBrush, pinned.Name);
@@ -301,7 +301,7 @@ internal sealed partial class NotchCanvas : Control
         if (text.Length == 0) return;
 
         var formatted = isSymbol
-            ? Fit(text, limit, candidate => Text(candidate, WingPadding, brush, weight: FontWeight.Medium))
+            ? Fit(text, limit, candidate => Text(candidate, 11, brush, weight: FontWeight.Medium))
             : Fit(text, limit, candidate => Face(candidate, 12, brush, RoundedSemi));
         // Side wings are right-aligned to the anchor; the vertical layout centres on it.
         var x = centred ? anchor.X - formatted.Width / 2 : anchor.X - formatted.Width;
