@@ -99,7 +99,6 @@ internal sealed partial class NotchCanvas : Control
     const double WelcomeWrite = 1.1; // seconds, per phase
     const double WelcomeName = 0.8;
     const double WelcomeTagline = 1.12;
-    const double WelcomeStep = 0.35; // tour step roll/bar duration
     Stopwatch? welcomeClock;
     Stopwatch? introClock; // tour step timer, restarted per step
     IntroStep? introClockStep; // the step the clock belongs to
